@@ -1,0 +1,90 @@
+using UnityEngine;
+using UnityEngine.Windows.Speech;
+using FistVR;
+using PrineRen;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace PrineRen
+
+{
+	public class BMPTSwtich : MonoBehaviour
+	{
+		
+		KeywordRecognizer keyword;
+
+        public SpawnID spid;
+		public GameObject BMPTMesh;
+
+        Dictionary<string, System.Action> dic = new Dictionary<string, System.Action>();
+			
+		
+		void Start ()
+		{
+			
+            // The recognizer returns these exact strings, and they are used as keys in dic.
+            // KeywordRecognizer works only on Windows.
+            dic.Add("Switch. BMPT.", IsBMPT);
+            dic.Add("Switch. Tank.", IsntBMPT);
+
+            keyword = new KeywordRecognizer(dic.Keys.ToArray());            
+
+            keyword.OnPhraseRecognized += Keyword_OnPhraseRecognized;
+            
+            keyword.Start();
+		    
+		}
+
+        private void Keyword_OnPhraseRecognized(PhraseRecognizedEventArgs args)
+        {
+            Debug.Log(args.text);
+            // A phrase with no handler in dic would throw here. Every phrase passed to the
+            // recognizer comes from dic.Keys.
+            dic[args.text].Invoke();
+        }
+		public bool isBMPT = false;
+
+        public void IsntBMPT()
+		{
+            isBMPT = false;
+        }
+
+        public void IsBMPT()
+		{
+			isBMPT = true;
+        }
+        
+		/// <summary>
+		/// Visibility is enforced every physics step. BMPTMesh and spid.t are always shown opposite
+		/// to each other, following isBMPT.
+		/// </summary>
+		void FixedUpdate ()
+		{
+			if(isBMPT)
+			{
+				if(BMPTMesh != null)
+				{
+					BMPTMesh.SetActive(true);
+				}
+				if(spid.t != null)   
+				{
+					spid.t.SetActive(false);	
+				}
+				
+				
+			}
+			else if(!isBMPT)
+			{
+				if(BMPTMesh != null)
+				{
+					BMPTMesh.SetActive(false);
+				}
+				if(spid.t != null)   
+				{
+					spid.t.SetActive(true);	
+				}
+				
+			}
+		}
+	}
+}

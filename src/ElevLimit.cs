@@ -1,0 +1,35 @@
+using UnityEngine;
+
+namespace PrineRen
+{
+public class ElevLimit : MonoBehaviour
+{
+
+    public GameObject MG;
+
+    // Use this for initialization
+    void Start()
+    {
+
+	
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+
+	// Keeps MG's local z rotation between 2 and 88 degrees. Whenever a clamp applies, x and y are
+	// reset to 0.
+	float crot = MG.transform.localEulerAngles.z;
+		if (crot < 2)
+		{
+			MG.transform.localEulerAngles = new Vector3(0, 0, 2);
+		}
+		else if (crot > 88)
+        {
+			MG.transform.localEulerAngles = new Vector3(0, 0, 88);
+        }
+
+    }
+}
+}

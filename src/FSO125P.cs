@@ -1,0 +1,1626 @@
+using FistVR;
+using UnityEngine;
+
+namespace PrineRen
+{
+	/// <summary>
+	/// Drives the car from VR hand input: ignition key, handbrake lever, an H-gate shift lever with
+	/// clutch, steering wheel, throttle and brake. It turns the wheel colliders into engine torque
+	/// and wheel poses, drives lights and sounds, and stalls the engine after bad gear changes. The
+	/// whole component stays idle while an enabled Fiat131EasyDrive sits on the same GameObject.
+	/// </summary>
+	public class FSO125P : MonoBehaviour
+	{
+		/// <summary>
+		/// Skipped when an enabled Fiat131EasyDrive is present, so only one driver sets up the
+		/// rigidbody.
+		/// </summary>
+		public void Start()
+		{
+			Fiat131EasyDrive componentInParent = base.GetComponent<Fiat131EasyDrive>();
+			bool flag = componentInParent != null && componentInParent.enabled;
+			if (!flag)
+			{
+				this.CarRig.centerOfMass = this.CarMassC.transform.position;
+				this.CarRig.ResetCenterOfMass();
+			}
+		}
+
+		/// <summary>
+		/// Turns tr_self by the shortest rotation so that its local directionAxis points at
+		/// lookPos. Local roll (z) is then zeroed so the shift lever tilts forward and sideways
+		/// only. If lookPos lies exactly along the axis, the cross product is zero and the angle is
+		/// 0, so the rotation has no effect.
+		/// </summary>
+		private void AxisLookAtXZ(Transform tr_self, Vector3 lookPos, Vector3 directionAxis)
+		{
+			Quaternion rotation = tr_self.rotation;
+			Vector3 vector = lookPos - tr_self.position;
+			Vector3 lhs = tr_self.rotation * directionAxis;
+			Vector3 axis = Vector3.Cross(lhs, vector).normalized;
+			float angle = Vector3.Angle(lhs, vector);
+			tr_self.rotation = Quaternion.AngleAxis(angle, axis) * rotation;
+			tr_self.localEulerAngles = new Vector3(tr_self.localEulerAngles.x, tr_self.localEulerAngles.y, 0f);
+		}
+
+		/// <summary>
+		/// Same as AxisLookAtXZ, but it zeroes both local yaw and roll. The handbrake lever can
+		/// therefore only pitch about its local x axis.
+		/// </summary>
+		private void AxisLookAtY(Transform tr_self, Vector3 lookPos, Vector3 directionAxis)
+		{
+			Quaternion rotation = tr_self.rotation;
+			Vector3 vector = lookPos - tr_self.position;
+			Vector3 lhs = tr_self.rotation * directionAxis;
+			Vector3 axis = Vector3.Cross(lhs, vector).normalized;
+			float angle = Vector3.Angle(lhs, vector);
+			tr_self.rotation = Quaternion.AngleAxis(angle, axis) * rotation;
+			tr_self.localEulerAngles = new Vector3(tr_self.localEulerAngles.x, 0f, 0f);
+		}
+
+		/// <summary>
+		/// The order of steps matters. Lever and gate state are resolved first so curGear and
+		/// isclutchstepped are up to date before torque, stall and RPM use them in the same frame.
+		/// </summary>
+		private void Update()
+		{
+			Fiat131EasyDrive componentInParent = base.GetComponent<Fiat131EasyDrive>();
+			bool flag = componentInParent != null && componentInParent.enabled;
+			if (!flag)
+			{
+				// The handbrake hand reference may only travel along local y in [0, 1]. The engage
+				// threshold of 0.75 and release threshold of 0.25 below are measured on this
+				// range.
+				this.HandRefHB.transform.localPosition = new Vector3(0f, Mathf.Clamp(this.HandRefHB.transform.localPosition.y, 0f, 1f), 0f);
+				this.AxisLookAtY(this.HBGeo.transform, this.HandRefHB.transform.position, Vector3.forward);
+				bool isHeld = this.grabobjHB.m_isHeld;
+				if (isHeld)
+				{
+					// Squeezing the trigger past 0.75, or pushing the lever below 0.25, releases
+					// the handbrake.
+					bool flag2 = this.grabobjHB.m_hand.Input.TriggerFloat > 0.75f || this.HandRefHB.transform.localPosition.y < 0.25f;
+					if (flag2)
+					{
+						bool flag3 = this.isHandBrakeOn;
+						if (flag3)
+						{
+							this.isHandBrakeOn = false;
+							this.HandBrakeOff.Play();
+						}
+					}
+					// While the brake is engaged the reference stops following the hand, so the
+					// lever stays up until it is released.
+					bool flag4 = !this.isHandBrakeOn;
+					if (flag4)
+					{
+						this.HandRefHB.transform.position = this.grabobjHB.m_hand.gameObject.transform.position;
+					}
+					// The brake engages only when the lever is above 0.75 with the trigger not
+					// squeezed. This stops the squeeze that released it from re-engaging it in the
+					// same frame.
+					bool flag5 = this.HandRefHB.transform.localPosition.y > 0.75f && this.grabobjHB.m_hand.Input.TriggerFloat <= 0.75f;
+					if (flag5)
+					{
+						bool flag6 = !this.isHandBrakeOn;
+						if (flag6)
+						{
+							this.isHandBrakeOn = true;
+							this.HandBrakeOn.Play();
+						}
+					}
+				}
+				// Top speed eases toward speedlim divided by the gear ratio's magnitude. With
+				// speedlim 200: 2nd slot (ratio 3.75) gives about 53.3, top slot (ratio 1) gives
+				// 200, reverse (-3.8) gives about 52.6.
+				this.maxspeed = Mathf.Lerp(this.maxspeed, this.speedlim / Mathf.Abs(this.gearRatios[this.curGear]), Time.deltaTime);
+				// Beyond 45 degrees the key counts as turned. Once let go, it springs back to 45
+				// at rate 25.
+				bool flag7 = this.IgnitionKeyHole.transform.localEulerAngles.x > 45f;
+				if (flag7)
+				{
+					bool flag8 = !this.isEngineOn;
+					if (flag8)
+					{
+						this.IsIgniting = true;
+					}
+					bool flag9 = this.IgnitionInt.m_hand == null;
+					if (flag9)
+					{
+						this.IgnitionKeyHole.transform.localEulerAngles = Vector3.Lerp(this.IgnitionKeyHole.transform.localEulerAngles, new Vector3(45f, 0f, 0f), Time.deltaTime * 25f);
+					}
+				}
+				// IsIgniting survives this check only above 75 degrees. The key must be held past
+				// 75 to crank, and releasing it to 45 stops cranking.
+				bool flag10 = this.IgnitionKeyHole.transform.localEulerAngles.x <= 75f;
+				if (flag10)
+				{
+					this.IsIgniting = false;
+				}
+				// Below 15 degrees the key is off. A running engine shuts down and the key eases
+				// back to 0.
+				bool flag11 = this.IgnitionKeyHole.transform.localEulerAngles.x < 15f;
+				if (flag11)
+				{
+					bool flag12 = this.isEngineOn;
+					if (flag12)
+					{
+						bool flag13 = !this.EngineOff.isPlaying;
+						if (flag13)
+						{
+							this.EngineOff.Play();
+						}
+						this.EngineIdle.Stop();
+						this.isEngineOn = false;
+						this.isIgnited = false;
+					}
+					bool flag14 = this.IgnitionInt.m_hand == null;
+					if (flag14)
+					{
+						this.IgnitionKeyHole.transform.localEulerAngles = Vector3.Lerp(this.IgnitionKeyHole.transform.localEulerAngles, new Vector3(0f, 0f, 0f), Time.deltaTime * 5f);
+					}
+				}
+				// The shift hand's trigger acts as the clutch pedal: above 0.25 it is pressed.
+				bool flag15 = this.DriveShiftInt.m_hand != null;
+				if (flag15)
+				{
+					bool flag16 = this.DriveShiftInt.m_hand.Input.TriggerFloat > 0.25f;
+					if (flag16)
+					{
+						this.altPressed = true;
+					}
+					bool flag17 = this.DriveShiftInt.m_hand.Input.TriggerFloat <= 0.25f;
+					if (flag17)
+					{
+						this.altPressed = false;
+					}
+					this.HandRef.transform.position = this.DriveShiftInt.m_hand.gameObject.transform.position;
+					this.shiftPressed = true;
+				}
+				else
+				{
+					// Letting go of the shifter re-centres the hand reference and releases the
+					// clutch. The lever geometry then springs into place on its own.
+					bool flag18 = this.DriveShiftInt.m_hand == null;
+					if (flag18)
+					{
+						this.HandRef.transform.localPosition = new Vector3(0f, 0f, 0f);
+						this.altPressed = false;
+						this.shiftPressed = false;
+					}
+				}
+				// The hand reference and the lever are kept inside the gate: x between Left and
+				// Right, z within ±1 of Middle.
+				this.HandRef.transform.localPosition = new Vector3(Mathf.Clamp(this.HandRef.transform.localPosition.x, this.Left.transform.localPosition.x, this.Right.transform.localPosition.x), 0f, Mathf.Clamp(this.HandRef.transform.localPosition.z, this.Middle.transform.localPosition.z - 1f, this.Middle.transform.localPosition.z + 1f));
+				this.GearGeo.transform.localPosition = new Vector3(Mathf.Clamp(this.GearGeo.transform.localPosition.x, this.Left.transform.localPosition.x, this.Right.transform.localPosition.x), 0f, Mathf.Clamp(this.GearGeo.transform.localPosition.z, this.Middle.transform.localPosition.z - 1f, this.Middle.transform.localPosition.z + 1f));
+				// Between the three columns the lever may not leave the neutral lane. z is held
+				// within ±0.1 of Middle here.
+				bool flag19 = (double)this.GearGeo.transform.localPosition.x > (double)this.Left.transform.localPosition.x + 0.1 && this.GearGeo.transform.localPosition.x < this.Middle.transform.localPosition.x - 0.1f || ((double)this.GearGeo.transform.localPosition.x > (double)this.Middle.transform.localPosition.x + 0.1 && this.GearGeo.transform.localPosition.x < this.Right.transform.localPosition.x - 0.1f);
+				if (flag19)
+				{
+					this.GearGeo.transform.localPosition = new Vector3(Mathf.Clamp(this.GearGeo.transform.localPosition.x, this.Left.transform.localPosition.x, this.Right.transform.localPosition.x), 0f, Mathf.Clamp(this.GearGeo.transform.localPosition.z, this.Middle.transform.localPosition.z - 0.1f, this.Middle.transform.localPosition.z + 0.1f));
+				}
+				// Speed in m/s, read before the shift logic because the stall test uses it.
+				this.curVel = this.CarRig.velocity.magnitude;
+				this.currentRPM = Mathf.Clamp(this.currentRPM, 0f, this.MaxRPM);
+				// releasing the clutch after a shift plays the clunk once and re-arms the shift
+				// flag.
+				bool flag20 = !this.isclutchstepped;
+				if (flag20)
+				{
+					bool flag21 = this.shifted;
+					if (flag21)
+					{
+						this.HandBrakeOff.Play();
+						this.shifted = false;
+					}
+				}
+				// The visible stick is aimed at the lever point, so it tilts with it.
+				this.AxisLookAtXZ(this.shiftGeo.transform, this.GearGeo.transform.position, Vector3.forward);
+				bool flag22 = this.shiftPressed;
+				if (flag22)
+				{
+					// Outside the neutral lane only z follows the hand, at rate 15. The lever
+					// therefore cannot cut sideways while it sits in a slot.
+					bool flag23 = this.GearGeo.transform.localPosition.z > this.Middle.transform.localPosition.z + 0.1f || this.GearGeo.transform.localPosition.z < this.Middle.transform.localPosition.z - 0.1f;
+					if (flag23)
+					{
+						this.GearGeo.transform.localPosition = new Vector3(this.GearGeo.transform.localPosition.x, 0f, Mathf.Lerp(this.GearGeo.transform.localPosition.z, this.HandRef.transform.localPosition.z, Time.deltaTime * 15f));
+					}
+					// Inside the neutral lane x follows at half the z rate (7.5 vs 15), letting
+					// the lever sweep across columns.
+					bool flag24 = this.GearGeo.transform.localPosition.z >= this.Middle.transform.localPosition.z - 0.1f && this.GearGeo.transform.localPosition.z <= this.Middle.transform.localPosition.z + 0.1f;
+					if (flag24)
+					{
+						this.GearGeo.transform.localPosition = new Vector3(Mathf.Lerp(this.GearGeo.transform.localPosition.x, this.HandRef.transform.localPosition.x, Time.deltaTime * 7.5f), 0f, Mathf.Lerp(this.GearGeo.transform.localPosition.z, this.HandRef.transform.localPosition.z, Time.deltaTime * 15f));
+					}
+					this.GearGeo.transform.localPosition = new Vector3(this.GearGeo.transform.localPosition.x, 0f, this.GearGeo.transform.localPosition.z);
+				}
+				// Gate map in curGear terms: Right column forward is reverse (0). Left forward is
+				// 2, Left back is 3. Middle forward is 4, Middle back is 5. The middle band (|dz|
+				// ≤ 0.5) is neutral (1). curGear indexes gearRatios, so 0 is -3.8 and 1 is 0.
+				bool flag25 = this.GearGeo.transform.localPosition.x >= this.Right.transform.localPosition.x - 0.1f;
+				if (flag25)
+				{
+					bool flag26 = this.GearGeo.transform.localPosition.z > this.Middle.transform.localPosition.z + 0.5f;
+					if (flag26)
+					{
+						bool flag27 = !this.shiftPressed;
+						if (flag27)
+						{
+							this.GearGeo.transform.localPosition = new Vector3(Mathf.Lerp(this.GearGeo.transform.localPosition.x, this.Right.transform.localPosition.x, Time.deltaTime * 10f), 0f, Mathf.Lerp(this.GearGeo.transform.localPosition.z, this.Middle.transform.localPosition.z + 1f, Time.deltaTime * 10f));
+						}
+						// With the clutch pressed, each slot entry plays a clunk and then locks
+						// for 0.5 s via ShiftCD. shifted stays set until the clutch is released.
+						bool flag28 = !this.shifted;
+						if (flag28)
+						{
+							bool flag29 = this.isclutchstepped;
+							if (flag29)
+							{
+								bool flag30 = this.ShiftCD <= 0f;
+								if (flag30)
+								{
+									this.HandBrakeOff.Play();
+									this.ShiftCD = 0.5f;
+									Debug.Log("Shifted");
+									this.shifted = true;
+								}
+							}
+						}
+						// PrevGear records the gear being left only on a real change. The
+						// clutch-release logic later reads it to apply a one-shot RPM jolt.
+						bool flag31 = this.curGear != 0;
+						if (flag31)
+						{
+							this.ShiftGear.Play();
+							this.PrevGear = this.curGear;
+						}
+						this.curGear = 0;
+					}
+				}
+				bool flag32 = this.GearGeo.transform.localPosition.x <= this.Left.transform.localPosition.x + 0.1f;
+				if (flag32)
+				{
+					bool flag33 = this.GearGeo.transform.localPosition.z > this.Middle.transform.localPosition.z + 0.5f;
+					if (flag33)
+					{
+						bool flag34 = !this.shiftPressed;
+						if (flag34)
+						{
+							this.GearGeo.transform.localPosition = new Vector3(Mathf.Lerp(this.GearGeo.transform.localPosition.x, this.Left.transform.localPosition.x, Time.deltaTime * 10f), 0f, Mathf.Lerp(this.GearGeo.transform.localPosition.z, this.Middle.transform.localPosition.z + 1f, Time.deltaTime * 10f));
+						}
+						bool flag35 = !this.shifted;
+						if (flag35)
+						{
+							bool flag36 = this.isclutchstepped;
+							if (flag36)
+							{
+								bool flag37 = this.ShiftCD <= 0f;
+								if (flag37)
+								{
+									this.HandBrakeOff.Play();
+									this.ShiftCD = 0.5f;
+									Debug.Log("Shifted");
+									this.shifted = true;
+								}
+							}
+						}
+						bool flag38 = this.curGear != 2;
+						if (flag38)
+						{
+							this.ShiftGear.Play();
+							this.PrevGear = this.curGear;
+						}
+						this.curGear = 2;
+					}
+					bool flag39 = this.GearGeo.transform.localPosition.z < this.Middle.transform.localPosition.z - 0.5f;
+					if (flag39)
+					{
+						bool flag40 = !this.shiftPressed;
+						if (flag40)
+						{
+							this.GearGeo.transform.localPosition = new Vector3(Mathf.Lerp(this.GearGeo.transform.localPosition.x, this.Left.transform.localPosition.x, Time.deltaTime * 10f), 0f, Mathf.Lerp(this.GearGeo.transform.localPosition.z, this.Middle.transform.localPosition.z - 1f, Time.deltaTime * 10f));
+						}
+						bool flag41 = !this.shifted;
+						if (flag41)
+						{
+							bool flag42 = this.isclutchstepped;
+							if (flag42)
+							{
+								bool flag43 = this.ShiftCD <= 0f;
+								if (flag43)
+								{
+									this.HandBrakeOff.Play();
+									this.ShiftCD = 0.5f;
+									Debug.Log("Shifted");
+									this.shifted = true;
+								}
+							}
+						}
+						bool flag44 = this.curGear != 3;
+						if (flag44)
+						{
+							this.ShiftGear.Play();
+							this.PrevGear = this.curGear;
+						}
+						this.curGear = 3;
+					}
+				}
+				bool flag45 = this.GearGeo.transform.localPosition.x <= this.Middle.transform.localPosition.x + 0.1f && this.GearGeo.transform.localPosition.x >= this.Middle.transform.localPosition.x - 0.1f;
+				if (flag45)
+				{
+					bool flag46 = this.GearGeo.transform.localPosition.z > this.Middle.transform.localPosition.z + 0.5f;
+					if (flag46)
+					{
+						bool flag47 = !this.shiftPressed;
+						if (flag47)
+						{
+							this.GearGeo.transform.localPosition = new Vector3(Mathf.Lerp(this.GearGeo.transform.localPosition.x, this.Middle.transform.localPosition.x, Time.deltaTime * 10f), 0f, Mathf.Lerp(this.GearGeo.transform.localPosition.z, this.Middle.transform.localPosition.z + 1f, Time.deltaTime * 10f));
+						}
+						bool flag48 = !this.shifted;
+						if (flag48)
+						{
+							bool flag49 = this.isclutchstepped;
+							if (flag49)
+							{
+								bool flag50 = this.ShiftCD <= 0f;
+								if (flag50)
+								{
+									this.HandBrakeOff.Play();
+									this.ShiftCD = 0.5f;
+									Debug.Log("Shifted");
+									this.shifted = true;
+								}
+							}
+						}
+						bool flag51 = this.curGear != 4;
+						if (flag51)
+						{
+							this.ShiftGear.Play();
+							this.PrevGear = this.curGear;
+						}
+						this.curGear = 4;
+					}
+					bool flag52 = this.GearGeo.transform.localPosition.z < this.Middle.transform.localPosition.z - 0.5f;
+					if (flag52)
+					{
+						bool flag53 = !this.shiftPressed;
+						if (flag53)
+						{
+							this.GearGeo.transform.localPosition = new Vector3(Mathf.Lerp(this.GearGeo.transform.localPosition.x, this.Middle.transform.localPosition.x, Time.deltaTime * 10f), 0f, Mathf.Lerp(this.GearGeo.transform.localPosition.z, this.Middle.transform.localPosition.z - 1f, Time.deltaTime * 10f));
+						}
+						bool flag54 = !this.shifted;
+						if (flag54)
+						{
+							bool flag55 = this.isclutchstepped;
+							if (flag55)
+							{
+								bool flag56 = this.ShiftCD <= 0f;
+								if (flag56)
+								{
+									this.HandBrakeOff.Play();
+									this.ShiftCD = 0.5f;
+									Debug.Log("Shifted");
+									this.shifted = true;
+								}
+							}
+						}
+						bool flag57 = this.curGear != 5;
+						if (flag57)
+						{
+							this.ShiftGear.Play();
+							this.PrevGear = this.curGear;
+						}
+						this.curGear = 5;
+					}
+				}
+				// In the neutral band with the lever released, the gear drops to neutral. PrevGear
+				// is also set to 1 and the lever centres.
+				bool flag58 = this.GearGeo.transform.localPosition.z <= this.Middle.transform.localPosition.z + 0.5f && this.GearGeo.transform.localPosition.z >= this.Middle.transform.localPosition.z - 0.5f;
+				if (flag58)
+				{
+					bool flag59 = !this.shiftPressed;
+					if (flag59)
+					{
+						this.curGear = 1;
+						this.PrevGear = 1;
+						this.GearGeo.transform.localPosition = new Vector3(Mathf.Lerp(this.GearGeo.transform.localPosition.x, this.Middle.transform.localPosition.x, Time.deltaTime * 10f), 0f, Mathf.Lerp(this.GearGeo.transform.localPosition.z, this.Middle.transform.localPosition.z, Time.deltaTime * 10f));
+					}
+					bool flag60 = !this.shifted;
+					if (flag60)
+					{
+						bool flag61 = this.isclutchstepped;
+						if (flag61)
+						{
+							bool flag62 = this.ShiftCD <= 0f;
+							if (flag62)
+							{
+								this.HandBrakeOff.Play();
+								this.ShiftCD = 0.5f;
+								Debug.Log("Shifted");
+								this.shifted = true;
+							}
+						}
+					}
+				}
+				// In the neutral lane x may range over the whole gate. Inside a slot it is pinned
+				// to ±0.075 of that column. Right is also limited to z ≥ Middle-0.1, so there is
+				// no rear slot there.
+				bool flag63 = Mathf.Abs(this.GearGeo.transform.localPosition.z - this.Middle.transform.localPosition.z) <= 0.1f;
+				if (flag63)
+				{
+					this.GearGeo.transform.localPosition = new Vector3(Mathf.Clamp(this.GearGeo.transform.localPosition.x, this.Left.transform.localPosition.x, this.Right.transform.localPosition.x), 0f, this.GearGeo.transform.localPosition.z);
+				}
+				bool flag64 = Mathf.Abs(this.GearGeo.transform.localPosition.z - this.Middle.transform.localPosition.z) > 0.1f;
+				if (flag64)
+				{
+					bool flag65 = this.GearGeo.transform.localPosition.x <= this.Left.transform.localPosition.x + 0.1f;
+					if (flag65)
+					{
+						this.GearGeo.transform.localPosition = new Vector3(Mathf.Clamp(this.GearGeo.transform.localPosition.x, this.Left.transform.localPosition.x, this.Left.transform.localPosition.x + 0.075f), 0f, this.GearGeo.transform.localPosition.z);
+					}
+					bool flag66 = this.GearGeo.transform.localPosition.x >= this.Right.transform.localPosition.x - 0.1f;
+					if (flag66)
+					{
+						this.GearGeo.transform.localPosition = new Vector3(Mathf.Clamp(this.GearGeo.transform.localPosition.x, this.Right.transform.localPosition.x - 0.075f, this.Right.transform.localPosition.x), 0f, Mathf.Clamp(this.GearGeo.transform.localPosition.z, this.Middle.transform.localPosition.z - 0.1f, this.Middle.transform.localPosition.z + 1f));
+					}
+					bool flag67 = this.GearGeo.transform.localPosition.x >= this.Middle.transform.localPosition.x - 0.1f && this.GearGeo.transform.localPosition.x <= this.Middle.transform.localPosition.x + 0.1f;
+					if (flag67)
+					{
+						this.GearGeo.transform.localPosition = new Vector3(Mathf.Clamp(this.GearGeo.transform.localPosition.x, this.Middle.transform.localPosition.x - 0.075f, this.Middle.transform.localPosition.x + 0.075f), 0f, this.GearGeo.transform.localPosition.z);
+					}
+				}
+				// Near any column, slot-entry rules apply. Elsewhere every failure marker is
+				// hidden.
+				bool flag68 = (double)Mathf.Abs(this.GearGeo.transform.localPosition.x - this.Middle.transform.localPosition.x) <= 0.1 || Mathf.Abs(this.GearGeo.transform.localPosition.x - this.Right.transform.localPosition.x) <= 0.1f || Mathf.Abs(this.GearGeo.transform.localPosition.x - this.Left.transform.localPosition.x) <= 0.1f;
+				if (flag68)
+				{
+					bool flag69 = this.isclutchstepped;
+					if (flag69)
+					{
+						this.Gear1Failed.SetActive(false);
+						this.Gear2Failed.SetActive(false);
+						this.Gear3Failed.SetActive(false);
+						this.Gear4Failed.SetActive(false);
+						this.GearRFailed.SetActive(false);
+						this.GearGeo.transform.localPosition = new Vector3(this.GearGeo.transform.localPosition.x, 0f, Mathf.Clamp(this.GearGeo.transform.localPosition.z, this.Middle.transform.localPosition.z - 1f, this.Middle.transform.localPosition.z + 1f));
+					}
+					// Clutch up while pushing the lever: z is pinned to ±0.1 of Middle unless the
+					// lever is already past ±0.75. A gear cannot be entered without the clutch,
+					// and the matching failure marker shows.
+					bool flag70 = !this.isclutchstepped;
+					if (flag70)
+					{
+						bool flag71 = !this.shiftPressed;
+						if (flag71)
+						{
+							this.Gear1Failed.SetActive(false);
+							this.Gear2Failed.SetActive(false);
+							this.Gear3Failed.SetActive(false);
+							this.Gear4Failed.SetActive(false);
+							this.GearRFailed.SetActive(false);
+						}
+						bool flag72 = this.shiftPressed;
+						if (flag72)
+						{
+							bool flag73 = this.GearGeo.transform.localPosition.z <= this.Middle.transform.localPosition.z + 0.075f || this.GearGeo.transform.localPosition.z >= this.Middle.transform.localPosition.z - 0.075f;
+							if (flag73)
+							{
+								this.Gear1Failed.SetActive(false);
+								this.Gear2Failed.SetActive(false);
+								this.Gear4Failed.SetActive(false);
+								this.Gear3Failed.SetActive(false);
+								this.GearRFailed.SetActive(false);
+							}
+							// Forward half-entry: left column marks Gear1Failed, middle marks
+							// Gear3Failed, right marks GearRFailed.
+							bool flag74 = this.GearGeo.transform.localPosition.z > this.Middle.transform.localPosition.z + 0.075f && this.GearGeo.transform.localPosition.z < this.Middle.transform.localPosition.z + 0.75f;
+							if (flag74)
+							{
+								bool flag75 = this.GearGeo.transform.localPosition.x < this.Left.transform.localPosition.x + 0.1f;
+								if (flag75)
+								{
+									this.Gear1Failed.SetActive(true);
+								}
+								bool flag76 = this.GearGeo.transform.localPosition.x >= this.Left.transform.localPosition.x + 0.1f;
+								if (flag76)
+								{
+									this.Gear1Failed.SetActive(false);
+								}
+								bool flag77 = this.GearGeo.transform.localPosition.x > this.Middle.transform.localPosition.x - 0.1f && this.GearGeo.transform.localPosition.x < this.Middle.transform.localPosition.x + 0.1f;
+								if (flag77)
+								{
+									this.Gear3Failed.SetActive(true);
+								}
+								bool flag78 = this.GearGeo.transform.localPosition.x < this.Middle.transform.localPosition.x - 0.1f || this.GearGeo.transform.localPosition.x > this.Middle.transform.localPosition.x + 0.1f;
+								if (flag78)
+								{
+									this.Gear3Failed.SetActive(false);
+								}
+								bool flag79 = this.GearGeo.transform.localPosition.x > this.Right.transform.localPosition.x - 0.1f;
+								if (flag79)
+								{
+									this.GearRFailed.SetActive(true);
+								}
+								bool flag80 = this.GearGeo.transform.localPosition.x <= this.Right.transform.localPosition.x - 0.1f;
+								if (flag80)
+								{
+									this.GearRFailed.SetActive(false);
+								}
+							}
+							// Rearward half-entry: left marks Gear2Failed, middle marks
+							// Gear4Failed.
+							bool flag81 = this.GearGeo.transform.localPosition.z < this.Middle.transform.localPosition.z - 0.075f && this.GearGeo.transform.localPosition.z > this.Middle.transform.localPosition.z - 0.75f;
+							if (flag81)
+							{
+								bool flag82 = this.GearGeo.transform.localPosition.x < this.Left.transform.localPosition.x + 0.1f;
+								if (flag82)
+								{
+									this.Gear2Failed.SetActive(true);
+								}
+								bool flag83 = this.GearGeo.transform.localPosition.x >= this.Left.transform.localPosition.x + 0.1f;
+								if (flag83)
+								{
+									this.Gear2Failed.SetActive(false);
+								}
+								bool flag84 = this.GearGeo.transform.localPosition.x > this.Middle.transform.localPosition.x - 0.1f && this.GearGeo.transform.localPosition.x < this.Middle.transform.localPosition.x + 0.1f;
+								if (flag84)
+								{
+									this.Gear4Failed.SetActive(true);
+								}
+								bool flag85 = this.GearGeo.transform.localPosition.x < this.Middle.transform.localPosition.x - 0.1f || this.GearGeo.transform.localPosition.x > this.Middle.transform.localPosition.x + 0.1f;
+								if (flag85)
+								{
+									this.Gear4Failed.SetActive(false);
+								}
+							}
+							bool flag86 = this.GearGeo.transform.localPosition.z < this.Middle.transform.localPosition.z + 0.75f && this.GearGeo.transform.localPosition.z > this.Middle.transform.localPosition.z - 0.75f;
+							if (flag86)
+							{
+								this.GearGeo.transform.localPosition = new Vector3(this.GearGeo.transform.localPosition.x, 0f, Mathf.Clamp(this.GearGeo.transform.localPosition.z, this.Middle.transform.localPosition.z - 0.1f, this.Middle.transform.localPosition.z + 0.1f));
+							}
+							bool flag87 = this.GearGeo.transform.localPosition.z >= this.Middle.transform.localPosition.z + 0.75f || this.GearGeo.transform.localPosition.z <= this.Middle.transform.localPosition.z - 0.75f;
+							if (flag87)
+							{
+								this.GearGeo.transform.localPosition = new Vector3(this.GearGeo.transform.localPosition.x, 0f, Mathf.Clamp(this.GearGeo.transform.localPosition.z, this.Middle.transform.localPosition.z - 1f, this.Middle.transform.localPosition.z + 1f));
+							}
+						}
+					}
+				}
+				else
+				{
+					this.Gear1Failed.SetActive(false);
+					this.Gear2Failed.SetActive(false);
+					this.Gear3Failed.SetActive(false);
+					this.Gear4Failed.SetActive(false);
+					this.GearRFailed.SetActive(false);
+				}
+				// Repeated after the slot logic so its moves cannot leave the lever off the
+				// neutral lane between columns.
+				bool flag88 = (this.GearGeo.transform.localPosition.x > this.Left.transform.localPosition.x + 0.1f && this.GearGeo.transform.localPosition.x < this.Middle.transform.localPosition.x - 0.1f) || (this.GearGeo.transform.localPosition.x > this.Middle.transform.localPosition.x + 0.1f && this.GearGeo.transform.localPosition.x < this.Right.transform.localPosition.x - 0.1f);
+				if (flag88)
+				{
+					this.GearGeo.transform.localPosition = new Vector3(this.GearGeo.transform.localPosition.x, 0f, Mathf.Clamp(this.GearGeo.transform.localPosition.z, this.Middle.transform.localPosition.z - 0.1f, this.Middle.transform.localPosition.z + 0.1f));
+				}
+				// Collider rpm turns into degrees this frame: rpm*360/60*dt. For example 600 rpm
+				// spins at 3600°/s, about 60° in a 60 fps frame. Repeat keeps the angle in [0,
+				// 360).
+				this.rotLF = Mathf.Repeat(this.rotLF + Time.deltaTime * this.WheelColLF.rpm * 360f / 60f, 360f);
+				// Front steering on the mesh is smoothed by a fixed 10% per frame, so it depends
+				// on frame rate.
+				this.rotLF2 = Mathf.Lerp(this.rotLF2, this.WheelColLF.steerAngle, 0.1f);
+				this.WheelGeoLF.transform.localRotation = Quaternion.Euler(this.rotLF, this.rotLF2, 0f);
+				this.rotRF = Mathf.Repeat(this.rotRF + Time.deltaTime * this.WheelColRF.rpm * 360f / 60f, 360f);
+				this.rotRF2 = Mathf.Lerp(this.rotRF2, this.WheelColRF.steerAngle, 0.1f);
+				this.WheelGeoRF.transform.localRotation = Quaternion.Euler(this.rotRF, this.rotRF2, 0f);
+				this.rotLR = Mathf.Repeat(this.rotLR + Time.deltaTime * this.WheelColLR.rpm * 360f / 60f, 360f);
+				this.WheelGeoLR.transform.localRotation = Quaternion.Euler(this.rotLR, 0f, 0f);
+				this.rotRR = Mathf.Repeat(this.rotRR + Time.deltaTime * this.WheelColRR.rpm * 360f / 60f, 360f);
+				this.WheelGeoRR.transform.localRotation = Quaternion.Euler(this.rotRR, 0f, 0f);
+				// Collider world poses position the meshes so they follow suspension travel.
+				// Rotation comes from the rot fields, not the pose.
+				this.WheelColLF.GetWorldPose(out this.WLFPos, out this.WLFRot);
+				this.WheelColRF.GetWorldPose(out this.WRFPos, out this.WRFRot);
+				this.WheelColRR.GetWorldPose(out this.WRRPos, out this.WRRRot);
+				this.WheelColLR.GetWorldPose(out this.WLRPos, out this.WLRRot);
+				this.WheelGeoLF.transform.position = this.WLFPos;
+				this.WheelGeoLR.transform.position = this.WLRPos;
+				this.WheelGeoRF.transform.position = this.WRFPos;
+				this.WheelGeoRR.transform.position = this.WRRPos;
+				this.WheelColLF.steerAngle = this.curSteer;
+				this.WheelColRF.steerAngle = this.curSteer;
+				// The shift lockout counts down and is floored at 0, so `ShiftCD <= 0f` above is
+				// reliable.
+				bool flag89 = this.ShiftCD > 0f;
+				if (flag89)
+				{
+					this.ShiftCD -= Time.deltaTime;
+				}
+				else
+				{
+					bool flag90 = (double)this.ShiftCD < 0.0;
+					if (flag90)
+					{
+						this.ShiftCD = 0f;
+					}
+				}
+				// Brakes act only on the rear colliders. The handbrake adds HandBrakeForce on top
+				// of the foot brake and cuts rear motor torque for the frame.
+				bool flag91 = this.isHandBrakeOn;
+				if (flag91)
+				{
+					this.WheelColLR.brakeTorque = this.BrakeForce * this.BrakeInput + this.HandBrakeForce;
+					this.WheelColRR.brakeTorque = this.BrakeForce * this.BrakeInput + this.HandBrakeForce;
+					bool flag92 = this.SteeringwheelInt.m_hand != null;
+					if (flag92)
+					{
+						// Touchpad y below -0.5 on the steering hand is the foot brake. BrakeInput
+						// ramps at 5 per second, reaching full in 0.2 s.
+						bool flag93 = this.SteeringwheelInt.m_hand.Input.TouchpadAxes.y < -0.5f;
+						if (flag93)
+						{
+							this.BrakeInput = Mathf.MoveTowards(this.BrakeInput, 1f, Time.deltaTime * 5f);
+							bool flag94 = this.isEngineOn;
+							if (flag94)
+							{
+								this.BrakeLight.SetActive(true);
+							}
+							else
+							{
+								bool flag95 = !this.isEngineOn;
+								if (flag95)
+								{
+									bool flag96 = this.curGear != 1;
+									if (flag96)
+									{
+										this.BrakeLight.SetActive(false);
+									}
+								}
+							}
+						}
+						bool flag97 = this.SteeringwheelInt.m_hand.Input.TouchpadAxes.y >= -0.5f;
+						if (flag97)
+						{
+							this.BrakeInput = Mathf.MoveTowards(this.BrakeInput, 0f, Time.deltaTime * 5f);
+							this.WheelColLR.brakeTorque = this.HandBrakeForce;
+							this.WheelColRR.brakeTorque = this.HandBrakeForce;
+							this.BrakeLight.SetActive(false);
+						}
+					}
+					else
+					{
+						bool flag98 = this.SteeringwheelInt.m_hand == null;
+						if (flag98)
+						{
+							this.BrakeInput = Mathf.MoveTowards(this.BrakeInput, 0f, Time.deltaTime * 5f);
+							this.WheelColLR.brakeTorque = this.HandBrakeForce;
+							this.WheelColRR.brakeTorque = this.HandBrakeForce;
+							this.BrakeLight.SetActive(false);
+						}
+					}
+					this.WheelColLR.motorTorque = 0f;
+					this.WheelColRR.motorTorque = 0f;
+				}
+				else
+				{
+					bool flag99 = !this.isHandBrakeOn;
+					if (flag99)
+					{
+						this.WheelColLR.brakeTorque = this.BrakeForce * this.BrakeInput;
+						this.WheelColRR.brakeTorque = this.BrakeForce * this.BrakeInput;
+						bool flag100 = this.SteeringwheelInt.m_hand != null;
+						if (flag100)
+						{
+							bool flag101 = this.SteeringwheelInt.m_hand.Input.TouchpadAxes.y < -0.5f;
+							if (flag101)
+							{
+								this.BrakeInput = Mathf.MoveTowards(this.BrakeInput, 1f, Time.deltaTime * 5f);
+								this.BrakeLight.SetActive(true);
+								bool flag102 = this.isEngineOn;
+								if (flag102)
+								{
+									this.BrakeLight.SetActive(true);
+								}
+								else
+								{
+									bool flag103 = !this.isEngineOn;
+									if (flag103)
+									{
+										bool flag104 = this.curGear != 1;
+										if (flag104)
+										{
+											this.BrakeLight.SetActive(false);
+										}
+									}
+								}
+							}
+							else
+							{
+								bool flag105 = this.SteeringwheelInt.m_hand.Input.TouchpadAxes.y > -0.5f;
+								if (flag105)
+								{
+									this.BrakeInput = Mathf.MoveTowards(this.BrakeInput, 0f, Time.deltaTime * 5f);
+									this.BrakeLight.SetActive(false);
+								}
+							}
+						}
+						else
+						{
+							bool flag106 = this.SteeringwheelInt.m_hand == null;
+							if (flag106)
+							{
+								this.BrakeInput = Mathf.MoveTowards(this.BrakeInput, 0f, Time.deltaTime * 5f);
+								this.BrakeLight.SetActive(false);
+							}
+						}
+					}
+				}
+				// clutchInput runs 0 (pressed) to 1 (released) at 5 per second.
+				bool flag107 = this.altPressed;
+				if (flag107)
+				{
+					this.clutchInput = Mathf.MoveTowards(this.clutchInput, 0f, Time.deltaTime * 5f);
+				}
+				else
+				{
+					this.clutchInput = Mathf.MoveTowards(this.clutchInput, 1f, Time.deltaTime * 5f);
+				}
+				// Hysteresis: the clutch counts as pressed below 0.5 and as released only above
+				// 0.75. Values in between keep the previous state, so it doesn't flicker.
+				bool flag108 = (double)this.clutchInput < 0.5 && !this.isclutchstepped;
+				if (flag108)
+				{
+					this.isclutchstepped = true;
+				}
+				bool flag109 = (double)this.clutchInput > 0.75 && this.isclutchstepped;
+				if (flag109)
+				{
+					this.isclutchstepped = false;
+				}
+				bool flag110 = this.isEngineOn;
+				if (flag110)
+				{
+					// Over the gear's top speed, speed is eased down at rate dt rather than cut.
+					bool flag111 = this.CarRig.velocity.magnitude > this.maxspeed;
+					if (flag111)
+					{
+						float magnitude = this.CarRig.velocity.magnitude;
+						magnitude = Mathf.Lerp(magnitude, this.maxspeed, Time.deltaTime);
+						this.CarRig.velocity = Vector3.ClampMagnitude(this.CarRig.velocity, magnitude);
+					}
+					// Wheel torque is throttle*curve(rpm)/(finalDrive*ratio)*rpm. With 2nd slot at
+					// 3000 rpm and full throttle: 125/(4.1*3.75)*3000 ≈ 24390. Reverse gives a
+					// negative value, about -24070, which drives backwards. Neutral is forced to
+					// 0.
+					float num = this.gearRatios[this.curGear];
+					float num2 = this.torqueCurve.Evaluate(this.currentRPM);
+					float num3 = this.throttleInput * num2;
+					bool flag112 = this.CarRig.velocity.magnitude < this.maxspeed;
+					if (flag112)
+					{
+						bool flag113 = this.curGear != 1;
+						if (flag113)
+						{
+							this.wheelTorque = num3 / (this.finalDriveRatio * num) * this.currentRPM;
+						}
+						else
+						{
+							bool flag114 = this.curGear == 1;
+							if (flag114)
+							{
+								this.wheelTorque = 0f;
+							}
+						}
+					}
+					bool flag115 = this.CarRig.velocity.magnitude >= this.maxspeed;
+					if (flag115)
+					{
+						this.wheelTorque = 0f;
+					}
+					// Torque reaches the rear wheels only with the clutch up, split evenly between
+					// them.
+					bool flag116 = !this.isclutchstepped;
+					if (flag116)
+					{
+						this.WheelColLR.motorTorque = this.wheelTorque / 2f;
+						this.WheelColRR.motorTorque = this.wheelTorque / 2f;
+					}
+					bool flag117 = this.isclutchstepped;
+					if (flag117)
+					{
+						this.torque = 0f;
+					}
+					else
+					{
+						bool flag118 = !this.isclutchstepped;
+						if (flag118)
+						{
+							// Runs once on clutch release after a gear change. It scales RPMRef
+							// and idle pitch by a factor per from/to pair and sets PrevGear to -1
+							// so it does not repeat. For example, from neutral straight into the
+							// top slot, RPMRef becomes 0.2 of its value.
+							bool flag119 = this.PrevGear == 0;
+							if (flag119)
+							{
+								bool flag120 = this.curGear == 1;
+								if (flag120)
+								{
+									this.RPMRef *= 0.8f;
+									this.torque += 600f;
+									this.EngineIdle.pitch *= 0.8f;
+									Debug.Log("RPMLOW");
+									this.PrevGear = -1;
+								}
+								bool flag121 = this.curGear == 2;
+								if (flag121)
+								{
+									this.RPMRef *= 0.85f;
+									this.torque += 550f;
+									this.EngineIdle.pitch *= 0.85f;
+									Debug.Log("RPMLOW");
+									this.PrevGear = -1;
+								}
+								bool flag122 = this.curGear == 3;
+								if (flag122)
+								{
+									this.RPMRef *= 0.65f;
+									this.torque += 1500f;
+									this.EngineIdle.pitch *= 0.65f;
+									Debug.Log("RPMLOW");
+									this.PrevGear = -1;
+								}
+								bool flag123 = this.curGear == 4;
+								if (flag123)
+								{
+									this.RPMRef *= 0.46f;
+									this.torque += 3500f;
+									this.EngineIdle.pitch *= 0.46f;
+									Debug.Log("RPMLOW");
+									this.PrevGear = -1;
+								}
+								bool flag124 = this.curGear == 5;
+								if (flag124)
+								{
+									this.RPMRef *= 0.2f;
+									this.torque += 5500f;
+									this.EngineIdle.pitch *= 0.2f;
+									Debug.Log("RPMLOW");
+									this.PrevGear = -1;
+								}
+							}
+							bool flag125 = this.PrevGear == 2;
+							if (flag125)
+							{
+								bool flag126 = this.curGear == 0;
+								if (flag126)
+								{
+									this.RPMRef *= 1.08f;
+									this.torque -= 100f;
+									this.EngineIdle.pitch *= 1.08f;
+									Debug.Log("RPMHIGH");
+									this.PrevGear = -1;
+								}
+								bool flag127 = this.curGear == 1;
+								if (flag127)
+								{
+									this.RPMRef *= 0.9f;
+									this.torque += 500f;
+									this.EngineIdle.pitch *= 0.9f;
+									Debug.Log("RPMLOW");
+									this.PrevGear = -1;
+								}
+								bool flag128 = this.curGear == 3;
+								if (flag128)
+								{
+									this.RPMRef *= 0.6f;
+									this.torque += 1600f;
+									this.EngineIdle.pitch *= 0.6f;
+									Debug.Log("RPMLOW");
+									this.PrevGear = -1;
+								}
+								bool flag129 = this.curGear == 4;
+								if (flag129)
+								{
+									this.RPMRef *= 0.4f;
+									this.torque += 4000f;
+									this.EngineIdle.pitch *= 0.4f;
+									Debug.Log("RPMLOW");
+									this.PrevGear = -1;
+								}
+								bool flag130 = this.curGear == 5;
+								if (flag130)
+								{
+									this.RPMRef *= 0.18f;
+									this.torque += 6000f;
+									this.EngineIdle.pitch *= 0.18f;
+									Debug.Log("RPMLOW");
+									this.PrevGear = -1;
+								}
+							}
+							bool flag131 = this.PrevGear == 3;
+							if (flag131)
+							{
+								bool flag132 = this.curGear == 0;
+								if (flag132)
+								{
+									this.RPMRef *= 1.28f;
+									this.torque -= 1500f;
+									this.EngineIdle.pitch *= 1.28f;
+									Debug.Log("RPMHIGH");
+									this.PrevGear = -1;
+								}
+								bool flag133 = this.curGear == 1;
+								if (flag133)
+								{
+									this.RPMRef *= 1.19f;
+									this.torque -= 450f;
+									this.EngineIdle.pitch *= 1.19f;
+									Debug.Log("RPMHIGH");
+									this.PrevGear = -1;
+								}
+								bool flag134 = this.curGear == 2;
+								if (flag134)
+								{
+									this.RPMRef *= 1.05f;
+									this.torque -= 200f;
+									this.EngineIdle.pitch *= 1.05f;
+									Debug.Log("RPMHIGH");
+									this.PrevGear = -1;
+								}
+								bool flag135 = this.curGear == 4;
+								if (flag135)
+								{
+									this.RPMRef *= 0.75f;
+									this.torque += 2000f;
+									this.EngineIdle.pitch *= 0.75f;
+									Debug.Log("RPMLOW");
+									this.PrevGear = -1;
+								}
+								bool flag136 = this.curGear == 5;
+								if (flag136)
+								{
+									this.RPMRef *= 0.58f;
+									this.torque += 4000f;
+									this.EngineIdle.pitch *= 0.58f;
+									Debug.Log("RPMLOW");
+									this.PrevGear = -1;
+								}
+							}
+							bool flag137 = this.PrevGear == 4;
+							if (flag137)
+							{
+								bool flag138 = this.curGear == 0;
+								if (flag138)
+								{
+									this.RPMRef *= 1.38f;
+									this.torque -= 3500f;
+									this.EngineIdle.pitch *= 1.38f;
+									Debug.Log("RPMHIGH");
+									this.PrevGear = -1;
+								}
+								bool flag139 = this.curGear == 1;
+								if (flag139)
+								{
+									this.RPMRef *= 1.29f;
+									this.torque -= 2550f;
+									this.EngineIdle.pitch *= 1.29f;
+									Debug.Log("RPMHIGH");
+									this.PrevGear = -1;
+								}
+								bool flag140 = this.curGear == 2;
+								if (flag140)
+								{
+									this.RPMRef *= 1.15f;
+									this.torque -= 1550f;
+									this.EngineIdle.pitch *= 1.15f;
+									Debug.Log("RPMHIGH");
+									this.PrevGear = -1;
+								}
+								bool flag141 = this.curGear == 3;
+								if (flag141)
+								{
+									this.RPMRef *= 1.05f;
+									this.torque -= 2000f;
+									this.EngineIdle.pitch *= 1.05f;
+									Debug.Log("RPMHIGH");
+									this.PrevGear = -1;
+								}
+								bool flag142 = this.curGear == 5;
+								if (flag142)
+								{
+									this.RPMRef *= 0.68f;
+									this.torque += 1500f;
+									this.EngineIdle.pitch *= 0.68f;
+									Debug.Log("RPMLOW");
+									this.PrevGear = -1;
+								}
+							}
+							bool flag143 = this.PrevGear == 5;
+							if (flag143)
+							{
+								bool flag144 = this.curGear == 0;
+								if (flag144)
+								{
+									this.RPMRef *= 1.48f;
+									this.torque -= 4500f;
+									this.EngineIdle.pitch *= 1.48f;
+									Debug.Log("RPMHIGH");
+									this.PrevGear = -1;
+								}
+								bool flag145 = this.curGear == 1;
+								if (flag145)
+								{
+									this.RPMRef *= 1.39f;
+									this.torque -= 3550f;
+									this.EngineIdle.pitch *= 1.39f;
+									Debug.Log("RPMHIGH");
+									this.PrevGear = -1;
+								}
+								bool flag146 = this.curGear == 2;
+								if (flag146)
+								{
+									this.RPMRef *= 1.25f;
+									this.torque -= 2550f;
+									this.EngineIdle.pitch *= 1.25f;
+									Debug.Log("RPMHIGH");
+									this.PrevGear = -1;
+								}
+								bool flag147 = this.curGear == 3;
+								if (flag147)
+								{
+									this.RPMRef *= 1.17f;
+									this.torque -= 2000f;
+									this.EngineIdle.pitch *= 1.17f;
+									Debug.Log("RPMHIGH");
+									this.PrevGear = -1;
+								}
+								bool flag148 = this.curGear == 4;
+								if (flag148)
+								{
+									this.RPMRef *= 1.07f;
+									this.torque -= 1500f;
+									this.EngineIdle.pitch *= 1.07f;
+									Debug.Log("RPMHIGH");
+									this.PrevGear = -1;
+								}
+							}
+							bool flag149 = this.PrevGear == 1;
+							if (flag149)
+							{
+								bool flag150 = this.curGear == 0;
+								if (flag150)
+								{
+									this.RPMRef *= 0.8f;
+									this.torque += 2550f;
+									this.EngineIdle.pitch *= 0.8f;
+									Debug.Log("RPMLOW");
+									this.PrevGear = -1;
+								}
+								bool flag151 = this.curGear == 2;
+								if (flag151)
+								{
+									this.RPMRef *= 0.9f;
+									this.torque += 2500f;
+									this.EngineIdle.pitch *= 0.9f;
+									Debug.Log("RPMLOW");
+									this.PrevGear = -1;
+								}
+								bool flag152 = this.curGear == 3;
+								if (flag152)
+								{
+									this.RPMRef *= 0.6f;
+									this.torque += 5600f;
+									this.EngineIdle.pitch *= 0.6f;
+									Debug.Log("RPMLOW");
+									this.PrevGear = -1;
+								}
+								bool flag153 = this.curGear == 4;
+								if (flag153)
+								{
+									this.RPMRef *= 0.4f;
+									this.torque += 8000f;
+									this.EngineIdle.pitch *= 0.4f;
+									Debug.Log("RPMLOW");
+									this.PrevGear = -1;
+								}
+								bool flag154 = this.curGear == 5;
+								if (flag154)
+								{
+									this.RPMRef *= 0.18f;
+									this.torque += 16000f;
+									this.EngineIdle.pitch *= 0.18f;
+									Debug.Log("RPMLOW");
+									this.PrevGear = -1;
+								}
+							}
+							this.torque = this.wheelTorque;
+						}
+					}
+					// Stall test, clutch up only: too slow with too little RPM and too much torque
+					// for the chosen gear. Reverse tests torque below -150, since its torque is
+					// negative.
+					bool flag155 = (double)this.curVel <= 4.0 && (double)this.currentRPM < 5500.0 && (double)this.torque > 400.0 && this.curGear == 5 && !this.isclutchstepped || ((double)this.curVel <= 2.0 && (double)this.currentRPM < 4500.0 && (double)this.torque > 250.0 && this.curGear == 4 && !this.isclutchstepped || ((double)this.curVel <= 1.5 && (double)this.currentRPM < 2500.0 && (double)this.torque > 500.0 && this.curGear == 3 && !this.isclutchstepped || ((double)this.curVel <= 0.25 && (double)this.currentRPM < 1500.0 && (double)this.torque > 150.0 && this.curGear == 2 && !this.isclutchstepped || ((double)this.curVel <= 0.25 && (double)this.currentRPM < 1500.0 && (double)this.torque < -150.0 && this.curGear == 0 && !this.isclutchstepped))));
+					if (flag155)
+					{
+						bool flag156 = this.isEngineOn;
+						if (flag156)
+						{
+							// A stall zeroes RPM and torque, starts the 0.5 s shift lockout and
+							// kicks the body with impulse lift and pitch.
+							this.RPMRef = 0f;
+							this.ShiftCD = 0.5f;
+							this.currentRPM = 0f;
+							this.torque = 0f;
+							this.WheelColLR.motorTorque = 0f;
+							this.WheelColRR.motorTorque = 0f;
+							this.isEngineOn = false;
+							this.EngineIdle.Stop();
+							this.EngineOff.Play();
+							this.CarRig.AddRelativeForce(Vector3.up * this.upforce, ForceMode.Impulse);
+							this.CarRig.AddRelativeTorque(Vector3.right * this.rotforce, ForceMode.Impulse);
+							Debug.Log("Engine stalled!");
+						}
+					}
+					// RPMRef creeps back to MaxRPM over about 1.25 s, undoing the shift jolts.
+					this.RPMRef = Mathf.SmoothDamp(this.RPMRef, this.MaxRPM, ref this.RPMRefref, 1.25f);
+					bool flag157 = this.curGear != 1;
+					if (flag157)
+					{
+						// In gear the RPM target is Lerp(500, 400+(0.5+v/MaxVel)*(RPMRef-450),
+						// throttle). At rest with RPMRef 6000 and full throttle: 400+0.5*5550 =
+						// 3175. At v = 37.5 it is 5950. Smoothing time 0.1/(1.1-v/MaxVel) grows
+						// from about 0.09 s at rest to 1 s at MaxVel.
+						this.currentRPM = Mathf.SmoothDamp(this.currentRPM, Mathf.Lerp(500f, 400f + (0.5f + this.curVel / this.MaxVel) * (this.RPMRef - 450f), this.throttleInput), ref this.curRPMRef, 0.1f / (1.1f - this.curVel / this.MaxVel));
+					}
+					else
+					{
+						bool flag158 = this.curGear == 1;
+						if (flag158)
+						{
+							// In neutral, RPM free-revs between 900 idle and RPMRef with a fixed
+							// 0.25 s smoothing.
+							this.currentRPM = Mathf.SmoothDamp(this.currentRPM, Mathf.Lerp(900f, this.RPMRef, this.throttleInput), ref this.curRPMRef, 0.25f);
+						}
+					}
+					this.LightTotal.SetActive(true);
+					// Pitch 0.75 at 0 rpm up to 1.25 at MaxRPM. 3000 rpm gives 1.0.
+					this.EngineIdle.pitch = Mathf.Lerp(this.EngineIdle.pitch, 0.75f + 0.5f * this.currentRPM / this.MaxRPM, Time.deltaTime);
+					// With no hand on the wheel, throttle settles to an idle creep of 0.05. At or
+					// above top speed it drops 50 times faster.
+					bool flag159 = this.SteeringwheelInt.m_hand == null;
+					if (flag159)
+					{
+						bool flag160 = this.CarRig.velocity.magnitude < this.maxspeed;
+						if (flag160)
+						{
+							this.throttleInput = Mathf.MoveTowards(this.throttleInput, 0.05f, Time.deltaTime);
+						}
+						bool flag161 = this.CarRig.velocity.magnitude >= this.maxspeed;
+						if (flag161)
+						{
+							this.throttleInput = Mathf.MoveTowards(this.throttleInput, 0.05f, Time.deltaTime * 50f);
+						}
+					}
+					bool flag162 = this.SteeringwheelInt.m_hand != null;
+					if (flag162)
+					{
+						bool flag163 = this.SteeringwheelInt.m_hand.Input.TriggerFloat > 0.5f;
+						if (flag163)
+						{
+							bool flag164 = this.CarRig.velocity.magnitude < this.maxspeed && this.currentRPM < 0.99f * this.MaxRPM;
+							if (flag164)
+							{
+								bool flag165 = this.curGear == 1;
+								if (flag165)
+								{
+									this.throttleInput = Mathf.MoveTowards(this.throttleInput, 1f, Time.deltaTime);
+								}
+								else
+								{
+									bool flag166 = this.curGear != 1;
+									if (flag166)
+									{
+										// Throttle rises more slowly in higher gears: rate
+										// dt/|curGear-1|. Full rate in reverse and the 2nd slot, a
+										// quarter in the top slot.
+										this.throttleInput = Mathf.MoveTowards(this.throttleInput, 1f, Time.deltaTime / Mathf.Abs((float)(this.curGear - 1)));
+									}
+								}
+							}
+							// The throttle is cut hard at top speed or at 99% of MaxRPM, acting as
+							// a limiter.
+							bool flag167 = this.CarRig.velocity.magnitude >= this.maxspeed || this.currentRPM >= 0.99f * this.MaxRPM;
+							if (flag167)
+							{
+								this.throttleInput = Mathf.MoveTowards(this.throttleInput, 0.05f, Time.deltaTime * 50f);
+							}
+						}
+						bool flag168 = this.SteeringwheelInt.m_hand.Input.TriggerFloat <= 0.5f;
+						if (flag168)
+						{
+							bool flag169 = this.CarRig.velocity.magnitude < this.maxspeed;
+							if (flag169)
+							{
+								bool flag170 = this.SteeringwheelInt.m_hand.Input.TouchpadAxes.y < -0.5f;
+								if (flag170)
+								{
+									this.throttleInput = Mathf.MoveTowards(this.throttleInput, 0.05f, Time.deltaTime);
+								}
+								else
+								{
+									bool flag171 = this.SteeringwheelInt.m_hand.Input.TouchpadAxes.y >= -0.5f;
+									if (flag171)
+									{
+										bool flag172 = this.curGear == 1;
+										if (flag172)
+										{
+											this.throttleInput = Mathf.MoveTowards(this.throttleInput, 0.05f, Time.deltaTime * 5f);
+										}
+										else
+										{
+											bool flag173 = this.curGear != 1;
+											if (flag173)
+											{
+												this.throttleInput = Mathf.MoveTowards(this.throttleInput, 0.05f, Time.deltaTime * 5f);
+											}
+										}
+									}
+								}
+							}
+							bool flag174 = this.CarRig.velocity.magnitude >= this.maxspeed;
+							if (flag174)
+							{
+								this.throttleInput = Mathf.MoveTowards(this.throttleInput, 0.05f, Time.deltaTime * 50f);
+							}
+						}
+					}
+					bool flag175 = this.curGear == 0;
+					if (flag175)
+					{
+						this.ReverseLight.SetActive(true);
+					}
+					bool flag176 = this.curGear == 1;
+					if (flag176)
+					{
+						this.ReverseLight.SetActive(false);
+					}
+					bool flag177 = this.curGear == 2;
+					if (flag177)
+					{
+						this.ReverseLight.SetActive(false);
+					}
+					bool flag178 = this.curGear == 3;
+					if (flag178)
+					{
+						this.ReverseLight.SetActive(false);
+					}
+					bool flag179 = this.curGear == 4;
+					if (flag179)
+					{
+						this.ReverseLight.SetActive(false);
+					}
+					bool flag180 = this.curGear == 5;
+					if (flag180)
+					{
+						this.ReverseLight.SetActive(false);
+					}
+				}
+				else
+				{
+					bool flag181 = !this.isEngineOn;
+					if (flag181)
+					{
+						// A stopped engine locks the rear wheels whenever speed exceeds 1 m/s.
+						bool flag182 = this.CarRig.velocity.magnitude > 1f;
+						if (flag182)
+						{
+							this.WheelColLR.brakeTorque = 500000f;
+							this.WheelColRR.brakeTorque = 500000f;
+						}
+						this.WheelColLR.motorTorque = 0f;
+						this.WheelColRR.motorTorque = 0f;
+						this.curRPMRef = 0f;
+						this.wheelTorque = 0f;
+						this.PrevGear = -1;
+						this.EngineIdle.pitch = 0f;
+						this.RPMRef = 0f;
+						this.throttleInput = 0f;
+						this.currentRPM = 0f;
+						this.torque = 0f;
+						this.ReverseLight.SetActive(false);
+						this.LightTotal.SetActive(false);
+						// Cranking needs the key past 75 degrees in neutral. EngineOn plays once.
+						// When it finishes with the key still held, the engine is on and idle
+						// starts.
+						bool flag183 = this.IsIgniting && this.curGear == 1;
+						if (flag183)
+						{
+							bool flag184 = !this.EngineIdle.isPlaying;
+							if (flag184)
+							{
+								bool flag185 = !this.EngineOn.isPlaying;
+								if (flag185)
+								{
+									bool flag186 = !this.isIgnited;
+									if (flag186)
+									{
+										this.isIgnited = true;
+										this.EngineOn.Play();
+									}
+								}
+							}
+						}
+						// Letting go of the key or leaving neutral mid-crank aborts the start
+						// sound.
+						bool flag187 = !this.IsIgniting || this.curGear != 1;
+						if (flag187)
+						{
+							bool flag188 = !this.EngineIdle.isPlaying;
+							if (flag188)
+							{
+								bool flag189 = this.EngineOn.isPlaying;
+								if (flag189)
+								{
+									this.isIgnited = false;
+									this.EngineOn.Stop();
+								}
+							}
+						}
+						bool flag190 = this.isIgnited;
+						if (flag190)
+						{
+							bool flag191 = !this.EngineIdle.isPlaying;
+							if (flag191)
+							{
+								bool flag192 = !this.EngineOn.isPlaying;
+								if (flag192)
+								{
+									this.isEngineOn = true;
+									this.EngineIdle.Play();
+									this.isIgnited = false;
+								}
+							}
+						}
+					}
+				}
+				// The visible wheel turns -510 degrees per unit of CurSteer.
+				this.SteeringWheelGeo.transform.localEulerAngles = new Vector3(0f, 0f, this.SteeringwheelInt.CurSteer * -510f);
+				bool flag193 = this.SteeringwheelInt.m_hand != null;
+				if (flag193)
+				{
+					// Steering updates only while held. When released, the last angle stays and is
+					// then clamped to ±MaxSteer.
+					this.curSteer = this.MaxSteer * this.SteeringwheelInt.CurSteer;
+				}
+				bool flag194 = this.curSteer < -this.MaxSteer;
+				if (flag194)
+				{
+					this.curSteer = -this.MaxSteer;
+				}
+				else
+				{
+					bool flag195 = this.curSteer > this.MaxSteer;
+					if (flag195)
+					{
+						this.curSteer = this.MaxSteer;
+					}
+				}
+			}
+		}
+
+		public GameObject HBGeo;
+
+		public FVRInteractiveObject grabobjHB;
+
+		public GameObject HandRefHB;
+
+		public bool IsIgniting;
+
+		public GameObject IgnitionKeyHole;
+
+		public FVRInteractiveObject IgnitionInt;
+
+		public FIATSteeringWheel SteeringwheelInt;
+
+		public FVRInteractiveObject DriveShiftInt;
+
+		public GameObject HandRef;
+
+		public bool shiftPressed;
+
+		public bool altPressed;
+
+		public GameObject SteeringWheelGeo;
+
+		public Rigidbody CarRig;
+
+		public Transform CarMassC;
+
+		public GameObject WheelGeoLF;
+
+		public GameObject WheelGeoRF;
+
+		public GameObject WheelGeoLR;
+
+		public GameObject WheelGeoRR;
+
+		public WheelCollider WheelColLF;
+
+		public WheelCollider WheelColRF;
+
+		public WheelCollider WheelColLR;
+
+		public WheelCollider WheelColRR;
+
+		public AudioSource EngineIdle;
+
+		public AudioSource EngineOn;
+
+		public AudioSource EngineOff;
+
+		public AudioSource ShiftGear;
+
+		public AudioSource HandBrakeOn;
+
+		public AudioSource HandBrakeOff;
+
+		public float currentRPM;
+
+		public float curRPMRef;
+
+		public float curRPMRef2;
+
+		public float torque;
+
+		public float torqueRef;
+
+		public float wheelTorque;
+
+		private float clutchInput;
+
+		public bool isclutchstepped;
+
+		private float throttleInput;
+
+		public GameObject shiftGeo;
+
+		public GameObject GearGeo;
+
+		public GameObject Gear1Failed;
+
+		public GameObject Gear2Failed;
+
+		public GameObject Gear3Failed;
+
+		public GameObject Gear4Failed;
+
+		public GameObject GearRFailed;
+
+		public GameObject Left;
+
+		public GameObject Right;
+
+		public GameObject Middle;
+
+		public float curSteer;
+
+		public float curSteerRef;
+
+		public float BrakeInput;
+
+		public float curVel;
+
+		public bool isEngineOn;
+
+		public bool isIgnited;
+
+		public bool isHandBrakeOn;
+
+		public bool isHBToggled;
+
+		public bool shifted;
+
+		public float StallCD = 0.1f;
+
+		public float RPMRef;
+
+		public float RPMRefref;
+
+		/// <summary>
+		/// -1 means no pending gear-change jolt. Gear values follow curGear.
+		/// </summary>
+		public int PrevGear = -1;
+
+		public float MaxVel = 75f;
+
+		public float EnginePower = 100f;
+
+		public float MaxRPM = 6000f;
+
+		public AnimationCurve torqueCurve = new AnimationCurve(new Keyframe[]
+		{
+			new Keyframe(1000f, 80f),
+			new Keyframe(2000f, 110f),
+			new Keyframe(3000f, 125f),
+			new Keyframe(4000f, 130f),
+			new Keyframe(5000f, 120f),
+			new Keyframe(6000f, 100f)
+		});
+
+		public float maxTorque = 250f;
+
+		public float idleRPM = 900f;
+
+		public float finalDriveRatio = 4.1f;
+
+		/// <summary>
+		/// Indexed by curGear: 0 reverse, 1 neutral (0 ratio), 2 to 5 forward.
+		/// </summary>
+		public float[] gearRatios = new float[]
+		{
+			-3.8f,
+			0f,
+			3.75f,
+			2.12f,
+			1.36f,
+			1f
+		};
+
+		/// <summary>
+		/// Starts in neutral, the only gear the engine will crank in.
+		/// </summary>
+		public int curGear = 1;
+
+		public float MaxSteer = 35f;
+
+		public GameObject ReverseLight;
+
+		public GameObject BrakeLight;
+
+		public GameObject LightTotal;
+
+		public float speedlim = 200f;
+
+		public float steerMul = 2.5f;
+
+		public Vector3 WLFPos;
+
+		public Vector3 WLRPos;
+
+		public Vector3 WRFPos;
+
+		public Vector3 WRRPos;
+
+		public Quaternion WLFRot;
+
+		public Quaternion WLRRot;
+
+		public Quaternion WRFRot;
+
+		public Quaternion WRRRot;
+
+		public float rotLF;
+
+		public float rotLR;
+
+		public float rotRF;
+
+		public float rotRR;
+
+		public float rotLF2;
+
+		public float rotRF2;
+
+		public float maxspeed;
+
+		public float upforce;
+
+		public float rotforce;
+
+		public float ShiftCD = 1f;
+
+		public float BrakeForce = 1000f;
+
+		public float HandBrakeForce = 1500f;
+	}
+}

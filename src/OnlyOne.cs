@@ -1,0 +1,43 @@
+using FistVR;
+using UnityEngine;
+
+namespace PrineRen
+{
+/// <summary>
+/// On enable, destroys this object if another FVRPhysicalObject has the same name. The copy already
+/// present survives.
+/// </summary>
+public class OnlyOne : MonoBehaviour
+{
+    // Use this for initialization
+    void OnEnable()
+    {
+	int aa = 0;
+	foreach (Object o in FindObjectsOfType(typeof(FVRPhysicalObject)))
+	{
+	    FVRPhysicalObject b = (FVRPhysicalObject) o;
+	    aa += 1;
+	    // Only objects carrying FVRPhysicalObject are compared, and the match with this object
+	    // itself is ignored.
+	    if (b.gameObject.name == gameObject.name)
+	    {
+		if (b.gameObject == gameObject)
+		{
+
+		}
+		else if (b.gameObject != gameObject)
+		{
+		    Destroy(gameObject);
+		}
+	    }
+
+	}
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+
+    }
+}
+}
