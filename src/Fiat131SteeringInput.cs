@@ -360,24 +360,4 @@ namespace PrineRen
             return delta*weight;
         }
     }
-    /// <summary>
-    /// While an enabled steering input sits on SW this does nothing; otherwise it hands any
-    /// grabbing hand straight to SW.
-    /// </summary>
-    public class SWGrab : FVRInteractiveObject
-    {
-        public FVRInteractiveObject SW;
-        public void Update ()
-        {
-            Fiat131SteeringInput fiat=SW!=null?SW.GetComponent<Fiat131SteeringInput>():null;
-            if (fiat!=null && fiat.enabled) return;
-            if (this.m_hand != null)
-            {
-                FVRViveHand m_hand = this.m_hand;
-                this.ForceBreakInteraction();
-                m_hand.ForceSetInteractable(this.SW);
-                this.SW.BeginInteraction(m_hand);
-            }
-        }
-    }
 }

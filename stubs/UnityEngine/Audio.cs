@@ -1,0 +1,38 @@
+// Stand-in for the Unity engine's audio: AudioClip and AudioSource hold state; a played clip is
+// playing until Stop or until its length has passed on the loop's clock. Nothing is heard.
+namespace UnityEngine
+{
+    public class AudioClip : Object
+    {
+        public float length;
+    }
+
+    public class AudioSource : Behaviour
+    {
+        public AudioClip clip;
+        public float volume = 1f;
+        public float pitch = 1f;
+        public bool loop;
+        public bool playOnAwake = true;
+        public bool mute;
+        public int oneShots;
+        float startedAt = -1f;
+        public float time { get { return startedAt < 0f ? 0f : Time.time - startedAt; } }
+        public bool isPlaying
+        {
+            get
+            {
+                if (startedAt < 0f) return false;
+                if (loop || clip == null || clip.length <= 0f) return true;
+                return Time.time - startedAt < clip.length / System.Math.Max(0.01f, System.Math.Abs(pitch));
+            }
+        }
+        public void Play() { startedAt = Time.time; }
+        public void Stop() { startedAt = -1f; }
+        public void Pause() { startedAt = -1f; }
+        public void PlayOneShot(AudioClip c) { oneShots++; }
+        public void PlayOneShot(AudioClip c, float volumeScale) { oneShots++; }
+        private void OnEnable() { if (playOnAwake) Play(); }
+        private void OnDisable() { Stop(); }
+    }
+}
