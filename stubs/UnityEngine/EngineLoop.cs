@@ -46,9 +46,14 @@ namespace UnityEngine
             for (int i = 0; i < frames; i++) Step();
         }
 
-        /// <summary>Empties the scene and sets the clock back to zero.</summary>
+        /// <summary>Empties the scene (what it held now reads as destroyed) and sets the clock back to zero.</summary>
         public static void Reset()
         {
+            foreach (GameObject go in Scene.objects)
+            {
+                foreach (Component c in go.components) c.destroyed = true;
+                go.destroyed = true;
+            }
             Scene.objects.Clear();
             Scene.pendingDestroy.Clear();
             Exceptions.Clear();
