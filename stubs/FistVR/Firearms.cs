@@ -7,6 +7,7 @@ namespace FistVR
     public class FVRFireArm : FVRPhysicalObject
     {
         public Transform MuzzlePos;
+        public FVRFireArmRecoilProfile RecoilProfile;
         protected void RaiseShot()
         {
             if (GM.CurrentSceneSettings != null) GM.CurrentSceneSettings.OnShotFired(this);

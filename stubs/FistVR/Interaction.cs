@@ -34,6 +34,7 @@ namespace FistVR
 
     public class FVRPhysicalObject : FVRInteractiveObject
     {
+        public bool IsInWater;
     }
 
     public class HandInput
@@ -52,6 +53,7 @@ namespace FistVR
         public HandInput Input = new HandInput();
         public FVRViveHand OtherHand;
         public FVRInteractiveObject m_currentInteractable;
+        public Transform PalmTransform;
         public FVRInteractiveObject CurrentInteractable { get { return m_currentInteractable; } }
 
         /// <summary>Puts the object in this hand's slot, ending the interaction it held before.</summary>
