@@ -53,7 +53,7 @@ namespace PrineRen
             {
                 // The name lookup repeats every physics step for as long as nothing is found.
                 gearb = GameObject.Find("Gearbig");
-                if (onhead && shouldChangeNVGArm)
+                if (onhead)
                 {
                     if (shouldChangeNVGArm)
                     {

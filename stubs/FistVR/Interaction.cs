@@ -51,6 +51,7 @@ namespace FistVR
     {
         public HandInput Input = new HandInput();
         public FVRViveHand OtherHand;
+        public Transform PalmTransform;
         public FVRInteractiveObject m_currentInteractable;
         public FVRInteractiveObject CurrentInteractable { get { return m_currentInteractable; } }
 
@@ -110,5 +111,9 @@ namespace FistVR
         public static FVRMovementManager CurrentMovementManager;
         public static FVRPlayerBody CurrentPlayerBody;
         public static FVRSceneSettings CurrentSceneSettings;
+        public static GameOptions Options = new GameOptions();
+        public static TNH_Manager TNH_Manager;
+        /// <summary>Applies the options to the rendering quality; nothing is rendered here.</summary>
+        public static void RefreshQuality() { }
     }
 }

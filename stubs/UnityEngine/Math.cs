@@ -382,7 +382,14 @@ namespace UnityEngine
         public Vector3 translation;
         public Quaternion rotation;
         public Vector3 scale;
+        internal bool inverse; // the inverse of the TRS it holds (Transform.worldToLocalMatrix)
         public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s) { return new Matrix4x4 { translation = pos, rotation = q, scale = s }; }
-        public Vector3 MultiplyPoint(Vector3 p) { return translation + rotation * Vector3.Scale(scale, p); }
+        public Vector3 MultiplyPoint(Vector3 p)
+        {
+            if (!inverse) return translation + rotation * Vector3.Scale(scale, p);
+            Vector3 v = Quaternion.Inverse(rotation) * (p - translation);
+            return new Vector3(scale.x == 0f ? v.x : v.x / scale.x, scale.y == 0f ? v.y : v.y / scale.y, scale.z == 0f ? v.z : v.z / scale.z);
+        }
+        public Vector3 MultiplyPoint3x4(Vector3 p) { return MultiplyPoint(p); }
     }
 }

@@ -307,6 +307,10 @@ namespace UnityEngine
         public Vector3 up { get { return rotation * Vector3.up; } set { rotation = Quaternion.FromToRotation(Vector3.up, value); } }
 
         public Vector3 TransformPoint(Vector3 p) { return position + rotation * Vector3.Scale(lossyScale, p); }
+        public Matrix4x4 worldToLocalMatrix
+        {
+            get { Matrix4x4 m = Matrix4x4.TRS(position, rotation, lossyScale); m.inverse = true; return m; }
+        }
         public Vector3 InverseTransformPoint(Vector3 p)
         {
             Vector3 v = Quaternion.Inverse(rotation) * (p - position), s = lossyScale;
