@@ -52,8 +52,8 @@ namespace FistVR
     {
         public HandInput Input = new HandInput();
         public FVRViveHand OtherHand;
-        public FVRInteractiveObject m_currentInteractable;
         public Transform PalmTransform;
+        public FVRInteractiveObject m_currentInteractable;
         public FVRInteractiveObject CurrentInteractable { get { return m_currentInteractable; } }
 
         /// <summary>Puts the object in this hand's slot, ending the interaction it held before.</summary>
@@ -112,5 +112,9 @@ namespace FistVR
         public static FVRMovementManager CurrentMovementManager;
         public static FVRPlayerBody CurrentPlayerBody;
         public static FVRSceneSettings CurrentSceneSettings;
+        public static GameOptions Options = new GameOptions();
+        public static TNH_Manager TNH_Manager;
+        /// <summary>Applies the options to the rendering quality; nothing is rendered here.</summary>
+        public static void RefreshQuality() { }
     }
 }
