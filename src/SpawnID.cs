@@ -166,7 +166,7 @@ namespace PrineRen
 
 
 			// Handle Instantiate
-			if (GameObject.Find(hposid) != null)
+			if (GameObject.Find(hhandleid) == null)
 			{
 				if (GameObject.Find(hposid) != null)
 				{
@@ -175,7 +175,7 @@ namespace PrineRen
 				}
 			}
 			// Vcrank Instantiate
-			if (GameObject.Find(vposid) != null)
+			if (GameObject.Find(vhandleid) == null)
 			{
 				if (GameObject.Find(vposid) != null)
 				{

@@ -7,6 +7,12 @@ namespace FistVR
     public class FVRFireArm : FVRPhysicalObject
     {
         public Transform MuzzlePos;
+        public FVRFireArmMagazine Magazine;
+        public bool ConnectedToBox;
+        public bool HasBelt;
+        public FVRFirearmBeltDisplayData BeltDD = new FVRFirearmBeltDisplayData();
+        /// <summary>The magazine drops out: the gun no longer holds it.</summary>
+        public void EjectMag(bool physicalRelease) { Magazine = null; }
         protected void RaiseShot()
         {
             if (GM.CurrentSceneSettings != null) GM.CurrentSceneSettings.OnShotFired(this);
@@ -22,6 +28,7 @@ namespace FistVR
     public class ClosedBoltWeapon : FVRFireArm
     {
         public FVRFireArmChamber Chamber;
+        public int m_fireSelectorMode;
         public bool Fire()
         {
             if (Chamber == null || !Chamber.IsFull || Chamber.IsSpent) return false;

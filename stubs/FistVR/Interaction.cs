@@ -34,6 +34,8 @@ namespace FistVR
 
     public class FVRPhysicalObject : FVRInteractiveObject
     {
+        public FVRQuickBeltSlot.QuickbeltSlotType QBSlotType;
+        public FVRQuickBeltSlot m_quickbeltSlot;
     }
 
     public class HandInput
@@ -88,6 +90,7 @@ namespace FistVR
 
     public class FVRQuickBeltSlot : MonoBehaviour
     {
+        public enum QuickbeltSlotType { Standard }
     }
 
     public delegate void ShotFired(FVRFireArm firearm);

@@ -10,6 +10,7 @@ namespace UnityEngine
     public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
     public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
     public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
+    public enum ConfigurableJointMotion { Locked, Limited, Free }
 
     public struct LayerMask
     {
@@ -269,10 +270,13 @@ namespace UnityEngine
     public class SpringJoint : Joint
     {
         public float spring = 10f, damper = 0.2f, minDistance, maxDistance;
+        public float tolerance = 0.025f;
     }
 
     public class ConfigurableJoint : Joint
     {
+        public ConfigurableJointMotion xMotion = ConfigurableJointMotion.Free, yMotion = ConfigurableJointMotion.Free, zMotion = ConfigurableJointMotion.Free;
+        public ConfigurableJointMotion angularXMotion = ConfigurableJointMotion.Free, angularYMotion = ConfigurableJointMotion.Free, angularZMotion = ConfigurableJointMotion.Free;
     }
 
     public class FixedJoint : Joint

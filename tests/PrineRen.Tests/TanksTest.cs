@@ -1,0 +1,58 @@
+using System;
+using System.Linq;
+using FistVR;
+using UnityEngine;
+using Xunit;
+
+namespace PrineRen.Tests
+{
+    /// <summary>Scene helpers for the tank parts: item prefabs kept out of the scene's way, inactive builds, lever angles.</summary>
+    public abstract class TanksTest : SceneTest
+    {
+        GameObject prefabs;
+
+        /// <summary>An item whose prefab sits under an inactive holder, as an asset would: Find and the loop don't see it.</summary>
+        protected FVRObject Prefab(string name, params Type[] components)
+        {
+            if (prefabs == null) { prefabs = Make("Prefabs"); prefabs.SetActive(false); }
+            var go = Make(name, prefabs.transform);
+            foreach (Type t in components) go.AddComponent(t);
+            return new FVRObject { Prefab = go };
+        }
+
+        /// <summary>A component on an inactive object, so Awake waits until the test has set its fields and calls Activate.</summary>
+        protected static T Inactive<T>(string name) where T : Component
+        {
+            var go = Make(name);
+            go.SetActive(false);
+            return go.AddComponent<T>();
+        }
+
+        protected static int Count(string name)
+        {
+            return UnityEngine.Object.FindObjectsOfType<Transform>().Count(t => t.name == name);
+        }
+
+        protected static GameObject At(string name, Vector3 position, Transform parent = null)
+        {
+            var go = Make(name, parent);
+            go.transform.position = position;
+            return go;
+        }
+
+        protected static void Near(Vector3 expected, Vector3 actual)
+        {
+            Assert.True(expected == actual, "expected " + expected + ", got " + actual);
+        }
+
+        protected static void X(GameObject g, float angle) { g.transform.localEulerAngles = new Vector3(angle, 0f, 0f); }
+
+        protected static ClosedBoltWeapon Gun(string name, bool loaded)
+        {
+            var gun = Make<ClosedBoltWeapon>(name);
+            gun.Chamber = gun.gameObject.AddComponent<FVRFireArmChamber>();
+            gun.Chamber.IsFull = loaded;
+            return gun;
+        }
+    }
+}
