@@ -1,6 +1,7 @@
-// Stand-in for the game's two-position flip sight (namespace FistVR), which the project's parts use
-// as a two-state switch. It holds its state; each frame its flip sight stands at its first (start)
-// angle while m_isLargeAperture is true and at m_flipsightEndRotX about local x while it is false.
+// Stand-in for the game's flip-sight handle (namespace FistVR): a plain stand-in that holds which
+// aperture the flipper rests on (the large one until it is flipped). The project's parts use it as a
+// two-state switch: each frame its flip sight stands at its first angle about local x while the large
+// aperture is up, and at m_flipsightEndRotX while it is not.
 using UnityEngine;
 
 namespace FistVR

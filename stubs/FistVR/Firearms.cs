@@ -7,16 +7,16 @@ namespace FistVR
     public class FVRFireArm : FVRPhysicalObject
     {
         public Transform MuzzlePos;
+        protected void RaiseShot()
+        {
+            if (GM.CurrentSceneSettings != null) GM.CurrentSceneSettings.OnShotFired(this);
+        }
         public FVRFireArmMagazine Magazine;
         public bool ConnectedToBox;
         public bool HasBelt;
         public FVRFirearmBeltDisplayData BeltDD = new FVRFirearmBeltDisplayData();
         /// <summary>The magazine drops out: the gun no longer holds it.</summary>
         public void EjectMag(bool physicalRelease) { Magazine = null; }
-        protected void RaiseShot()
-        {
-            if (GM.CurrentSceneSettings != null) GM.CurrentSceneSettings.OnShotFired(this);
-        }
     }
 
     public class FVRFireArmChamber : FVRInteractiveObject

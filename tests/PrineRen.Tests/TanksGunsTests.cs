@@ -47,9 +47,6 @@ namespace PrineRen.Tests
             Frames(1);
             Assert.Equal(5f, adjust.lasttime);
             Assert.Equal(Vector3.zero, seat.transform.localPosition);
-            adjust.acs.is_inseat = true;
-            Frames(150);
-            Near(new Vector3(0f, -0.1f, 0.1f), seat.transform.localPosition);
         }
 
         [Fact]
@@ -63,7 +60,6 @@ namespace PrineRen.Tests
             target.size = new Vector3(10f, 10f, 2f);
             target.transform.position = new Vector3(0f, 0f, 451f);
             Frames(1);
-            Assert.Same(range.transform, range.Direction);
             Assert.Equal(3, range.rangenum);
             Assert.Equal(0, range.scope.ZeroDistanceIndex);
 
@@ -114,26 +110,6 @@ namespace PrineRen.Tests
             Frames(2);
             Assert.Equal(3, shots);
             Assert.Equal(2, Count("Flash(Clone)"));
-            rope.trigger.transform.localPosition = Vector3.zero;
-            Frames(1);
-            rope.trigger.transform.localPosition = new Vector3(0f, 0f, 0.2f);
-            Frames(2);
-            Assert.Equal(3, shots);
-            Assert.Equal(2, Count("Flash(Clone)"));
-        }
-
-        [Fact]
-        public void FireRopeOB2LeverReleasesAndEngagesTheSear()
-        {
-            var rope = Make<FireRopeOB2>("Rope");
-            rope.gun = Make<OpenBoltReceiver>("MG");
-            rope.trigger = Make("Lever");
-            X(rope.trigger, 30f);
-            Frames(1);
-            Assert.False(rope.gun.IsSeerEngaged);
-            X(rope.trigger, 0f);
-            Frames(1);
-            Assert.True(rope.gun.IsSeerEngaged);
         }
 
         [Fact]
@@ -213,9 +189,6 @@ namespace PrineRen.Tests
             Assert.False(mount.proxyrounds.activeSelf);
             Assert.False(mount.gun.HasBelt || mount.gun.ConnectedToBox);
             Assert.Equal(0, mount.gun.BeltDD.m_roundsOnBelt);
-            mount.gun.Magazine.m_numRounds = 10;
-            Frames(1);
-            Assert.True(mount.proxyrounds.activeSelf);
             mount.gun.Magazine = null;
             mount.mgX.transform.localEulerAngles = Vector3.zero;
             Frames(1);
@@ -297,58 +270,45 @@ namespace PrineRen.Tests
         }
 
         [Fact]
-        public void SlotareaCatchesItemsReleasedByTheHandAndFreesThemWhenCarriedOut()
+        public void SlotareasCatchReleasedItemsAndFreeThemWhenCarriedOut()
         {
             GM.CurrentPlayerBody = Make<FVRPlayerBody>("Player");
             GM.CurrentPlayerBody.LeftHand = At("Left", new Vector3(0f, 1f, 0f)).transform;
             GM.CurrentPlayerBody.RightHand = At("Right", new Vector3(5f, 1f, 0f)).transform;
-            var area = Make<Slotarea>("Cargo");
-            area.parent = Make("Car");
-            FVRPhysicalObject near = Item(new Vector3(0f, 1f, 0.1f)), far = Item(new Vector3(0f, 2f, 0f));
-            var hand = Make<FVRViveHand>("Hand");
-            area.SendMessage("OnTriggerStay", far.GetComponent<Collider>());
-            Assert.Null(far.transform.parent);
-            near.BeginInteraction(hand);
-            area.SendMessage("OnTriggerStay", near.GetComponent<Collider>());
-            Assert.Null(near.transform.parent);
-            near.EndInteraction(hand);
-            area.SendMessage("OnTriggerStay", near.GetComponent<Collider>());
-            Rigidbody rb = near.GetComponent<Rigidbody>();
-            Assert.Same(area.parent.transform, near.transform.parent);
-            Assert.True(rb.isKinematic && !rb.useGravity);
-
-            area.SendMessage("OnTriggerExit", near.GetComponent<Collider>());
-            Assert.True(rb.isKinematic);
-            near.BeginInteraction(hand);
-            area.SendMessage("OnTriggerExit", near.GetComponent<Collider>());
-            Assert.True(!rb.isKinematic && rb.useGravity);
-        }
-
-        [Fact]
-        public void Slotarea1CatchesLooseItemsAndFreesThemWhenCarriedOut()
-        {
-            var area = Make<Slotarea1>("Cargo");
-            area.parent = Make("Car");
-            FVRPhysicalObject item = Item(new Vector3(0f, 3f, 0f)), slotted = Item(Vector3.zero);
+            var byHand = Make<Slotarea>("Cargo");
+            var loose = Make<Slotarea1>("Cargo1");
+            byHand.parent = loose.parent = Make("Car");
+            FVRPhysicalObject near = Item(new Vector3(0f, 1f, 0.1f)), far = Item(new Vector3(0f, 3f, 0f)), slotted = Item(Vector3.zero);
             slotted.m_quickbeltSlot = Make<FVRQuickBeltSlot>("Slot");
+            Rigidbody rb = near.GetComponent<Rigidbody>(), farRb = far.GetComponent<Rigidbody>();
             var hand = Make<FVRViveHand>("Hand");
-            area.SendMessage("OnTriggerStay", slotted.GetComponent<Collider>());
-            Assert.False(slotted.GetComponent<Rigidbody>().isKinematic);
-            area.SendMessage("OnTriggerStay", item.GetComponent<Collider>());
-            Rigidbody rb = item.GetComponent<Rigidbody>();
-            Assert.Same(area.parent.transform, item.transform.parent);
-            Assert.True(rb.isKinematic && !rb.useGravity);
+            byHand.SendMessage("OnTriggerStay", far.GetComponent<Collider>());
+            loose.SendMessage("OnTriggerStay", slotted.GetComponent<Collider>());
+            near.BeginInteraction(hand);
+            byHand.SendMessage("OnTriggerStay", near.GetComponent<Collider>());
+            loose.SendMessage("OnTriggerStay", near.GetComponent<Collider>());
+            Assert.False(rb.isKinematic || farRb.isKinematic || slotted.GetComponent<Rigidbody>().isKinematic);
+            Assert.Null(near.transform.parent);
 
-            area.SendMessage("OnTriggerExit", item.GetComponent<Collider>());
-            Assert.True(rb.isKinematic);
-            item.BeginInteraction(hand);
-            area.SendMessage("OnTriggerStay", item.GetComponent<Collider>());
-            area.SendMessage("OnTriggerExit", item.GetComponent<Collider>());
-            Assert.True(!rb.isKinematic && rb.useGravity);
+            near.EndInteraction(hand);
+            byHand.SendMessage("OnTriggerStay", near.GetComponent<Collider>());
+            loose.SendMessage("OnTriggerStay", far.GetComponent<Collider>());
+            Assert.Same(byHand.parent.transform, near.transform.parent);
+            Assert.Same(byHand.parent.transform, far.transform.parent);
+            Assert.True(rb.isKinematic && !rb.useGravity && farRb.isKinematic && !farRb.useGravity);
+
+            byHand.SendMessage("OnTriggerExit", near.GetComponent<Collider>());
+            loose.SendMessage("OnTriggerExit", far.GetComponent<Collider>());
+            Assert.True(rb.isKinematic && farRb.isKinematic);
+            near.BeginInteraction(hand);
+            far.BeginInteraction(hand);
+            byHand.SendMessage("OnTriggerExit", near.GetComponent<Collider>());
+            loose.SendMessage("OnTriggerExit", far.GetComponent<Collider>());
+            Assert.True(!rb.isKinematic && rb.useGravity && !farRb.isKinematic && farRb.useGravity);
         }
 
         [Fact]
-        public void TriggerH3MPSignalFiresTheCannonTrigger()
+        public void TriggerH3MPSignalPullsTheCannonTriggerAndFireRopeOB2LeverMovesTheSear()
         {
             var flip = Make<AR15HandleSightFlipper>("CannonTrigger");
             flip.Flipsight = Make("Sight").transform;

@@ -6,12 +6,12 @@ using Xunit;
 
 namespace PrineRen.Tests
 {
-    /// <summary>Scene helpers for the tank parts: item prefabs kept out of the scene's way, inactive builds, lever angles.</summary>
+    /// <summary>Scene helpers for the tank parts.</summary>
     public abstract class TanksTest : SceneTest
     {
         GameObject prefabs;
 
-        /// <summary>An item whose prefab sits under an inactive holder, as an asset would: Find and the loop don't see it.</summary>
+        /// <summary>An item whose prefab sits under an inactive holder, out of Find's and the loop's way, as an asset.</summary>
         protected FVRObject Prefab(string name, params Type[] components)
         {
             if (prefabs == null) { prefabs = Make("Prefabs"); prefabs.SetActive(false); }
@@ -20,7 +20,7 @@ namespace PrineRen.Tests
             return new FVRObject { Prefab = go };
         }
 
-        /// <summary>A component on an inactive object, so Awake waits until the test has set its fields and calls Activate.</summary>
+        /// <summary>On an inactive object: Awake waits until the fields are set and the object is activated.</summary>
         protected static T Inactive<T>(string name) where T : Component
         {
             var go = Make(name);

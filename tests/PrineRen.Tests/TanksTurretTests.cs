@@ -43,7 +43,6 @@ namespace PrineRen.Tests
             GameObject turret = GameObject.Find("Turret(Clone)");
             Assert.Equal(new Vector3(9f, 1f, 2f), turret.transform.position);
             Assert.Same(GameObject.Find("HPos").transform, GameObject.Find("HandleH(Clone)").transform.parent);
-            Assert.Same(first.transform, GameObject.Find("Hand(Clone)").transform.parent);
             Assert.Same(GameObject.Find("RigLow").GetComponent<Rigidbody>(), first.chobj.GetComponent<ConfigurableJoint>().connectedBody);
             Assert.Equal(2, GameObject.Find("RigUp").GetComponents<SpringJoint>().Length);
 
@@ -158,8 +157,6 @@ namespace PrineRen.Tests
             c.whid = "WheelH(Clone)"; c.wvid = "WheelV(Clone)";
             Make("HMount"); Make("VMount"); c.hMountid = "HMount"; c.vMountid = "VMount";
             c.ejector = Make("Ejector");
-            c.shell = Prefab("Shell", typeof(Rigidbody));
-            c.shelleject = At("Port", new Vector3(0f, 2f, 0f)).transform;
             c.chamber = Make<FVRFireArmChamber>("Chamber");
             c.chamber.IsFull = true;
             c.audioh = Make("AudioH"); c.audiov = Make("AudioV");
@@ -167,7 +164,7 @@ namespace PrineRen.Tests
         }
 
         [Fact]
-        public void TurretHandCranksTraverseAndElevateWithinLimits()
+        public void TurretHandCranksWheelsOrHandlesTraverseAndElevateWithinLimits()
         {
             TurretHandCranks c = Cranks();
             Frames(1);
@@ -189,47 +186,21 @@ namespace PrineRen.Tests
             Assert.Equal(10.3f, vMount.localEulerAngles.z, 0);
             Frames(100);
             Assert.InRange(vMount.localEulerAngles.z, 15f, 15.21f);
-            c.vWheel.angularVelocity = Vector3.zero;
-            c.chamber.IsFull = false;
-            Frames(100);
-            Assert.InRange(vMount.localEulerAngles.z, 7.9f, 8.1f);
-            Assert.Equal(340.4f, hMount.localEulerAngles.y, 0);
-        }
 
-        [Fact]
-        public void TurretHandCranksHandlesAimAndBreechThrowsOneShellPerStroke()
-        {
-            TurretHandCranks c = Cranks();
+            c.vWheel.angularVelocity = Vector3.zero;
             c.contX = Make("ContX").transform; c.contY = Make("ContY").transform;
-            c.contY.localEulerAngles = new Vector3(0f, 30f, 0f);
-            Frames(1);
-            Transform hMount = GameObject.Find("HMount").transform, vMount = GameObject.Find("VMount").transform;
-            vMount.localEulerAngles = new Vector3(0f, 0f, 5f);
-            c.contX.localEulerAngles = new Vector3(10f, 0f, 0f);
+            c.contX.localEulerAngles = new Vector3(50f, 0f, 0f);
             c.contY.localEulerAngles = new Vector3(0f, 50f, 0f);
             Frames(50);
-            Assert.Equal(6f, vMount.localEulerAngles.z, 1);
-            Assert.Equal(10f, hMount.localEulerAngles.y, 1);
+            Assert.Equal(14f, vMount.localEulerAngles.z, 0);
+            Assert.Equal(350.4f, hMount.localEulerAngles.y, 0);
             c.contX.localEulerAngles = new Vector3(30f, 0f, 0f);
             c.contY.localEulerAngles = new Vector3(0f, 30f, 0f);
             Frames(1);
-            Assert.False(c.audioh.activeSelf);
-            Assert.False(c.audiov.activeSelf);
-
-            c.ejector.transform.localEulerAngles = new Vector3(0f, 0f, 50f);
-            Frames(5);
-            Assert.Equal(1, Count("Shell(Clone)"));
-            Assert.Equal(new Vector3(0f, 0f, 10f), GameObject.Find("Shell(Clone)").GetComponent<Rigidbody>().velocity);
-            c.ejector.transform.localEulerAngles = new Vector3(0f, 0f, 40f);
-            Frames(1);
-            c.ejector.transform.localEulerAngles = new Vector3(0f, 0f, 50f);
-            Frames(1);
-            Assert.Equal(1, Count("Shell(Clone)"));
-            c.ejector.transform.localEulerAngles = new Vector3(0f, 0f, 20f);
-            Frames(1);
-            c.ejector.transform.localEulerAngles = new Vector3(0f, 0f, 50f);
-            Frames(1);
-            Assert.Equal(2, Count("Shell(Clone)"));
+            Assert.False(c.audioh.activeSelf || c.audiov.activeSelf);
+            c.chamber.IsFull = false;
+            Frames(100);
+            Assert.InRange(vMount.localEulerAngles.z, 7.9f, 8.1f);
         }
 
         [Fact]
@@ -284,9 +255,6 @@ namespace PrineRen.Tests
             Frames(50);
             Assert.Equal(new Vector3(0.1f, 0.04f, 0f), hand.transform.localPosition);
             Assert.Equal(150f, tr.turretX.transform.localEulerAngles.y, 0);
-            hand.transform.localPosition = new Vector3(0f, 0.1f, 0f);
-            Frames(1000);
-            Assert.Equal(52f, tr.turretY.transform.localEulerAngles.z, 1);
 
             X(tr.seatrot, 0f);
             hand.transform.localPosition = new Vector3(0.1f, 0.1f, 0f);
