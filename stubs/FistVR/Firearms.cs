@@ -12,6 +12,12 @@ namespace FistVR
         {
             if (GM.CurrentSceneSettings != null) GM.CurrentSceneSettings.OnShotFired(this);
         }
+        public FVRFireArmMagazine Magazine;
+        public bool ConnectedToBox;
+        public bool HasBelt;
+        public FVRFirearmBeltDisplayData BeltDD = new FVRFirearmBeltDisplayData();
+        /// <summary>The magazine drops out: the gun no longer holds it.</summary>
+        public void EjectMag(bool physicalRelease) { Magazine = null; }
     }
 
     public class FVRFireArmChamber : FVRInteractiveObject
@@ -23,6 +29,7 @@ namespace FistVR
     public class ClosedBoltWeapon : FVRFireArm
     {
         public FVRFireArmChamber Chamber;
+        public int m_fireSelectorMode;
         public bool Fire()
         {
             if (Chamber == null || !Chamber.IsFull || Chamber.IsSpent) return false;

@@ -35,6 +35,8 @@ namespace FistVR
     public class FVRPhysicalObject : FVRInteractiveObject
     {
         public bool IsInWater;
+        public FVRQuickBeltSlot.QuickbeltSlotType QBSlotType;
+        public FVRQuickBeltSlot m_quickbeltSlot;
     }
 
     public class HandInput
@@ -90,6 +92,7 @@ namespace FistVR
 
     public class FVRQuickBeltSlot : MonoBehaviour
     {
+        public enum QuickbeltSlotType { Standard }
     }
 
     public delegate void ShotFired(FVRFireArm firearm);
