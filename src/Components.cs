@@ -268,7 +268,7 @@ namespace PrineRen
             // The limits are rebuilt every frame from the angle just written, which Unity reads
             // back in the 0..360 range.
             limits.min = needle.transform.localEulerAngles.x - limit;
-            limits.max = limit - needle.transform.localEulerAngles.x;
+            limits.max = needle.transform.localEulerAngles.x + limit;
             joint.limits = limits;
         }
     }

@@ -112,7 +112,8 @@ namespace PrineRen
 				// Top speed eases toward speedlim divided by the gear ratio's magnitude. With
 				// speedlim 200: 2nd slot (ratio 3.75) gives about 53.3, top slot (ratio 1) gives
 				// 200, reverse (-3.8) gives about 52.6.
-				this.maxspeed = Mathf.Lerp(this.maxspeed, this.speedlim / Mathf.Abs(this.gearRatios[this.curGear]), Time.deltaTime);
+				if (this.gearRatios[this.curGear] != 0f)
+					this.maxspeed = Mathf.Lerp(this.maxspeed, this.speedlim / Mathf.Abs(this.gearRatios[this.curGear]), Time.deltaTime);
 				// Beyond 45 degrees the key counts as turned. Once let go, it springs back to 45
 				// at rate 25.
 				bool flag7 = this.IgnitionKeyHole.transform.localEulerAngles.x > 45f;
@@ -829,6 +830,7 @@ namespace PrineRen
 					if (flag117)
 					{
 						this.torque = 0f;
+						this.WheelColLR.motorTorque = this.WheelColRR.motorTorque = 0f;
 					}
 					else
 					{

@@ -32,6 +32,7 @@ namespace PrineRen
 
         void Update()
         {
+            Fiat131EasyDrive drive = GetComponent<Fiat131EasyDrive>(); if (drive != null && drive.enabled) return;
             if (engineswitch.transform.localEulerAngles.x > 45)
             {
                 if (ignited == false)

@@ -34,6 +34,7 @@ namespace FistVR
 
     public class FVRPhysicalObject : FVRInteractiveObject
     {
+        public FVRQuickBeltSlot m_quickbeltSlot;
     }
 
     public class HandInput
@@ -51,6 +52,7 @@ namespace FistVR
     {
         public HandInput Input = new HandInput();
         public FVRViveHand OtherHand;
+        public FVRMovementManager MovementManager;
         public FVRInteractiveObject m_currentInteractable;
         public FVRInteractiveObject CurrentInteractable { get { return m_currentInteractable; } }
 
@@ -88,6 +90,7 @@ namespace FistVR
 
     public class FVRQuickBeltSlot : MonoBehaviour
     {
+        public FVRPhysicalObject CurObject;
     }
 
     public delegate void ShotFired(FVRFireArm firearm);

@@ -12,3 +12,5 @@ namespace Valve.VR { internal class Placeholder { } }
 namespace Valve.VR.InteractionSystem { internal class Placeholder { } }
 namespace H3VRUtilitiesVehicles { internal class Placeholder { } }
 namespace Packer.NetworkingTools { internal class Placeholder { } }
+namespace UnityEngine.Events { internal class Placeholder { } }
+namespace UnityEngine.Windows.Speech { internal class Placeholder { } }

@@ -15,6 +15,8 @@ namespace UnityEngine
         public bool loop;
         public bool playOnAwake = true;
         public bool mute;
+        public float dopplerLevel = 1f, spatialBlend, minDistance = 1f, maxDistance = 500f;
+        public Audio.AudioMixerGroup outputAudioMixerGroup;
         public int oneShots;
         float startedAt = -1f;
         public float time { get { return startedAt < 0f ? 0f : Time.time - startedAt; } }

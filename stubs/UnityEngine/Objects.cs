@@ -100,6 +100,8 @@ namespace UnityEngine
             }
         }
         public bool CompareTag(string t) { return tag == t; }
+        /// <summary>The stand-in holds one unnamed scene.</summary>
+        public SceneManagement.Scene scene { get { return new SceneManagement.Scene(); } }
         public void SetActive(bool value)
         {
             if (selfActive == value) return;
@@ -370,6 +372,9 @@ namespace UnityEngine
         public static void Log(object message) { messages.Add(message == null ? "Null" : message.ToString()); }
         public static void LogWarning(object message) { Log(message); }
         public static void LogError(object message) { Log(message); }
+        public static void Log(object message, Object context) { Log(message); }
+        public static void LogWarning(object message, Object context) { Log(message); }
+        public static void LogError(object message, Object context) { Log(message); }
         public static void DrawRay(Vector3 start, Vector3 dir) { }
         public static void DrawLine(Vector3 start, Vector3 end) { }
     }

@@ -42,6 +42,7 @@ namespace UnityEngine
     {
         public Collider collider;
         public Vector3 relativeVelocity;
+        public Vector3 impulse;
         public GameObject gameObject { get { return collider == null ? null : collider.gameObject; } }
         public Transform transform { get { return collider == null ? null : collider.transform; } }
         public Rigidbody rigidbody { get { return collider == null ? null : collider.attachedRigidbody; } }
@@ -81,6 +82,8 @@ namespace UnityEngine
             AddTorque(Vector3.Cross(position - worldCenterOfMass, force), mode);
         }
         public Vector3 GetPointVelocity(Vector3 worldPoint) { return velocity + Vector3.Cross(angularVelocity, worldPoint - worldCenterOfMass); }
+        /// <summary>The stand-in weighs no colliders, so the centre goes back to the body's origin.</summary>
+        public void ResetCenterOfMass() { centerOfMass = Vector3.zero; }
         public void WakeUp() { }
         public void Sleep() { }
     }
