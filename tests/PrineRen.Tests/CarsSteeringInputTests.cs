@@ -67,5 +67,26 @@ namespace PrineRen.Tests
             input.enabled = false;
             Assert.Equal(0f, input.throttle);
         }
+
+        [Fact]
+        public void GripPointHandsTheHandToTheWheelUnlessTheSteeringInputTakesGripsItself()
+        {
+            var input = Wheel(out var wheel, out var body);
+            var grip = Make<SWGrab>("Grip", wheel.transform);
+            grip.SW = wheel;
+            input.gripPoints = new FVRInteractiveObject[] { grip };
+            var hand = Hand("Hand");
+            grip.BeginInteraction(hand);
+            Frames(3);
+            Assert.Equal(hand, grip.m_hand);
+            Assert.Null(wheel.m_hand);
+            Assert.True(input.IsHeld);
+
+            input.enabled = false;
+            Frames(1);
+            Assert.Null(grip.m_hand);
+            Assert.Equal(hand, wheel.m_hand);
+            Assert.Equal(wheel, hand.CurrentInteractable);
+        }
     }
 }
