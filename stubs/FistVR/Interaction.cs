@@ -35,6 +35,7 @@ namespace FistVR
     public class FVRPhysicalObject : FVRInteractiveObject
     {
         public FVRQuickBeltSlot m_quickbeltSlot;
+        public bool IsInWater;
     }
 
     public class HandInput
@@ -54,6 +55,7 @@ namespace FistVR
         public FVRViveHand OtherHand;
         public FVRMovementManager MovementManager;
         public FVRInteractiveObject m_currentInteractable;
+        public Transform PalmTransform;
         public FVRInteractiveObject CurrentInteractable { get { return m_currentInteractable; } }
 
         /// <summary>Puts the object in this hand's slot, ending the interaction it held before.</summary>
