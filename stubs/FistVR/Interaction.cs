@@ -54,6 +54,7 @@ namespace FistVR
     {
         public HandInput Input = new HandInput();
         public FVRViveHand OtherHand;
+        public FVRMovementManager MovementManager;
         public Transform PalmTransform;
         public FVRInteractiveObject m_currentInteractable;
         public FVRInteractiveObject CurrentInteractable { get { return m_currentInteractable; } }
@@ -93,6 +94,7 @@ namespace FistVR
     public class FVRQuickBeltSlot : MonoBehaviour
     {
         public enum QuickbeltSlotType { Standard }
+        public FVRPhysicalObject CurObject;
     }
 
     public delegate void ShotFired(FVRFireArm firearm);

@@ -1,5 +1,5 @@
 // Stand-in for the game's sound manager (namespace FistVR): a plain stand-in that plays nothing and
-// keeps the pooled sounds it was asked to play, so a result can be read back. Emptied with the scene.
+// keeps the sounds it was asked to play (pooled or generic), so a result can be read back. Emptied with the scene.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -13,7 +13,7 @@ namespace FistVR
 
     public struct PlayedSound
     {
-        public FVRPooledAudioType type;
+        public FVRPooledAudioType? type;
         public AudioEvent audioEvent;
         public Vector3 position;
     }
@@ -31,6 +31,11 @@ namespace FistVR
         public static void PlayCoreSound(FVRPooledAudioType type, AudioEvent audioEvent, Vector3 position)
         {
             Played.Add(new PlayedSound { type = type, audioEvent = audioEvent, position = position });
+        }
+
+        public static void PlayGenericSound(AudioEvent audioEvent, Vector3 position)
+        {
+            Played.Add(new PlayedSound { audioEvent = audioEvent, position = position });
         }
     }
 }

@@ -13,4 +13,3 @@ namespace Valve.VR.InteractionSystem { internal class Placeholder { } }
 namespace H3VRUtilitiesVehicles { internal class Placeholder { } }
 namespace Packer.NetworkingTools { internal class Placeholder { } }
 namespace UnityEngine.Events { internal class Placeholder { } }
-namespace UnityEngine.SceneManagement { internal class Placeholder { } }
