@@ -43,9 +43,7 @@ namespace FistVR
     {
         public float TriggerFloat;
         public bool TriggerPressed;
-        public bool TriggerDown;
         public bool TouchpadPressed;
-        public bool TouchpadDown;
         public Vector2 TouchpadAxes;
         public Vector3 VelLinearWorld;
     }
@@ -85,7 +83,7 @@ namespace FistVR
         public Transform Head;
         public Transform LeftHand;
         public Transform RightHand;
-        public float Health = 5000f;
+        internal float Health = 5000f;
         public List<FVRQuickBeltSlot> QBSlots_Internal = new List<FVRQuickBeltSlot>();
         public List<FVRQuickBeltSlot> QBSlots_Added = new List<FVRQuickBeltSlot>();
         public float GetPlayerHealth() { return Health; }

@@ -15,7 +15,6 @@ namespace FistVR
     {
         public FVRPooledAudioType? type;
         public AudioEvent audioEvent;
-        public Vector3 position;
     }
 
     public static class SM
@@ -30,12 +29,12 @@ namespace FistVR
 
         public static void PlayCoreSound(FVRPooledAudioType type, AudioEvent audioEvent, Vector3 position)
         {
-            Played.Add(new PlayedSound { type = type, audioEvent = audioEvent, position = position });
+            Played.Add(new PlayedSound { type = type, audioEvent = audioEvent });
         }
 
         public static void PlayGenericSound(AudioEvent audioEvent, Vector3 position)
         {
-            Played.Add(new PlayedSound { audioEvent = audioEvent, position = position });
+            Played.Add(new PlayedSound { audioEvent = audioEvent });
         }
     }
 }

@@ -5,7 +5,7 @@ namespace UnityEngine
 {
     public struct Keyframe
     {
-        public float time, value;
+        internal float time, value;
         public Keyframe(float time, float value) { this.time = time; this.value = value; }
     }
 

@@ -14,12 +14,10 @@ namespace UnityEngine
         public float pitch = 1f;
         public bool loop;
         public bool playOnAwake = true;
-        public bool mute;
         public float dopplerLevel = 1f, spatialBlend, minDistance = 1f, maxDistance = 500f;
         public Audio.AudioMixerGroup outputAudioMixerGroup;
         public int oneShots;
         float startedAt = -1f;
-        public float time { get { return startedAt < 0f ? 0f : Time.time - startedAt; } }
         public bool isPlaying
         {
             get
@@ -31,9 +29,7 @@ namespace UnityEngine
         }
         public void Play() { startedAt = Time.time; }
         public void Stop() { startedAt = -1f; }
-        public void Pause() { startedAt = -1f; }
         public void PlayOneShot(AudioClip c) { oneShots++; }
-        public void PlayOneShot(AudioClip c, float volumeScale) { oneShots++; }
         private void OnEnable() { if (playOnAwake) Play(); }
         private void OnDisable() { Stop(); }
     }

@@ -239,7 +239,7 @@ namespace UnityEngine
         static GameObject CloneObject(GameObject src, Dictionary<Object, Object> map)
         {
             var go = new GameObject(src.name);
-            go.selfActive = src.selfActive; go.tag = src.tag; go.layer = src.layer;
+            go.selfActive = src.selfActive; go.layer = src.layer;
             map[src] = go;
             Transform st = src.transform, t = go.transform;
             map[st] = t;

@@ -8,55 +8,46 @@ using System.Linq;
 namespace UnityEngine
 {
     public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
-    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
-    public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
-    public enum ConfigurableJointMotion { Locked, Limited, Free }
+    public enum QueryTriggerInteraction { UseGlobal, Ignore }
+    public enum RigidbodyInterpolation { None }
+    public enum ConfigurableJointMotion { Locked, Free }
 
     public struct LayerMask
     {
         public int value;
         public static implicit operator int(LayerMask m) { return m.value; }
-        public static implicit operator LayerMask(int v) { return new LayerMask { value = v }; }
     }
 
-    public struct Bounds
+    internal struct Bounds
     {
-        public Vector3 center, extents;
-        public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
-        public Vector3 size { get { return extents * 2f; } }
-        public Vector3 min { get { return center - extents; } }
-        public Vector3 max { get { return center + extents; } }
-        public bool Contains(Vector3 p) { Vector3 a = min, b = max; return p.x >= a.x && p.x <= b.x && p.y >= a.y && p.y <= b.y && p.z >= a.z && p.z <= b.z; }
-        public Vector3 ClosestPoint(Vector3 p) { return Vector3.Max(min, Vector3.Min(max, p)); }
+        internal Vector3 center, extents;
+        internal Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
+        internal Vector3 min { get { return center - extents; } }
+        internal Vector3 max { get { return center + extents; } }
+        internal Vector3 ClosestPoint(Vector3 p) { return Vector3.Max(min, Vector3.Min(max, p)); }
     }
 
     public struct RaycastHit
     {
-        public Vector3 point, normal;
+        internal Vector3 point, normal;
         public float distance;
         public Collider collider;
-        public Transform transform { get { return collider == null ? null : collider.transform; } }
-        public Rigidbody rigidbody { get { return collider == null ? null : collider.attachedRigidbody; } }
     }
 
     public class Collision
     {
-        public Collider collider;
         public Vector3 relativeVelocity;
         public Vector3 impulse;
-        public GameObject gameObject { get { return collider == null ? null : collider.gameObject; } }
-        public Transform transform { get { return collider == null ? null : collider.transform; } }
-        public Rigidbody rigidbody { get { return collider == null ? null : collider.attachedRigidbody; } }
     }
 
     public class Rigidbody : Component
     {
         public Vector3 velocity, angularVelocity;
-        public float mass = 1f, drag, angularDrag = 0.05f, maxAngularVelocity = 7f;
-        public bool isKinematic, useGravity = true, detectCollisions = true;
+        public float mass = 1f, drag, angularDrag = 0.05f;
+        public bool isKinematic, useGravity = true;
         public Vector3 centerOfMass;
         public RigidbodyInterpolation interpolation;
-        public Vector3 worldCenterOfMass { get { return transform.TransformPoint(centerOfMass); } }
+        internal Vector3 worldCenterOfMass { get { return transform.TransformPoint(centerOfMass); } }
 
         static Vector3 Change(Vector3 f, ForceMode mode, float mass)
         {
@@ -70,14 +61,11 @@ namespace UnityEngine
         }
         public void AddForce(Vector3 force) { AddForce(force, ForceMode.Force); }
         public void AddForce(Vector3 force, ForceMode mode) { if (!isKinematic) velocity += Change(force, mode, mass); }
-        public void AddRelativeForce(Vector3 force) { AddForce(transform.TransformDirection(force), ForceMode.Force); }
         public void AddRelativeForce(Vector3 force, ForceMode mode) { AddForce(transform.TransformDirection(force), mode); }
-        public void AddTorque(Vector3 torque) { AddTorque(torque, ForceMode.Force); }
         public void AddTorque(Vector3 torque, ForceMode mode) { if (!isKinematic) angularVelocity += Change(torque, mode, mass); }
-        public void AddRelativeTorque(Vector3 torque) { AddTorque(transform.TransformDirection(torque), ForceMode.Force); }
         public void AddRelativeTorque(Vector3 torque, ForceMode mode) { AddTorque(transform.TransformDirection(torque), mode); }
         public void AddForceAtPosition(Vector3 force, Vector3 position) { AddForceAtPosition(force, position, ForceMode.Force); }
-        public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode)
+        internal void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode)
         {
             AddForce(force, mode);
             AddTorque(Vector3.Cross(position - worldCenterOfMass, force), mode);
@@ -86,7 +74,6 @@ namespace UnityEngine
         /// <summary>The stand-in weighs no colliders, so the centre goes back to the body's origin.</summary>
         public void ResetCenterOfMass() { centerOfMass = Vector3.zero; }
         public void WakeUp() { }
-        public void Sleep() { }
     }
 
     public class Collider : Component
@@ -95,8 +82,8 @@ namespace UnityEngine
         public bool isTrigger;
         public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
         /// <summary>The world-space box around the collider's shape.</summary>
-        public virtual Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
-        protected Bounds WorldBox(Vector3 center, Vector3 size)
+        internal virtual Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
+        internal Bounds WorldBox(Vector3 center, Vector3 size)
         {
             Vector3 c = transform.TransformPoint(center), e = Vector3.zero;
             Vector3 half = Vector3.Scale(size * 0.5f, transform.lossyScale);
@@ -112,36 +99,29 @@ namespace UnityEngine
 
     public class BoxCollider : Collider
     {
-        public Vector3 center, size = Vector3.one;
-        public override Bounds bounds { get { return WorldBox(center, size); } }
+        public Vector3 size = Vector3.one;
+        internal override Bounds bounds { get { return WorldBox(Vector3.zero, size); } }
     }
 
     public class SphereCollider : Collider
     {
-        public Vector3 center;
-        public float radius = 0.5f;
-        public override Bounds bounds { get { return WorldBox(center, Vector3.one * radius * 2f); } }
+        internal float radius = 0.5f;
+        internal override Bounds bounds { get { return WorldBox(Vector3.zero, Vector3.one * radius * 2f); } }
     }
 
     public class CapsuleCollider : Collider
     {
-        public Vector3 center;
-        public float radius = 0.5f, height = 2f;
-        public int direction = 1;
-        public override Bounds bounds
+        internal float radius = 0.5f, height = 2f;
+        internal int direction = 1;
+        internal override Bounds bounds
         {
             get
             {
                 Vector3 s = Vector3.one * radius * 2f;
                 s[direction] = Math.Max(height, radius * 2f);
-                return WorldBox(center, s);
+                return WorldBox(Vector3.zero, s);
             }
         }
-    }
-
-    public class MeshCollider : Collider
-    {
-        public bool convex;
     }
 
     public static class Physics
@@ -150,7 +130,6 @@ namespace UnityEngine
         static readonly HashSet<KeyValuePair<Collider, Collider>> ignored = new HashSet<KeyValuePair<Collider, Collider>>();
         static Physics() { EngineLoop.Resetting += () => ignored.Clear(); }
 
-        public static void IgnoreCollision(Collider a, Collider b) { IgnoreCollision(a, b, true); }
         public static void IgnoreCollision(Collider a, Collider b, bool ignore)
         {
             var k = a.id < b.id ? new KeyValuePair<Collider, Collider>(a, b) : new KeyValuePair<Collider, Collider>(b, a);
@@ -169,11 +148,7 @@ namespace UnityEngine
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance, int layerMask)
         { return Raycast(origin, direction, out hit, maxDistance, layerMask, QueryTriggerInteraction.UseGlobal); }
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance)
-        { return Raycast(origin, direction, out hit, maxDistance, -1, QueryTriggerInteraction.UseGlobal); }
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit)
-        { return Raycast(origin, direction, out hit, float.PositiveInfinity, -1, QueryTriggerInteraction.UseGlobal); }
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance, int layerMask, QueryTriggerInteraction q)
+        internal static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance, int layerMask, QueryTriggerInteraction q)
         {
             RaycastHit[] hits = RaycastAll(origin, direction, maxDistance, layerMask, q);
             hit = hits.Length > 0 ? hits[0] : default(RaycastHit);
@@ -187,7 +162,7 @@ namespace UnityEngine
             return n;
         }
         /// <summary>Hits of a ray against the colliders' world boxes, nearest first.</summary>
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance, int layerMask, QueryTriggerInteraction q)
+        internal static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance, int layerMask, QueryTriggerInteraction q)
         {
             Vector3 d = direction.normalized;
             var hits = new List<RaycastHit>();
@@ -218,10 +193,7 @@ namespace UnityEngine
             RaycastHit hit;
             return Raycast(start, end - start, out hit, (end - start).magnitude, layerMask, q);
         }
-        public static bool Linecast(Vector3 start, Vector3 end, int layerMask) { return Linecast(start, end, layerMask, QueryTriggerInteraction.UseGlobal); }
-        public static bool Linecast(Vector3 start, Vector3 end) { return Linecast(start, end, -1, QueryTriggerInteraction.UseGlobal); }
 
-        public static Collider[] OverlapSphere(Vector3 position, float radius) { return OverlapSphere(position, radius, -1); }
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask)
         {
             return Colliders(layerMask, QueryTriggerInteraction.UseGlobal)
@@ -246,7 +218,7 @@ namespace UnityEngine
 
     public struct JointLimits
     {
-        public float min, max, bounciness, bounceMinVelocity, contactDistance;
+        public float min, max;
     }
 
     public struct JointSpring
@@ -259,13 +231,11 @@ namespace UnityEngine
         public Rigidbody connectedBody;
         public Vector3 anchor, connectedAnchor, axis = Vector3.right;
         public bool autoConfigureConnectedAnchor = true;
-        public float breakForce = float.PositiveInfinity, breakTorque = float.PositiveInfinity;
     }
 
     public class HingeJoint : Joint
     {
         public JointLimits limits;
-        public bool useLimits;
         public JointSpring spring;
         public bool useSpring;
     }
@@ -280,9 +250,5 @@ namespace UnityEngine
     {
         public ConfigurableJointMotion xMotion = ConfigurableJointMotion.Free, yMotion = ConfigurableJointMotion.Free, zMotion = ConfigurableJointMotion.Free;
         public ConfigurableJointMotion angularXMotion = ConfigurableJointMotion.Free, angularYMotion = ConfigurableJointMotion.Free, angularZMotion = ConfigurableJointMotion.Free;
-    }
-
-    public class FixedJoint : Joint
-    {
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's wheel collider: it holds what is set on it (torques, steer angle,
-// suspension, friction), its spin (rpm) and the ground contact it is told of. Nothing rolls, and it
-// touches ground only when a caller says so (isGrounded, groundHit).
+// suspension, friction), its spin (rpm) and whether it is on the ground. Nothing rolls, and it
+// touches ground only when a caller says so (isGrounded); its contact then is an empty hit.
 namespace UnityEngine
 {
     public class WheelCollider : Collider
@@ -19,7 +19,6 @@ namespace UnityEngine
         public float steerAngle;
         public float rpm;
         public bool isGrounded;
-        public WheelHit groundHit;
 
         public void ConfigureVehicleSubsteps(float speedThreshold, int stepsBelowThreshold, int stepsAboveThreshold)
         {
@@ -28,7 +27,7 @@ namespace UnityEngine
         /// <summary>The contact, while the wheel is on the ground.</summary>
         public bool GetGroundHit(out WheelHit hit)
         {
-            hit = groundHit;
+            hit = default(WheelHit);
             return isGrounded;
         }
 

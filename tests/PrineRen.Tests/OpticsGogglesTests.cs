@@ -268,7 +268,7 @@ namespace PrineRen.Tests
             var fit = MakeHelmetFit(out var camL, out var camR);
             Frames(3);
             Assert.False(fit.onhead);
-            Assert.Equal(Vector3.one, fit.main.transform.localScale);
+            Assert.Equal(new Vector3(1f, 1f, 1f), fit.main.transform.localScale);
 
             var helmet = Make("Gearbig");
             Frames(5);
@@ -287,11 +287,11 @@ namespace PrineRen.Tests
             Assert.False(fit.onhead);
             NearAngles(Vector3.zero, fit.l.transform.localEulerAngles);
             NearAngles(Vector3.zero, fit.r.transform.localEulerAngles);
-            Assert.Equal(Vector3.one, fit.r.transform.localScale);
+            Assert.Equal(new Vector3(1f, 1f, 1f), fit.r.transform.localScale);
             Assert.Equal(0.011f, camL.cameraClipRearLens);
-            Assert.Equal(Vector3.one, fit.nvg.transform.localScale);
+            Assert.Equal(new Vector3(1f, 1f, 1f), fit.nvg.transform.localScale);
             Assert.Equal(Vector3.zero, fit.main.transform.localPosition);
-            Assert.Equal(Vector3.one, fit.main.transform.localScale);
+            Assert.Equal(new Vector3(1f, 1f, 1f), fit.main.transform.localScale);
         }
 
         [Fact]
@@ -302,14 +302,14 @@ namespace PrineRen.Tests
             var helmet = Make("Gearbig");
             Frames(2);
             Assert.Equal(fit.movepos, fit.main.transform.localPosition);
-            Assert.Equal(Vector3.one, fit.l.transform.localScale);
+            Assert.Equal(new Vector3(1f, 1f, 1f), fit.l.transform.localScale);
             Assert.Equal(0.011f, camL.cameraClipRearLens);
 
             Object.Destroy(helmet);
             Frames(2);
             Assert.False(fit.onhead);
             Assert.Equal(Vector3.zero, fit.main.transform.localPosition);
-            Assert.Equal(Vector3.one, fit.nvg.transform.localScale);
+            Assert.Equal(new Vector3(1f, 1f, 1f), fit.nvg.transform.localScale);
         }
     }
 }

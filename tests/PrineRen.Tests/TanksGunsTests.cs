@@ -55,7 +55,7 @@ namespace PrineRen.Tests
             var range = Make<AutoRange>("Rangefinder");
             range.scope = Make<PIPScopeController>("Scope");
             range.Triggerswitch = Make("Switch");
-            range.layerMask = 1;
+            range.layerMask = new LayerMask { value = 1 };
             var target = Make<BoxCollider>("Target");
             target.size = new Vector3(10f, 10f, 2f);
             target.transform.position = new Vector3(0f, 0f, 451f);
@@ -229,7 +229,7 @@ namespace PrineRen.Tests
             Frames(30);
             Assert.True(body.isKinematic);
             Assert.Equal(snap.snapTo.position, body.transform.position);
-            Assert.True(snap.snapTo.rotation == body.transform.rotation);
+            Near(snap.snapTo.rotation, body.transform.rotation);
             snap.snapTo.position = new Vector3(3f, 0f, 0f);
             Frames(1);
             Assert.Equal(new Vector3(3f, 0f, 0f), body.transform.position);
@@ -239,10 +239,10 @@ namespace PrineRen.Tests
         public void OnlyOneSecondCopyDestroysItself()
         {
             var item = Prefab("Radio", typeof(FVRPhysicalObject), typeof(OnlyOne));
-            var first = Object.Instantiate(item.Prefab);
+            var first = Object.Instantiate(item.Prefab, null);
             Frames(1);
-            var second = Object.Instantiate(item.Prefab);
-            var other = Object.Instantiate(Prefab("Phone", typeof(FVRPhysicalObject), typeof(OnlyOne)).Prefab);
+            var second = Object.Instantiate(item.Prefab, null);
+            var other = Object.Instantiate(Prefab("Phone", typeof(FVRPhysicalObject), typeof(OnlyOne)).Prefab, null);
             Frames(1);
             Assert.True(first != null);
             Assert.True(second == null);

@@ -30,7 +30,7 @@ namespace PrineRen.Tests
 
         protected static int Count(string name)
         {
-            return UnityEngine.Object.FindObjectsOfType<Transform>().Count(t => t.name == name);
+            return UnityEngine.Object.FindObjectsOfType(typeof(Transform)).Count(t => t.name == name);
         }
 
         protected static GameObject At(string name, Vector3 position, Transform parent = null)
@@ -42,7 +42,12 @@ namespace PrineRen.Tests
 
         protected static void Near(Vector3 expected, Vector3 actual)
         {
-            Assert.True(expected == actual, "expected " + expected + ", got " + actual);
+            Assert.True((expected - actual).sqrMagnitude < 9.99999944E-11f, "expected " + expected + ", got " + actual);
+        }
+
+        protected static void Near(Quaternion expected, Quaternion actual)
+        {
+            Assert.True(expected.x * actual.x + expected.y * actual.y + expected.z * actual.z + expected.w * actual.w > 0.999999f, "expected " + expected + ", got " + actual);
         }
 
         protected static void X(GameObject g, float angle) { g.transform.localEulerAngles = new Vector3(angle, 0f, 0f); }

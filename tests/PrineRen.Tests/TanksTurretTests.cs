@@ -1,3 +1,4 @@
+using System.Linq;
 using FistVR;
 using UnityEngine;
 using UnityEngine.Windows.Speech;
@@ -44,7 +45,8 @@ namespace PrineRen.Tests
             Assert.Equal(new Vector3(9f, 1f, 2f), turret.transform.position);
             Assert.Same(GameObject.Find("HPos").transform, GameObject.Find("HandleH(Clone)").transform.parent);
             Assert.Same(GameObject.Find("RigLow").GetComponent<Rigidbody>(), first.chobj.GetComponent<ConfigurableJoint>().connectedBody);
-            Assert.Equal(2, GameObject.Find("RigUp").GetComponents<SpringJoint>().Length);
+            GameObject rigUp = GameObject.Find("RigUp");
+            Assert.Equal(2, rigUp.GetComponentsInChildren<SpringJoint>(true).Count(j => j.gameObject == rigUp));
 
             Spawner(bmpt).gameObject.SetActive(true);
             foreach (string p in new[] { "Turret", "Cannon", "CrankH", "HandleH", "HandleV", "Hand" })
@@ -55,7 +57,7 @@ namespace PrineRen.Tests
             Assert.Same(GameObject.Find("TurretPos").transform, turret.transform.parent);
             Assert.Equal(0.5f, cannon.transform.localEulerAngles.z, 3);
             turret.transform.localEulerAngles = new Vector3(10f, 30f, 5f);
-            turret.transform.localPosition = Vector3.one;
+            turret.transform.localPosition = new Vector3(1f, 1f, 1f);
             cannon.transform.localEulerAngles = new Vector3(0f, 0f, 20f);
             Frames(1);
             Assert.Equal(Vector3.zero, turret.transform.localPosition);
@@ -152,7 +154,7 @@ namespace PrineRen.Tests
         {
             var c = Make<TurretHandCranks>("Cranks");
             c.bh = Make<Rigidbody>("BH"); c.bv = Make<Rigidbody>("BV");
-            Make<Rigidbody>("WheelH(Clone)").transform.position = Vector3.one;
+            Make<Rigidbody>("WheelH(Clone)").transform.position = new Vector3(1f, 1f, 1f);
             Make<Rigidbody>("WheelV(Clone)");
             c.whid = "WheelH(Clone)"; c.wvid = "WheelV(Clone)";
             Make("HMount"); Make("VMount"); c.hMountid = "HMount"; c.vMountid = "VMount";

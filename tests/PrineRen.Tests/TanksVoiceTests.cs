@@ -65,7 +65,7 @@ namespace PrineRen.Tests
             c.GunnerGeo = Make("GunnerGeo"); c.Phys = Make("Phys"); c.PhysCannon = Make("PhysCannon");
             c.sightX = Make("SightX"); c.sightY = Make("SightY"); c.FireArm = Make("Barrel").transform;
             c.GunnerHatch = Flip("Hatch"); c.PKTTrigger = Flip("PKT"); c.Smoke = Flip("Smoke");
-            c.LatchingMask = (LayerMask)1;
+            c.LatchingMask = new LayerMask { value = 1 };
             c.THC = Inactive<TurretHandCranks>("Cranks");
             c.THC.hWheel = Make<Rigidbody>("WheelH"); c.THC.vWheel = Make<Rigidbody>("WheelV");
             return (T)c;

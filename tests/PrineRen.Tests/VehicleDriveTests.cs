@@ -19,6 +19,13 @@ namespace PrineRen.Tests
             return dash;
         }
 
+        /// <summary>The angle in degrees between two rotations.</summary>
+        static float Angle(Quaternion a, Quaternion b)
+        {
+            float d = Mathf.Abs(a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w);
+            return d > 0.999999f ? 0f : (float)System.Math.Acos(Mathf.Min(d, 1f)) * 2f * Mathf.Rad2Deg;
+        }
+
         [Fact]
         public void DashboardShowsTheRpmDigitsAndSlidesTheSpeedNeedle()
         {
@@ -79,12 +86,12 @@ namespace PrineRen.Tests
             var follow = AddInternal(car.gameObject, "CarFollow");
             Set(follow, "_carControl", car); Set(follow, "_setPos", view.transform);
             Frames(3);
-            Assert.Equal(0f, Quaternion.Angle(Quaternion.identity, rig.transform.rotation), 3);
+            Assert.Equal(0f, Angle(Quaternion.identity, rig.transform.rotation), 3);
             car.isOn = true;
             Frames(1);
-            Assert.Equal(5f, Quaternion.Angle(Quaternion.identity, rig.transform.rotation), 1);
+            Assert.Equal(5f, Angle(Quaternion.identity, rig.transform.rotation), 1);
             Frames(10);
-            Assert.Equal(0f, Quaternion.Angle(view.transform.rotation, rig.transform.rotation), 1);
+            Assert.Equal(0f, Angle(view.transform.rotation, rig.transform.rotation), 1);
         }
 
         FVRPhysicalObject Bike(VehicleControl car, DriveShift shift, out GameObject bar)
