@@ -59,13 +59,13 @@ namespace PrineRen.Tests
             g.armReal.transform.localEulerAngles = new Vector3(0f, 0f, 20f);
             Frames(1);
             Assert.Same(player.Head, g.phys.transform.parent);
-            Near(player.Head.position, g.phys.transform.position);
+            Near(player.Head.position, g.phys.transform.position, 0.01f);
             NearAngles(new Vector3(0f, 0f, 20f), g.armFake.transform.localEulerAngles);
             NearAngles(new Vector3(30f, 0f, 0f), g.knob.transform.localEulerAngles);
 
             player.Head.position = new Vector3(2f, 1.6f, 0.5f);
             Frames(1);
-            Near(player.Head.position, g.phys.transform.position);
+            Near(player.Head.position, g.phys.transform.position, 0.01f);
 
             Slap(player.Hands[0], g.up, new Vector3(0f, 2f, 0f));
             Frames(3);

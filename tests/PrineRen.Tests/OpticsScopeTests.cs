@@ -117,8 +117,8 @@ namespace PrineRen.Tests
             Assert.Same(overlay.hostileTexture, draw.material.mainTexture);
             Assert.Equal(overlay.hostileColor, draw.material.color);
             // 512 px over 32° is 16 px a degree; 32 * 25 / 20 m gives a 40 px icon.
-            Near(new Vector3(44f, -20f, 0f), draw.matrix.MultiplyPoint3x4(Vector3.zero));
-            Near(new Vector3(84f, 20f, 0f), draw.matrix.MultiplyPoint3x4(new Vector3(1f, 1f, 0f)));
+            Near(new Vector3(44f, -20f, 0f), draw.matrix.MultiplyPoint3x4(Vector3.zero), 0.01f);
+            Near(new Vector3(84f, 20f, 0f), draw.matrix.MultiplyPoint3x4(new Vector3(1f, 1f, 0f)), 0.01f);
 
             PutDot(laser, -2f, -3f, 20f);
             DrawnIcon(out Vector3 centre, out _);

@@ -24,11 +24,6 @@ namespace PrineRen.Tests
             return player;
         }
 
-        protected static void Near(Vector3 expected, Vector3 actual, float tolerance = 0.01f)
-        {
-            Assert.True((expected - actual).magnitude <= tolerance, "expected " + expected + ", got " + actual);
-        }
-
         protected static void NearAngles(Vector3 expected, Vector3 actual)
         {
             Assert.InRange(Mathf.Abs(Mathf.DeltaAngle(expected.x, actual.x)), 0f, 0.01f);

@@ -24,6 +24,11 @@ namespace PrineRen.Tests
             return Make(name, parent).AddComponent<T>();
         }
 
+        protected static void Near(Vector3 expected, Vector3 actual, float tolerance = 1e-3f)
+        {
+            Assert.True((expected - actual).magnitude < tolerance, "expected " + expected + ", got " + actual);
+        }
+
         protected static void Frames(int count)
         {
             for (int i = 0; i < count; i++) EngineLoop.Step();

@@ -40,10 +40,5 @@ namespace PrineRen.Tests
         {
             target.GetType().GetField(field).SetValue(target, value);
         }
-
-        protected static void Near(Vector3 expected, Vector3 actual, float tolerance = 1e-3f)
-        {
-            Assert.True((expected - actual).magnitude < tolerance, "expected " + expected + ", got " + actual);
-        }
     }
 }
