@@ -191,15 +191,22 @@ namespace PrineRen.Tests
             Assert.True(g.phys == null);
         }
 
-        [Fact]
-        public void NvAndThermalScopeSelectsAModeWithItsFlipperWhilePoweredAndSwitchesOffWithThePower()
+        static nvandthr NvAndThermal(out PIPScope scope, out GameObject power)
         {
-            var scope = Make<PIPScope>("Scope");
-            var power = Make("Power", scope.transform);
+            scope = Make<PIPScope>("Scope");
+            power = Make("Power", scope.transform);
             var c = scope.gameObject.AddComponent<nvandthr>();
             c.scope = scope; c.power = power; c.click = new AudioEvent();
             c.nv = Make<AR15HandleSightFlipper>("NV", scope.transform);
             c.thr = Make<AR15HandleSightFlipper>("THR", scope.transform);
+            return c;
+        }
+
+        [Fact]
+        public void NvAndThermalScopeSelectsAModeWithItsFlipperWhilePoweredAndSwitchesOffWithThePower()
+        {
+            PIPScope scope; GameObject power;
+            var c = NvAndThermal(out scope, out power);
             Frames(1);
             Assert.False(scope.enableNightvision || scope.enableThermal);
 
@@ -224,12 +231,8 @@ namespace PrineRen.Tests
         [Fact]
         public void NvAndThermalFlippersActAsButtonsThermalWinsATieAndPowerOffOnlyResetsThem()
         {
-            var scope = Make<PIPScope>("Scope");
-            var power = Make("Power", scope.transform);
-            var c = scope.gameObject.AddComponent<nvandthr>();
-            c.scope = scope; c.power = power; c.click = new AudioEvent();
-            c.nv = Make<AR15HandleSightFlipper>("NV", scope.transform);
-            c.thr = Make<AR15HandleSightFlipper>("THR", scope.transform);
+            PIPScope scope; GameObject power;
+            var c = NvAndThermal(out scope, out power);
 
             c.nv.m_isLargeAperture = false; c.thr.m_isLargeAperture = false;
             Frames(1);
