@@ -111,9 +111,12 @@ namespace PrineRen
 				}
 				// Top speed eases toward speedlim divided by the gear ratio's magnitude. With
 				// speedlim 200: 2nd slot (ratio 3.75) gives about 53.3, top slot (ratio 1) gives
-				// 200, reverse (-3.8) gives about 52.6.
+				// 200, reverse (-3.8) gives about 52.6. Neutral (ratio 0) eases toward speedlim, as
+				// ratio 1 would.
 				if (this.gearRatios[this.curGear] != 0f)
 					this.maxspeed = Mathf.Lerp(this.maxspeed, this.speedlim / Mathf.Abs(this.gearRatios[this.curGear]), Time.deltaTime);
+				else
+					this.maxspeed = Mathf.Lerp(this.maxspeed, this.speedlim, Time.deltaTime);
 				// Beyond 45 degrees the key counts as turned. Once let go, it springs back to 45
 				// at rate 25.
 				bool flag7 = this.IgnitionKeyHole.transform.localEulerAngles.x > 45f;
@@ -818,9 +821,9 @@ namespace PrineRen
 					{
 						this.wheelTorque = 0f;
 					}
-					// Torque reaches the rear wheels only with the clutch up, split evenly between
-					// them.
-					bool flag116 = !this.isclutchstepped;
+					// Torque reaches the rear wheels only with the clutch up and the handbrake off,
+					// split evenly between them.
+					bool flag116 = !this.isclutchstepped && !this.isHandBrakeOn;
 					if (flag116)
 					{
 						this.WheelColLR.motorTorque = this.wheelTorque / 2f;

@@ -7,7 +7,7 @@ namespace PrineRen.Tests
     public class CarsFSO125PTests : CarsScene
     {
         [Fact]
-        public void StartsOnTheKeyInNeutralShiftsWithTheClutchDrivesTheRearWheelsAndTheClutchCutsDrive()
+        public void StartsOnTheKeyRevsInNeutralShiftsWithTheClutchDrivesTheRearWheelsAndTheClutchCutsDrive()
         {
             var f = Fso();
             var key = Hand("KeyHand");
@@ -21,6 +21,11 @@ namespace PrineRen.Tests
             Assert.True(f.EngineIdle.isPlaying);
             Assert.True(f.LightTotal.activeSelf);
             Assert.Equal(1, f.curGear);
+            var rev = Hand("RevHand", 0.9f);
+            f.SteeringwheelInt.BeginInteraction(rev);
+            Frames(90);
+            Assert.True(f.currentRPM > 2000f, "rpm " + f.currentRPM);
+            f.SteeringwheelInt.EndInteraction(rev);
 
             var shift = Hand("ShiftHand", 1f);
             f.DriveShiftInt.BeginInteraction(shift);
@@ -50,7 +55,7 @@ namespace PrineRen.Tests
         }
 
         [Fact]
-        public void HandbrakeLeverLatchesHoldsTheRearWheelsAndTheTriggerReleasesIt()
+        public void HandbrakeLeverLatchesHoldsTheRearWheelsCutsDriveAndTheTriggerReleasesIt()
         {
             var f = Fso();
             var hb = f.HandRefHB.transform.parent;
@@ -66,6 +71,19 @@ namespace PrineRen.Tests
             Assert.Equal(f.HandBrakeForce, f.WheelColLR.brakeTorque);
             Assert.Equal(f.HandBrakeForce, f.WheelColRR.brakeTorque);
             Assert.Equal(0f, f.WheelColLF.brakeTorque);
+            TurnKey(f);
+            var shift = Hand("ShiftHand", 1f);
+            f.DriveShiftInt.BeginInteraction(shift);
+            Put(shift, Gate(f), -1f, 0f, 1f);
+            Frames(40);
+            f.SteeringwheelInt.BeginInteraction(Hand("WheelHand", 1f));
+            f.CarRig.velocity = f.transform.forward * 5f;
+            shift.Input.TriggerFloat = 0f;
+            Frames(30);
+            Assert.Equal(2, f.curGear);
+            Assert.False(f.isclutchstepped);
+            Assert.Equal(0f, f.WheelColLR.motorTorque);
+            Assert.Equal(0f, f.WheelColRR.motorTorque);
 
             hand.Input.TriggerFloat = 1f;
             Put(hand, hb, 0f, 0f, 0f);
