@@ -80,12 +80,14 @@ namespace PrineRen
         {
             // While released, the stored angle steps by resetLerpSpeed each physics step and
             // throttle is cut. Stepping stops once it is within one step of 0.
+            // After a left turn (above 180) it steps up toward 360 and stops within one step of it.
             if (m_hand == null)
             {
                 float rotContribution = resetLerpSpeed;
                 if (rotAmt > 0f) rotContribution = -rotContribution;
+                if (rotAmt > 180f) rotContribution = resetLerpSpeed;
 
-                if (rotAmt > rotContribution || rotAmt < -rotContribution)
+                if (rotAmt > 180f ? rotAmt < 360f - rotContribution : (rotAmt > rotContribution || rotAmt < -rotContribution))
                 {
                     rotAmt += rotContribution;
                     vehicle.accel = 0f;

@@ -87,7 +87,7 @@ namespace PrineRen
                 }
 			}
             // Check if right hand exists
-            else if (GM.CurrentMovementManager.Hands[1].m_currentInteractable != null)
+            if (GM.CurrentMovementManager.Hands[1].m_currentInteractable != null)
             {
                 // Check if right hand holds a gun
                 if (GM.CurrentMovementManager.Hands[1].m_currentInteractable.gameObject.GetComponent<FVRFireArm>() != null)
@@ -98,9 +98,7 @@ namespace PrineRen
                         // Check if right hand gun exists
                         if (GM.CurrentMovementManager.Hands[1].m_currentInteractable.gameObject.GetComponent<FVRFireArm>().MuzzlePos != null)
                         {
-                            // The right hand is only looked at when the left hand holds nothing. A
-                            // left-hand non-gun item blocks this path even if the right hand has a
-                            // gun.
+                            // The left hand holds nothing, so the right gun is used.
                             laserobj.transform.eulerAngles = GM.CurrentMovementManager.Hands[1].m_currentInteractable.gameObject.GetComponent<FVRFireArm>().MuzzlePos.gameObject.transform.eulerAngles;
                             laser.IsActive = true;
                         }

@@ -254,7 +254,7 @@ namespace PrineRen
                         vMount.transform.localEulerAngles = new Vector3(0, 0, 15f);
                         vMount.transform.Rotate(0 * Time.deltaTime, 0, 0);
                     }
-                    if (vMount.transform.localEulerAngles.z < 0.5f)
+                    else if (vMount.transform.localEulerAngles.z < 0.5f)
                     {
                         vMount.transform.localEulerAngles = new Vector3(0, 0, 0.5f);
                         vMount.transform.Rotate(0 * Time.deltaTime, 0, 0);

@@ -55,7 +55,6 @@ namespace PrineRen
             if (followhands.transform.localPosition.y >= 0.05f || followhands.transform.localPosition.y <= -0.05f)
             {
                 rotY += (followhands.transform.localPosition.y * 0.25f);
-                turretY.transform.localEulerAngles = new Vector3(0, 0, rotY);
                 // rotY is kept within lowlimit..highlimit.
                 if (rotY < lowlimit)
                 {
@@ -65,6 +64,7 @@ namespace PrineRen
                 {
                     rotY = highlimit;
                 }
+                turretY.transform.localEulerAngles = new Vector3(0, 0, rotY);
             }
         }
     }

@@ -46,7 +46,7 @@ namespace PrineRen.Tests
         }
 
         [Fact]
-        public void LaserTakesTheLeftGunWhenBothHandsHoldGunsAndKeepsItsStateWhileOnlyAnItemIsHeld()
+        public void LaserTakesTheLeftGunWhenBothHandsHoldGunsKeepsItsStateWhileOnlyAnItemIsHeldAndTakesTheRightGunBesideAnItem()
         {
             var player = MakePlayer();
             var detect = MakeLaserSight(out var laser);
@@ -61,6 +61,10 @@ namespace PrineRen.Tests
             Frames(1);
             Assert.True(laser.IsActive);
             NearAngles(new Vector3(0f, 30f, 0f), detect.transform.eulerAngles);
+
+            MakeGun("RightAgain", new Vector3(0f, 80f, 0f)).BeginInteraction(player.Hands[1]);
+            Frames(1);
+            NearAngles(new Vector3(0f, 80f, 0f), detect.transform.eulerAngles);
         }
 
         /// <summary>A scope whose camera looks along +z from (0,1,0) turned 10° right, 32° wide, on a 512 px canvas, drawing the overlay.</summary>

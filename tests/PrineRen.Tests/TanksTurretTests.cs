@@ -187,7 +187,7 @@ namespace PrineRen.Tests
             Frames(50);
             Assert.Equal(10.3f, vMount.localEulerAngles.z, 0);
             Frames(100);
-            Assert.InRange(vMount.localEulerAngles.z, 15f, 15.21f);
+            Assert.Equal(15f, vMount.localEulerAngles.z, 3);
 
             c.vWheel.angularVelocity = Vector3.zero;
             c.contX = Make("ContX").transform; c.contY = Make("ContY").transform;
@@ -223,7 +223,7 @@ namespace PrineRen.Tests
             tr.SendMessage("OnTriggerStay", finger);
             Frames(200);
             Assert.Equal(47f, tr.rotY);
-            Assert.InRange(tr.turretY.transform.localEulerAngles.z, 47f, 47.25f);
+            Assert.Equal(47f, tr.turretY.transform.localEulerAngles.z, 3);
             tr.SendMessage("OnTriggerExit", finger);
             Frames(10);
             Assert.Equal(Vector3.zero, tr.followhands.transform.localPosition);

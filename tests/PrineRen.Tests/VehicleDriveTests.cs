@@ -104,7 +104,7 @@ namespace PrineRen.Tests
         }
 
         [Fact]
-        public void HeldBikeBarSteersAndTriggerAcceleratesThenBarReturnsWhenLetGo()
+        public void HeldBikeBarSteersAndTriggerAcceleratesThenBarReturnsFromEitherSideWhenLetGo()
         {
             var car = Make<VehicleControl>("Bike");
             var shift = Make<DriveShift>("Shift");
@@ -123,6 +123,15 @@ namespace PrineRen.Tests
             Frames(10);
             Assert.InRange(car.steer, -21f / 45f, -19f / 45f);
             Assert.Equal(0f, car.accel);
+            Frames(30);
+            Assert.InRange(car.steer, -1.01f / 45f, 1.01f / 45f);
+
+            bike.BeginInteraction(hand);
+            bar.transform.localEulerAngles = new Vector3(0f, 330f, 0f);
+            Frames(1);
+            bike.EndInteraction(hand);
+            Frames(10);
+            Assert.InRange(car.steer, 19f / 45f, 21f / 45f);
             Frames(30);
             Assert.InRange(car.steer, -1.01f / 45f, 1.01f / 45f);
         }
