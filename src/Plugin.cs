@@ -187,9 +187,10 @@ namespace PrineRen
         public bool fore = false;
         public bool l = false;
         public bool r = false;
+        public float para = 0;
         /// <summary>
-        /// One-shot orders: they set the gear and raise a flag that Update consumes on the next
-        /// frame.
+        /// One-shot orders: they set the gear, raise a flag and set para to 5. Update holds the
+        /// flag's marker offsets until para has counted down, then clears the flag.
         /// </summary>
         public void MoveFore2()
         {
@@ -197,6 +198,7 @@ namespace PrineRen
             {
                 Gear.m_isLargeAperture = true;
                 fore = true;
+                para = 5;
             }
         }
 
@@ -206,6 +208,7 @@ namespace PrineRen
             {
                 Gear.m_isLargeAperture = true;
                 l = true;
+                para = 5;
             }
         }
 
@@ -215,6 +218,7 @@ namespace PrineRen
             {
                 Gear.m_isLargeAperture = true;
                 r = true;
+                para = 5;
             }
         }
 
@@ -226,9 +230,11 @@ namespace PrineRen
 
         /// <summary>
         /// Clears all movement and steering flags, which makes Update set both markers to 0.
+        /// It also ends a running one-shot move.
         /// </summary>
         public void HoldStop()
         {
+            para = 0;
             moveForward = false;
             moveRearward = false;
             turnLeft = false;
@@ -271,50 +277,56 @@ namespace PrineRen
             if (hasCrew)
             {
 
-                // fore and l are cleared once applied. r is not, so its offsets are set again
-                // every frame until the steady state below overrides them.
+                // A one-shot move's offsets stand until para has counted down, then its flag
+                // clears.
+                para -= Time.deltaTime;
                 if (fore)
                 {
-                    float para = 5;
-                    para -= Time.deltaTime;
                     if (para > 0)
                     {
                         // geol and geor must name existing objects, or Find returns null and this
                         // throws.
                         GameObject.Find(geol).transform.transform.localPosition = new Vector3(0, 0, 0.2f);
                         GameObject.Find(geor).transform.transform.localPosition = new Vector3(0, 0, 0.2f);
-
+                    }
+                    else
+                    {
                         fore = false;
                     }
                 }
                 if (l)
                 {
-                    float para = 5;
-                    para -= Time.deltaTime;
                     if (para > 0)
                     {
                         GameObject.Find(geol).transform.transform.localPosition = new Vector3(0, 0, 0.1f);
                         GameObject.Find(geor).transform.transform.localPosition = new Vector3(0, 0, 0.2f);
+                    }
+                    else
+                    {
                         l = false;
                     }
                 }
                 if (r)
                 {
-                    float para = 5;
-                    para -= Time.deltaTime;
                     if (para > 0)
                     {
                         GameObject.Find(geol).transform.transform.localPosition = new Vector3(0, 0, 0.2f);
                         GameObject.Find(geor).transform.transform.localPosition = new Vector3(0, 0, 0.1f);
+                    }
+                    else
+                    {
+                        r = false;
                     }
                 }
 
 
                 DriverGeo.SetActive(true);
                 Phys.SetActive(true);
-                // The steady state below runs after the one-shot moves, so in the same frame it
-                // overrides their marker offsets.
-                if (moveForward)
+                // The steady state below waits while a one-shot move runs.
+                if (para > 0)
+                {
+                }
+                else if (moveForward)
                 {
                     Gear.m_isLargeAperture = true;
                     if (turnLeft == false && turnRight == false)

@@ -63,8 +63,8 @@ namespace PrineRen
             dic.Add("炮手，下车。", CrewOff);
             dic.Add("炮手，登车。", CrewOn);
             dic.Add("炮手，弃车。", CrewOff);
-            dic.Add("Наводчик, слева.", TurnLeft2);
-            dic.Add("Наводчик, справа.", TurnRight2);
+            dic.Add("Наводчик, слева.", TurnRight2);
+            dic.Add("Наводчик, справа.", TurnLeft2);
             dic.Add("Наводчик, вверх.", MoveUp2);
             dic.Add("Наводчик, вниз.", MoveDown2);
             dic.Add("Наводчик, огонь.", FireCannon);
@@ -82,8 +82,8 @@ namespace PrineRen
             dic.Add("Gunner, aim downward.", MoveDown);
             dic.Add("Gunner, downward.", MoveDown2);
             // The English "Left" phrases call the TurnRight handlers and the "Right" phrases call
-            // the TurnLeft handlers, while the Chinese and Russian phrases map left to left;
-            // swapping these changes only the English direction.
+            // the TurnLeft handlers, because moveRight drives positive hWheel torque; the Chinese
+            // and Russian phrases map the same way.
             dic.Add("Gunner, keep aiming Left.", TurnRight);
             dic.Add("Gunner, turn Left.", TurnRight);
             dic.Add("Gunner, Left.", TurnRight2);
@@ -116,12 +116,12 @@ namespace PrineRen
             dic.Add("炮手，向下瞄准。", MoveDown);
             dic.Add("炮手，往下瞄准。", MoveDown);
             dic.Add("炮手，向下。", MoveDown2);
-            dic.Add("炮手，向左瞄准。", TurnLeft);
-            dic.Add("炮手，往左瞄准。", TurnLeft);
-            dic.Add("炮手，向左。", TurnLeft2);
-            dic.Add("炮手，向右瞄准。", TurnRight);
-            dic.Add("炮手，往右瞄准。", TurnRight);
-            dic.Add("炮手，向右。", TurnRight2);
+            dic.Add("炮手，向左瞄准。", TurnRight);
+            dic.Add("炮手，往左瞄准。", TurnRight);
+            dic.Add("炮手，向左。", TurnRight2);
+            dic.Add("炮手，向右瞄准。", TurnLeft);
+            dic.Add("炮手，往右瞄准。", TurnLeft);
+            dic.Add("炮手，向右。", TurnLeft2);
             dic.Add("炮手，开火。", FireCannon);
             dic.Add("炮手，发射。", FireCannon);
             dic.Add("炮手，主炮开火。", FireCannon);

@@ -18,7 +18,7 @@ namespace PrineRen.Tests
         static float Z(string marker) { return GameObject.Find(marker).transform.localPosition.z; }
 
         [Fact]
-        public void DriverBoardsAndHisOrdersMoveTheLeversAndFlipTheSwitches()
+        public void DriverBoardsAndHisOrdersMoveTheLeversHoldOneShotMovesAndFlipTheSwitches()
         {
             var driver = Make<TankCommanderVoiceControl>("Driver");
             driver.DriverGeo = Make("DriverGeo"); driver.Phys = Make("DriverPhys");
@@ -50,6 +50,17 @@ namespace PrineRen.Tests
             Assert.Equal(0f, Z("SphereL(Clone)"));
             Assert.True(driver.EngineSwitch.m_isLargeAperture);
             Assert.Empty(EngineLoop.Exceptions);
+            Say("Driver, Right.");
+            Frames(200);
+            Assert.Equal(0.2f, Z("SphereL(Clone)"));
+            Assert.Equal(0.1f, Z("SphereR(Clone)"));
+            Frames(50);
+            Assert.Equal(0f, Z("SphereL(Clone)"));
+            Assert.Equal(0f, Z("SphereR(Clone)"));
+            Say("驾驶员，前进。");
+            Assert.Equal(0.2f, Z("SphereR(Clone)"));
+            Say("Driver, stop.");
+            Assert.Equal(0f, Z("SphereR(Clone)"));
 
             Say("Driver, bail out.");
             Assert.False(driver.Phys.activeSelf || driver.DriverGeo.activeSelf);
@@ -86,7 +97,7 @@ namespace PrineRen.Tests
         }
 
         [Fact]
-        public void GunnerAimsTheHandWheelsTracksALockedTargetAndFires()
+        public void GunnerAimsTheHandWheelsTheSameWayInEachLanguageTracksALockedTargetAndFires()
         {
             var gunner = Crew<TankCommanderVoiceControl2>("Gunner");
             gunner.CannonTrigger = Flip("Cannon"); gunner.IR = Flip("IR");
@@ -114,6 +125,12 @@ namespace PrineRen.Tests
             Frames(30);
             Assert.False(gunner.moveLeft2);
             Assert.InRange(h.angularVelocity.x, -156f, -144f);
+            h.angularVelocity = Vector3.zero;
+            Say("炮手，向左瞄准。");
+            Assert.Equal(10f, h.angularVelocity.x, 3);
+            Say("Gunner, stop.", "Наводчик, слева.");
+            Frames(30);
+            Assert.InRange(h.angularVelocity.x, 154f, 166f);
 
             Sosig sosig = Target(new Vector3(3f, 2f, 10f));
             Target(new Vector3(-1f, 0f, 10f)).BodyState = Sosig.SosigBodyState.Dead;
