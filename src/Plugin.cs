@@ -322,9 +322,9 @@ namespace PrineRen
 
                 DriverGeo.SetActive(true);
                 Phys.SetActive(true);
-                // The steady state below waits while a one-shot move runs.
                 if (para > 0)
                 {
+                    // The steady state below waits while a one-shot move runs.
                 }
                 else if (moveForward)
                 {

@@ -28,11 +28,7 @@ namespace PrineRen.Tests
             f.SteeringwheelInt.EndInteraction(rev);
 
             var shift = Hand("ShiftHand", 1f);
-            f.DriveShiftInt.BeginInteraction(shift);
-            Put(shift, Gate(f), -1f, 0f, 0f);
-            Frames(40);
-            Put(shift, Gate(f), -1f, 0f, 1f);
-            Frames(40);
+            ShiftToSecond(f, shift);
             Assert.Equal(2, f.curGear);
             Assert.True(f.isclutchstepped);
 
@@ -73,9 +69,7 @@ namespace PrineRen.Tests
             Assert.Equal(0f, f.WheelColLF.brakeTorque);
             TurnKey(f);
             var shift = Hand("ShiftHand", 1f);
-            f.DriveShiftInt.BeginInteraction(shift);
-            Put(shift, Gate(f), -1f, 0f, 1f);
-            Frames(40);
+            ShiftToSecond(f, shift);
             f.SteeringwheelInt.BeginInteraction(Hand("WheelHand", 1f));
             f.CarRig.velocity = f.transform.forward * 5f;
             shift.Input.TriggerFloat = 0f;
@@ -99,11 +93,7 @@ namespace PrineRen.Tests
         {
             var f = Fso();
             var shift = Hand("ShiftHand");
-            f.DriveShiftInt.BeginInteraction(shift);
-            Put(shift, Gate(f), -1f, 0f, 0f);
-            Frames(40);
-            Put(shift, Gate(f), -1f, 0f, 1f);
-            Frames(40);
+            ShiftToSecond(f, shift);
             Assert.Equal(1, f.curGear);
             Assert.True(f.Gear1Failed.activeSelf);
             Assert.InRange(f.GearGeo.transform.localPosition.z, 0f, 0.11f);

@@ -82,6 +82,16 @@ namespace PrineRen.Tests
 
         protected static Transform Gate(FSO125P f) { return f.Middle.transform.parent; }
 
+        /// <summary>Takes the lever and moves it from the gate's left end into the 2nd slot.</summary>
+        protected static void ShiftToSecond(FSO125P f, FVRViveHand hand)
+        {
+            f.DriveShiftInt.BeginInteraction(hand);
+            Put(hand, Gate(f), -1f, 0f, 0f);
+            Frames(40);
+            Put(hand, Gate(f), -1f, 0f, 1f);
+            Frames(40);
+        }
+
         /// <summary>Holds the key turned to crank until the starter has run.</summary>
         protected static FVRViveHand TurnKey(FSO125P f)
         {
