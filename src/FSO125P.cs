@@ -21,8 +21,8 @@ namespace PrineRen
 			bool flag = componentInParent != null && componentInParent.enabled;
 			if (!flag)
 			{
-				this.CarRig.centerOfMass = this.CarMassC.transform.position;
 				this.CarRig.ResetCenterOfMass();
+				this.CarRig.centerOfMass = this.CarRig.transform.InverseTransformPoint(this.CarMassC.transform.position);
 			}
 		}
 

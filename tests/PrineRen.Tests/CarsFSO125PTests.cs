@@ -10,10 +10,12 @@ namespace PrineRen.Tests
         public void StartsOnTheKeyRevsInNeutralShiftsWithTheClutchDrivesTheRearWheelsAndTheClutchCutsDrive()
         {
             var f = Fso();
+            f.CarMassC.localPosition = new Vector3(0f, -0.2f, 0.3f);
             var key = Hand("KeyHand");
             f.IgnitionInt.BeginInteraction(key);
             f.IgnitionKeyHole.transform.localEulerAngles = new Vector3(80f, 0f, 0f);
             Frames(5);
+            Near(new Vector3(0f, -0.2f, 0.3f), f.CarRig.centerOfMass);
             Assert.True(f.EngineOn.isPlaying);
             Assert.False(f.isEngineOn);
             Frames(60);
