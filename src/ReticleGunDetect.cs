@@ -61,7 +61,8 @@ namespace PrineRen
                             {
                                 // Reached only when the left hand holds a gun and the right hand
                                 // holds a non-gun item.
-                                laserobj.transform.eulerAngles = GM.CurrentMovementManager.Hands[0].m_currentInteractable.gameObject.GetComponent<FVRFireArm>().MuzzlePos.gameObject.transform.eulerAngles;
+                                // With no muzzle position the laser follows the gun itself.
+                                laserobj.transform.eulerAngles = GM.CurrentMovementManager.Hands[0].m_currentInteractable.gameObject.GetComponent<FVRFireArm>().gameObject.transform.eulerAngles;
                                 laser.IsActive = true;
                             }
                         }
@@ -79,7 +80,8 @@ namespace PrineRen
                             //Check if left hand gun doesnt exist
                             else if (GM.CurrentMovementManager.Hands[0].m_currentInteractable.gameObject.GetComponent<FVRFireArm>().MuzzlePos == null)
                             {
-                                laserobj.transform.eulerAngles = GM.CurrentMovementManager.Hands[0].m_currentInteractable.gameObject.GetComponent<FVRFireArm>().MuzzlePos.gameObject.transform.eulerAngles;
+                                // With no muzzle position the laser follows the gun itself.
+                                laserobj.transform.eulerAngles = GM.CurrentMovementManager.Hands[0].m_currentInteractable.gameObject.GetComponent<FVRFireArm>().gameObject.transform.eulerAngles;
                                 laser.IsActive = true;
                             }
                         }
@@ -120,7 +122,8 @@ namespace PrineRen
                             //Check if right hand gun doesnt exist
                             else if (GM.CurrentMovementManager.Hands[1].m_currentInteractable.gameObject.GetComponent<FVRFireArm>().MuzzlePos == null)
                             {
-                                laserobj.transform.eulerAngles = GM.CurrentMovementManager.Hands[1].m_currentInteractable.gameObject.GetComponent<FVRFireArm>().MuzzlePos.gameObject.transform.eulerAngles;
+                                // With no muzzle position the laser follows the gun itself.
+                                laserobj.transform.eulerAngles = GM.CurrentMovementManager.Hands[1].m_currentInteractable.gameObject.GetComponent<FVRFireArm>().gameObject.transform.eulerAngles;
                                 laser.IsActive = true;
                             }
                         }
@@ -138,7 +141,8 @@ namespace PrineRen
                             //Check if left hand gun doesnt exist
                             else if (GM.CurrentMovementManager.Hands[1].OtherHand.m_currentInteractable.gameObject.GetComponent<FVRFireArm>().MuzzlePos == null)
                             {
-                                laserobj.transform.eulerAngles = GM.CurrentMovementManager.Hands[1].OtherHand.m_currentInteractable.gameObject.GetComponent<FVRFireArm>().MuzzlePos.gameObject.transform.eulerAngles;
+                                // With no muzzle position the laser follows the gun itself.
+                                laserobj.transform.eulerAngles = GM.CurrentMovementManager.Hands[1].OtherHand.m_currentInteractable.gameObject.GetComponent<FVRFireArm>().gameObject.transform.eulerAngles;
                                 laser.IsActive = true;
                             }
                         }

@@ -65,6 +65,20 @@ namespace PrineRen.Tests
             MakeGun("RightAgain", new Vector3(0f, 80f, 0f)).BeginInteraction(player.Hands[1]);
             Frames(1);
             NearAngles(new Vector3(0f, 80f, 0f), detect.transform.eulerAngles);
+
+            // A left-hand gun with no muzzle position, beside an item and beside a gun: the laser follows the gun itself.
+            player.Hands[0].m_currentInteractable.EndInteraction(player.Hands[0]);
+            player.Hands[1].m_currentInteractable.EndInteraction(player.Hands[1]);
+            var bare = Make<FVRFireArm>("NoMuzzle");
+            bare.transform.eulerAngles = new Vector3(0f, 120f, 0f);
+            bare.BeginInteraction(player.Hands[0]);
+            Make<FVRPhysicalObject>("Item2").BeginInteraction(player.Hands[1]);
+            Frames(1);
+            NearAngles(new Vector3(0f, 120f, 0f), detect.transform.eulerAngles);
+            player.Hands[1].m_currentInteractable.EndInteraction(player.Hands[1]);
+            MakeGun("RightGun", new Vector3(0f, 150f, 0f)).BeginInteraction(player.Hands[1]);
+            Frames(1);
+            NearAngles(new Vector3(0f, 120f, 0f), detect.transform.eulerAngles);
         }
 
         /// <summary>A scope whose camera looks along +z from (0,1,0) turned 10° right, 32° wide, on a 512 px canvas, drawing the overlay.</summary>
