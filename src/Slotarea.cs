@@ -38,7 +38,7 @@ namespace PrineRen
 
 		/// <summary>
 		/// Applies to items that are held as they leave the volume. Physics is restored, but the
-		/// item stays parented to the car.
+		/// item no longer rides with the car: it is unparented.
 		/// </summary>
 		private void OnTriggerExit(Collider other)
 		{
@@ -49,7 +49,7 @@ namespace PrineRen
 				Rigidbody rigidbody = gameObject.GetComponent<Rigidbody>();
 				if (rigidbody != null)
 				{
-					gameObject.transform.SetParent(this.parent.transform);
+					gameObject.transform.SetParent(null);
 					rigidbody.useGravity = true;
 					rigidbody.isKinematic = false;
 				}

@@ -39,7 +39,7 @@ namespace PrineRen
                 Rigidbody rb = parentobject.GetComponent<Rigidbody>();
                 if (rb != null)
                 {
-                    parentobject.transform.SetParent(parent.transform);
+                    parentobject.transform.SetParent(null);
                     rb.useGravity = true;
                     rb.isKinematic = false;
                 }

@@ -46,7 +46,7 @@ namespace PrineRen
                 if (body.useGravity)
                 {
                     // Cancels gravity while gliding, so the lerp is not fighting the fall.
-                    body.AddForce(-Physics.gravity);
+                    body.AddForce(-Physics.gravity, ForceMode.Acceleration);
                 }
                 transform.position = Vector3.Lerp(transform.position, snapTo.position, Time.fixedDeltaTime * mul * 3.0f);
                 transform.rotation = Quaternion.Slerp(transform.rotation, snapTo.rotation, Time.fixedDeltaTime * mul * 2.0f);

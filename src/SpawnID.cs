@@ -391,6 +391,8 @@ namespace PrineRen
 						g.transform.SetParent(GameObject.Find(cannonposid).transform);
 						g.transform.localPosition = new Vector3(0, 0, 0);
 						float a = g.transform.localEulerAngles.z;
+						// A reading above 180 is an angle below 0, so it meets the lower limit.
+						if (a > 180) { a -= 360; }
 						// Cannon elevation stays within 0.5 to 15 degrees. For example, 20 becomes
 						// 15 and 0.2 becomes 0.5.
 						if (a > 15) { a = 15; }

@@ -35,7 +35,8 @@ namespace PrineRen
             if (CannonTrigger == null)
             {
                 // Looked up again every physics step until found; the rest waits until then.
-                CannonTrigger = GameObject.Find(CannonTriggerID).GetComponent<AR15HandleSightFlipper>();
+                if (GameObject.Find(CannonTriggerID) != null)
+                    CannonTrigger = GameObject.Find(CannonTriggerID).GetComponent<AR15HandleSightFlipper>();
             }
             else if (CannonTrigger != null)
             {

@@ -182,6 +182,8 @@ namespace PrineRen
             }
 
             // Each hinge is added only once. After that, hh and hv are no longer null.
+            // A wheel not found yet waits for its hinge.
+            if (hch != null)
             if (hh == null && bh != null)
             {
                 hh = hch.AddComponent<HingeJoint>();
@@ -194,6 +196,7 @@ namespace PrineRen
             }
 
 
+            if (hcv != null)
             if (hv == null && bv != null)
             {
                 hv = hcv.AddComponent<HingeJoint>();
@@ -249,12 +252,13 @@ namespace PrineRen
                     audiov.SetActive(true);
                     // localEulerAngles reads back in 0 to 360, so these limits clamp elevation to
                     // 0.5 to 15 degrees while the wheel is turning.
-                    if (vMount.transform.localEulerAngles.z > 15.0f)
+                    // A reading above 180 is an angle below 0, so it meets the lower limit.
+                    if (vMount.transform.localEulerAngles.z > 15.0f && vMount.transform.localEulerAngles.z < 180f)
                     {
                         vMount.transform.localEulerAngles = new Vector3(0, 0, 15f);
                         vMount.transform.Rotate(0 * Time.deltaTime, 0, 0);
                     }
-                    else if (vMount.transform.localEulerAngles.z < 0.5f)
+                    else if (vMount.transform.localEulerAngles.z < 0.5f || vMount.transform.localEulerAngles.z > 180f)
                     {
                         vMount.transform.localEulerAngles = new Vector3(0, 0, 0.5f);
                         vMount.transform.Rotate(0 * Time.deltaTime, 0, 0);
@@ -316,7 +320,9 @@ namespace PrineRen
                 {
                     // Same neutral band as elevation, but ten times the gain: y = 50 gives +10
                     // degrees/s, and y = 10 gives -10.
+                    // A reading above 180 is the handle pushed past 0, not far forward: no turn.
                     if (contY.transform.localEulerAngles.y >= 35)
+                    if (contY.transform.localEulerAngles.y < 180)
                     {
                         audioh.SetActive(true);
                         hMount.transform.Rotate(new Vector3(0, ((contY.transform.localEulerAngles.y - 30) * 0.5f) * Time.deltaTime, 0));

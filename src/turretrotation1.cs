@@ -120,7 +120,7 @@ namespace PrineRen
                 {
                 // With the seat down and the hatch open, yaw eases back to 0 over about one
                 // second.
-                turretX.transform.localEulerAngles = new Vector3(0, Mathf.SmoothDamp(turretX.transform.localEulerAngles.y, 0, ref refx, 1), 0);
+                turretX.transform.localEulerAngles = new Vector3(0, Mathf.SmoothDampAngle(turretX.transform.localEulerAngles.y, 0, ref refx, 1), 0);
             }
             else if (seatrot.transform.localEulerAngles.x > 45 || hatch.transform.localEulerAngles.x < 45)
                 {

@@ -268,6 +268,9 @@ namespace UnityEngine
         { return Math.Abs(target - current) <= maxDelta ? target : current + Sign(target - current) * maxDelta; }
         public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime)
         { return SmoothDamp(current, target, ref currentVelocity, smoothTime, Infinity, Time.deltaTime); }
+        /// <summary>SmoothDamp toward the target angle by the shortest way round.</summary>
+        public static float SmoothDampAngle(float current, float target, ref float currentVelocity, float smoothTime)
+        { return SmoothDamp(current, current + DeltaAngle(current, target), ref currentVelocity, smoothTime, Infinity, Time.deltaTime); }
         /// <summary>The critically damped spring (Game Programming Gems 4, 1.10) with its cubic exp approximation.</summary>
         internal static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
         {

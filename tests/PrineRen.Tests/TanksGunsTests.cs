@@ -305,6 +305,8 @@ namespace PrineRen.Tests
             byHand.SendMessage("OnTriggerExit", near.GetComponent<Collider>());
             loose.SendMessage("OnTriggerExit", far.GetComponent<Collider>());
             Assert.True(!rb.isKinematic && rb.useGravity && !farRb.isKinematic && farRb.useGravity);
+            Assert.Null(near.transform.parent);
+            Assert.Null(far.transform.parent);
         }
 
         [Fact]

@@ -63,6 +63,9 @@ namespace PrineRen.Tests
             Assert.Equal(Vector3.zero, turret.transform.localPosition);
             Near(new Vector3(0f, 30f, 0f), turret.transform.localEulerAngles);
             Assert.Equal(15f, cannon.transform.localEulerAngles.z, 3);
+            cannon.transform.localEulerAngles = new Vector3(0f, 0f, -1f);
+            Frames(1);
+            Assert.Equal(0.5f, cannon.transform.localEulerAngles.z, 3);
             Assert.Same(turret, first.t);
             Assert.Same(GameObject.Find("CrankH(Clone)").GetComponent<Rigidbody>(), first.hcj.connectedBody);
             Assert.False(first.hhandleobj.GetComponent<Rigidbody>().isKinematic);
@@ -169,6 +172,12 @@ namespace PrineRen.Tests
         public void TurretHandCranksWheelsOrHandlesTraverseAndElevateWithinLimits()
         {
             TurretHandCranks c = Cranks();
+            GameObject wheelH = GameObject.Find("WheelH(Clone)"), wheelV = GameObject.Find("WheelV(Clone)");
+            wheelH.SetActive(false); wheelV.SetActive(false);
+            Frames(1);
+            Assert.Null(c.hh);
+            Assert.Empty(EngineLoop.Exceptions);
+            wheelH.SetActive(true); wheelV.SetActive(true);
             Frames(1);
             Assert.Same(c.bh.transform, c.hch.transform.parent);
             Assert.Equal(Vector3.zero, c.hch.transform.localPosition);
@@ -203,6 +212,15 @@ namespace PrineRen.Tests
             c.chamber.IsFull = false;
             Frames(100);
             Assert.InRange(vMount.localEulerAngles.z, 7.9f, 8.1f);
+
+            // A step below 0 meets the lower limit; the traverse handle pushed past 0 turns nothing.
+            c.chamber.IsFull = true;
+            c.vWheel.angularVelocity = new Vector3(3f, 0f, 0f);
+            c.contY.localEulerAngles = new Vector3(0f, -1f, 0f);
+            float yaw = hMount.localEulerAngles.y;
+            Frames(100);
+            Assert.InRange(Mathf.DeltaAngle(0f, vMount.localEulerAngles.z), -0.6f, 0.5f);
+            Assert.Equal(yaw, hMount.localEulerAngles.y, 3);
         }
 
         [Fact]
@@ -263,6 +281,9 @@ namespace PrineRen.Tests
             Frames(500);
             Assert.InRange(tr.turretX.transform.localEulerAngles.y, 0f, 1f);
             Assert.Equal(27f, tr.turretY.transform.localEulerAngles.z, 0);
+            tr.turretX.transform.localEulerAngles = new Vector3(0f, 350f, 0f);
+            Frames(100);
+            Assert.InRange(tr.turretX.transform.localEulerAngles.y, 350f, 360f);
 
             Assert.True(tr.gun.IsSeerEngaged);
             X(tr.trigger, 30f);
@@ -300,6 +321,9 @@ namespace PrineRen.Tests
             limit.MG.transform.localEulerAngles = new Vector3(0f, 0f, 45f);
             Frames(1);
             Assert.Equal(45f, limit.MG.transform.localEulerAngles.z, 3);
+            limit.MG.transform.localEulerAngles = new Vector3(0f, 0f, -1f);
+            Frames(1);
+            Assert.Equal(2f, limit.MG.transform.localEulerAngles.z, 3);
         }
     }
 }
