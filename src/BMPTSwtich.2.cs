@@ -86,5 +86,15 @@ namespace PrineRen
 				
 			}
 		}
+
+		/// <summary>
+		/// The recognizer is stopped and released with the switch, as the crew's are.
+		/// </summary>
+		private void OnDestroy()
+		{
+			keyword.Stop();
+			keyword.OnPhraseRecognized -= Keyword_OnPhraseRecognized;
+			keyword.Dispose();
+		}
 	}
 }

@@ -404,6 +404,8 @@ namespace PrineRen
         private void OnDestroy()
         {
             keyword.Stop();
+            keyword.OnPhraseRecognized -= Keyword_OnPhraseRecognized;
+            keyword.Dispose();
         }
     }
 }

@@ -660,6 +660,9 @@ namespace PrineRen
             // Stopping the recognizer on destroy prevents the callback from reaching a destroyed
             // component.
             keyword.Stop();
+            // Unsubscribing and disposing release the recognizer itself.
+            keyword.OnPhraseRecognized -= Keyword_OnPhraseRecognized;
+            keyword.Dispose();
         }
     }
 }

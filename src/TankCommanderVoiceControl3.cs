@@ -662,6 +662,8 @@ namespace PrineRen
         {
             //これを入れないと、Playモードを抜けてもMicが生きているので注意！
             keyword.Stop();
+            keyword.OnPhraseRecognized -= Keyword_OnPhraseRecognized;
+            keyword.Dispose();
         }
     }
 }

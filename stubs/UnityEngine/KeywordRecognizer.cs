@@ -31,6 +31,7 @@ namespace UnityEngine.Windows.Speech
 
         public void Start() { running = true; }
         public void Stop() { running = false; }
+        public void Dispose() { running = false; all.Remove(this); }
 
         /// <summary>
         /// Not Unity's: the stand-in's one way in for speech. Every started recognizer that holds the

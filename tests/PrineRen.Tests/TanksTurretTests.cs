@@ -102,6 +102,10 @@ namespace PrineRen.Tests
             Frames(1);
             Assert.False(bmpt.BMPTMesh.activeSelf);
             Assert.True(spid.t.activeSelf);
+            Object.Destroy(bmpt.gameObject);
+            Frames(1);
+            KeywordRecognizer.StandInHear("Switch. BMPT.");
+            Assert.False(bmpt.isBMPT);
         }
 
         [Fact]
