@@ -46,7 +46,9 @@ namespace PrineRen
                 // Only positive spin above 1 rad/s counts, so cranking backwards does nothing.
                 if (handleLever.angularVelocity.y > 1 )
                 {
-                    startaudio.Play();
+                    // The crank sound runs its clip out before it starts again.
+                    if (!startaudio.isPlaying)
+                        startaudio.Play();
                     startaudio.pitch = startblock.transform.localEulerAngles.x  * pitchspeed;
                     startblock.transform.Rotate(new Vector3(handleLever.angularVelocity.y * speed * Time.deltaTime, 0, 0));
                 }

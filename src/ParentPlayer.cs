@@ -19,7 +19,8 @@ namespace PrineRen
 		private void Update()
 		{
 			// Re-parents every frame without tracking state, and unparents every frame while the
-			// seat is empty.
+			// seat is empty and the rig rides on this object, so another vehicle's empty seat
+			// leaves it alone.
 			if (this.seat.is_inseat)
 			{
 				GM.CurrentMovementManager.Hands[0].gameObject.transform.SetParent(base.gameObject.transform);
@@ -27,6 +28,7 @@ namespace PrineRen
 				GM.CurrentMovementManager.gameObject.transform.SetParent(base.gameObject.transform);
 			}
 			if (!this.seat.is_inseat)
+			if (GM.CurrentMovementManager.gameObject.transform.parent == base.gameObject.transform)
 			{
 				GM.CurrentMovementManager.Hands[0].gameObject.transform.SetParent(GM.CurrentMovementManager.gameObject.transform);
 				GM.CurrentMovementManager.Hands[1].gameObject.transform.SetParent(GM.CurrentMovementManager.gameObject.transform);

@@ -76,7 +76,8 @@ namespace PrineRen
             rootreal.transform.localPosition = rootreallock.transform.localPosition;
             rootgeo.transform.localPosition = rootgeolock.transform.localPosition;
             sensor.transform.position = seatbody.transform.position;
-            if (is_seated)
+            // Seated by seatdetect before this trigger has found its seat, the pose waits for it.
+            if (is_seated && seat != null)
             {
                 sitpos = seat.gameObject;
                 seatgeo.SetActive(true);

@@ -194,6 +194,10 @@ namespace PrineRen.Tests
             Assert.True(crank.startaudio.isPlaying);
             Assert.InRange(crank.startaudio.pitch, 0.4f, 0.5f);
             Assert.False(vc.isOn);
+            crank.handleLever.angularVelocity = Vector3.zero;
+            Frames(15);
+            Assert.False(crank.startaudio.isPlaying);
+            crank.handleLever.angularVelocity = new Vector3(0f, 50f, 0f);
             Frames(50);
             Assert.True(vc.isOn);
             Assert.True(crank.ignitebutton.activeSelf);

@@ -166,7 +166,6 @@ namespace PrineRen.Tests
         public void SeatDetectSeatsTheHeadOnlyWhileTheSeatReportsThePlayerTurnedIn()
         {
             var body = Body(out _);
-            body.enabled = false;
             var seat = Make<AircraftSeat>("Seat");
             var detect = Make<seatdetect>("Detect");
             detect.seat = seat;
@@ -178,6 +177,7 @@ namespace PrineRen.Tests
             detect.SendMessage("OnTriggerEnter", body.gameObject.AddComponent<SphereCollider>());
             Frames(1);
             Assert.True(body.is_seated);
+            Assert.True(body.normalbody.activeSelf);
 
             seat.isplayerrotated = false;
             Frames(1);
@@ -195,6 +195,8 @@ namespace PrineRen.Tests
             var car = Make("Car");
             var ride = car.AddComponent<ParentPlayer>();
             ride.seat = Make<AircraftSeat>("Seat", car.transform);
+            var other = Make("OtherCar");
+            other.AddComponent<ParentPlayer>().seat = Make<AircraftSeat>("OtherSeat", other.transform);
             Frames(1);
             Assert.Null(rig.transform.parent);
 
