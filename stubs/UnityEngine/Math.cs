@@ -270,7 +270,7 @@ namespace UnityEngine
         { return SmoothDamp(current, target, ref currentVelocity, smoothTime, Infinity, Time.deltaTime); }
         /// <summary>SmoothDamp toward the target angle by the shortest way round.</summary>
         public static float SmoothDampAngle(float current, float target, ref float currentVelocity, float smoothTime)
-        { return SmoothDamp(current, current + DeltaAngle(current, target), ref currentVelocity, smoothTime, Infinity, Time.deltaTime); }
+        { return SmoothDamp(current, current + DeltaAngle(current, target), ref currentVelocity, smoothTime); }
         /// <summary>The critically damped spring (Game Programming Gems 4, 1.10) with its cubic exp approximation.</summary>
         internal static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
         {
