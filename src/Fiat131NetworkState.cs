@@ -33,7 +33,7 @@ public static bool TryDecode(byte[]bytes,int expectedLayout,int expectedPoses,ou
   x.gate=ReadVector(r,3f);x.velocity=ReadVector(r,500f);x.angularVelocity=ReadVector(r,100f);int count=r.ReadByte();if(count!=expectedPoses||count>64)return false;x.positions=new Vector3[count];x.rotations=new Quaternion[count];
   // Quaternions are accepted without normalizing if their squared magnitude lies between 0.9 and
   // 1.1.
-  for(int i=0;i<count;i++){x.positions[i]=ReadVector(r,1000f);Quaternion q=new Quaternion(Read(r,-1.01f,1.01f),Read(r,-1.01f,1.01f),Read(r,-1.01f,1.01f),Read(r,-1.01f,1.01f));float mag=q.x*q.x+q.y*q.y+q.z*q.z+q.w*q.w;if(mag<0.9f||mag>1.1f)return false;x.rotations[i]=q;}
+  for(int i=0;i<count;i++){x.positions[i]=ReadVector(r,1000f);Quaternion q=new Quaternion(Read(r,-1.01f,1.01f),Read(r,-1.01f,1.01f),Read(r,-1.01f,1.01f),Read(r,-1.01f,1.01f));float sqrMag=q.x*q.x+q.y*q.y+q.z*q.z+q.w*q.w;if(sqrMag<0.9f||sqrMag>1.1f)return false;x.rotations[i]=q;}
   // Trailing bytes reject the message.
   if(stream.Position!=stream.Length)return false;value=x;return true;}}
  catch(FormatException){return false;}catch(IOException){return false;}

@@ -77,10 +77,10 @@ namespace PrineRen
                         {
                             p.positions[i] = new Vector3(Read(br, 12f), Read(br, 12f), Read(br, 12f));
                             var q = new Quaternion(Read(br, 1.01f), Read(br, 1.01f), Read(br, 1.01f), Read(br, 1.01f));
-                            float magnitude = q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w;
+                            float sqrMag = q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w;
                             // Quaternions are range-checked by squared norm (0.90–1.10) but are
                             // not renormalized.
-                            if (magnitude < 0.90f || magnitude > 1.10f) return false;
+                            if (sqrMag < 0.90f || sqrMag > 1.10f) return false;
                             p.rotations[i] = q;
                         }
                     if (ms.Position != ms.Length) return false;
