@@ -60,7 +60,7 @@ namespace PrineRen
             return Quaternion.Slerp(samples[0].rotation, samples[end].rotation, Blend(now, end));
         }
 
-        public void Push(Vector3 position, Quaternion facing, Vector3 speed, float now)
+        public void Push(Vector3 position, Quaternion facing, Vector3 reportedVelocity, float now)
         {
             if (Ready)
             {
@@ -71,7 +71,7 @@ namespace PrineRen
 
                 // A long gap or a jump beyond the reported speed restarts the history;
                 // a sample with the same time replaces the previous one.
-                float maximumStep = 12f + Mathf.Sqrt(speed.sqrMagnitude) * dt;
+                float maximumStep = 12f + Mathf.Sqrt(reportedVelocity.sqrMagnitude) * dt;
                 if (dt > 0.5f || (position - last.position).sqrMagnitude > maximumStep * maximumStep)
                     samples.Clear();
                 else if (dt < 0.0001f) samples.RemoveAt(samples.Count - 1);
