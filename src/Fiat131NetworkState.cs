@@ -10,7 +10,7 @@ public byte[]Encode(){using(var stream=new MemoryStream())using(var w=new Binary
  w.Write(Magic);w.Write(Version);w.Write(layout);w.Write((sbyte)gear);
  w.Write((byte)((engine?1:0)|(starting?2:0)|(handbrake?4:0)|(gripping?8:0)|(occupied?16:0)|(brakesLocked?32:0)));
  // The field order here must match the read order in TryDecode.
- foreach(float x in new[]{rpm,clutch,throttle,brake,steer,rotation,hbPull,keyAngle,lightAngle,shiftTime,ignitionAge,speed}){float y=x;w.Write(y);}
+ foreach(float x in new[]{rpm,clutch,throttle,brake,steer,rotation,hbPull,keyAngle,lightAngle,shiftTime,ignitionAge,speed}){w.Write(x);}
  Write(w,gate);Write(w,velocity);Write(w,angularVelocity);w.Write((byte)positions.Length);
  for(int i=0;i<positions.Length;i++){Write(w,positions[i]);var q=rotations[i];w.Write(q.x);w.Write(q.y);w.Write(q.z);w.Write(q.w);}
  return stream.ToArray();}}
