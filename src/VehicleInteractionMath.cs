@@ -164,10 +164,9 @@ namespace PrineRen
             if (!canDrive || gear!=1 || throttle<=.1f) return 0f;
             // Every factor falls as its quantity rises, so demand needs low speed, modest slip,
             // low outward rate and little wheel slip together.
-            float waning=Clamp((55f-speedKmh)/20f,0f,1f)
+            return Clamp((55f-speedKmh)/20f,0f,1f)
                 *Clamp((38f-Math.Abs(slipAngle))/18f,0f,1f)
                 *Clamp((12f-outwardRate)/12f,0f,1f)*Clamp((1.2f-wheelSlip)/.7f,0f,1f);
-            return waning;
         }
         public static float InputRotation(float input,float degrees)
             => Clamp(input,0f,1f)*Clamp(degrees,-10f,10f);
