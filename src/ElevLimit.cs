@@ -20,14 +20,14 @@ public class ElevLimit : MonoBehaviour
 
 	// Keeps MG's local z rotation between 2 and 88 degrees. Whenever a clamp applies, x and y are
 	// reset to 0.
-	float crot = MG.transform.localEulerAngles.z;
+	float elevation = MG.transform.localEulerAngles.z;
 	// A reading above 180 is an angle below 0, so it meets the lower limit.
-	if (crot > 180) { crot -= 360; }
-		if (crot < 2)
+	if (elevation > 180) { elevation -= 360; }
+		if (elevation < 2)
 		{
 			MG.transform.localEulerAngles = new Vector3(0, 0, 2);
 		}
-		else if (crot > 88)
+		else if (elevation > 88)
         {
 			MG.transform.localEulerAngles = new Vector3(0, 0, 88);
         }

@@ -29,11 +29,11 @@ public class SmokeLauncher : MonoBehaviour
     void Update()
     {
 
-	float a = trigger.transform.localEulerAngles.x;
+	float triggerAngle = trigger.transform.localEulerAngles.x;
 
-	if (a > 2)
+	if (triggerAngle > 2)
         {
-			if (a < 88)
+			if (triggerAngle < 88)
 			{
 		    	if (!shoot)
                 {
@@ -47,8 +47,8 @@ public class SmokeLauncher : MonoBehaviour
 			}
         }
 		// The trigger must return below 2 or above 88 to rearm the launcher.
-		if (a < 2) { shoot = false; }
-		if (a > 88) { shoot = false; }
+		if (triggerAngle < 2) { shoot = false; }
+		if (triggerAngle > 88) { shoot = false; }
 
     }
 }

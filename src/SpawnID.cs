@@ -211,12 +211,12 @@ namespace PrineRen
 					// A spring on rigcontUP pulls toward the crank, and its anchor is in the
 					// crank's local space. Both cranks add one, so rigcontUP ends up carrying two
 					// SpringJoints.
-					SpringJoint secj = cablecont.AddComponent<SpringJoint>();
-					secj.connectedBody = cvobj.GetComponent<Rigidbody>();
-					secj.autoConfigureConnectedAnchor = false;
-					secj.connectedAnchor = new Vector3(0.146f, 1.008082f, -0.0372493f);
-					secj.spring = 50;
-					secj.damper = 10;
+					SpringJoint cableSpring = cablecont.AddComponent<SpringJoint>();
+					cableSpring.connectedBody = cvobj.GetComponent<Rigidbody>();
+					cableSpring.autoConfigureConnectedAnchor = false;
+					cableSpring.connectedAnchor = new Vector3(0.146f, 1.008082f, -0.0372493f);
+					cableSpring.spring = 50;
+					cableSpring.damper = 10;
 
 				}
 			}
@@ -240,12 +240,12 @@ namespace PrineRen
 
 
 					GameObject cablecont = GameObject.Find(rigcontUP);
-					SpringJoint secj = cablecont.AddComponent<SpringJoint>();
-					secj.connectedBody = chobj.GetComponent<Rigidbody>();
-					secj.autoConfigureConnectedAnchor = false;
-					secj.connectedAnchor = new Vector3(-0.1539999f, 1.008082f, -0.0372493f);
-					secj.spring = 50;
-					secj.damper = 10;
+					SpringJoint cableSpring = cablecont.AddComponent<SpringJoint>();
+					cableSpring.connectedBody = chobj.GetComponent<Rigidbody>();
+					cableSpring.autoConfigureConnectedAnchor = false;
+					cableSpring.connectedAnchor = new Vector3(-0.1539999f, 1.008082f, -0.0372493f);
+					cableSpring.spring = 50;
+					cableSpring.damper = 10;
 
 
 				}
@@ -390,14 +390,14 @@ namespace PrineRen
 						g = GameObject.Find(cannonid);
 						g.transform.SetParent(GameObject.Find(cannonposid).transform);
 						g.transform.localPosition = new Vector3(0, 0, 0);
-						float a = g.transform.localEulerAngles.z;
+						float cannonAngle = g.transform.localEulerAngles.z;
 						// A reading above 180 is an angle below 0, so it meets the lower limit.
-						if (a > 180) { a -= 360; }
+						if (cannonAngle > 180) { cannonAngle -= 360; }
 						// Cannon elevation stays within 0.5 to 15 degrees. For example, 20 becomes
 						// 15 and 0.2 becomes 0.5.
-						if (a > 15) { a = 15; }
-						else if (a < 0.5f) { a = 0.5f; }
-						g.transform.localEulerAngles = new Vector3(0, 0, a);
+						if (cannonAngle > 15) { cannonAngle = 15; }
+						else if (cannonAngle < 0.5f) { cannonAngle = 0.5f; }
+						g.transform.localEulerAngles = new Vector3(0, 0, cannonAngle);
 					}
 
 
