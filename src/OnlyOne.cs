@@ -15,17 +15,17 @@ public class OnlyOne : MonoBehaviour
 	int aa = 0;
 	foreach (Object o in FindObjectsOfType(typeof(FVRPhysicalObject)))
 	{
-	    FVRPhysicalObject b = (FVRPhysicalObject) o;
+	    FVRPhysicalObject physObj = (FVRPhysicalObject) o;
 	    aa += 1;
 	    // Only objects carrying FVRPhysicalObject are compared, and the match with this object
 	    // itself is ignored.
-	    if (b.gameObject.name == gameObject.name)
+	    if (physObj.gameObject.name == gameObject.name)
 	    {
-		if (b.gameObject == gameObject)
+		if (physObj.gameObject == gameObject)
 		{
 
 		}
-		else if (b.gameObject != gameObject)
+		else if (physObj.gameObject != gameObject)
 		{
 		    Destroy(gameObject);
 		}

@@ -14,20 +14,20 @@ namespace PrineRen
 
 		private void OnTriggerStay(Collider other)
 		{
-			GameObject gameObject = other.gameObject;
-			FVRPhysicalObject physicalObject = gameObject.GetComponent<FVRPhysicalObject>();
+			GameObject otherObject = other.gameObject;
+			FVRPhysicalObject physicalObject = otherObject.GetComponent<FVRPhysicalObject>();
 			// Only standard-slot items that are neither held nor in a quickbelt slot qualify, and
 			// the car object itself is excluded.
-			if (physicalObject != null && gameObject != this.parent && physicalObject.QBSlotType == FVRQuickBeltSlot.QuickbeltSlotType.Standard && !physicalObject.m_isHeld && physicalObject.m_quickbeltSlot == null)
+			if (physicalObject != null && otherObject != this.parent && physicalObject.QBSlotType == FVRQuickBeltSlot.QuickbeltSlotType.Standard && !physicalObject.m_isHeld && physicalObject.m_quickbeltSlot == null)
 			{
 				float leftDistance = Vector3.Distance(physicalObject.transform.position, GM.CurrentPlayerBody.LeftHand.transform.position);
 				float rightDistance = Vector3.Distance(physicalObject.transform.position, GM.CurrentPlayerBody.RightHand.transform.position);
 				if (leftDistance < 0.25f || rightDistance < 0.25f)
 				{
-					Rigidbody rigidbody = gameObject.GetComponent<Rigidbody>();
+					Rigidbody rigidbody = otherObject.GetComponent<Rigidbody>();
 					if (rigidbody != null)
 					{
-						gameObject.transform.SetParent(this.parent.transform);
+						otherObject.transform.SetParent(this.parent.transform);
 						rigidbody.useGravity = false;
 						rigidbody.isKinematic = true;
 						return;
@@ -42,14 +42,14 @@ namespace PrineRen
 		/// </summary>
 		private void OnTriggerExit(Collider other)
 		{
-			GameObject gameObject = other.gameObject;
-			FVRPhysicalObject physicalObject = gameObject.GetComponent<FVRPhysicalObject>();
-			if (physicalObject != null && gameObject != this.parent && physicalObject.QBSlotType == FVRQuickBeltSlot.QuickbeltSlotType.Standard && physicalObject.m_isHeld && physicalObject.m_quickbeltSlot == null)
+			GameObject otherObject = other.gameObject;
+			FVRPhysicalObject physicalObject = otherObject.GetComponent<FVRPhysicalObject>();
+			if (physicalObject != null && otherObject != this.parent && physicalObject.QBSlotType == FVRQuickBeltSlot.QuickbeltSlotType.Standard && physicalObject.m_isHeld && physicalObject.m_quickbeltSlot == null)
 			{
-				Rigidbody rigidbody = gameObject.GetComponent<Rigidbody>();
+				Rigidbody rigidbody = otherObject.GetComponent<Rigidbody>();
 				if (rigidbody != null)
 				{
-					gameObject.transform.SetParent(null);
+					otherObject.transform.SetParent(null);
 					rigidbody.useGravity = true;
 					rigidbody.isKinematic = false;
 				}

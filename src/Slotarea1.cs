@@ -13,16 +13,16 @@ namespace PrineRen
 
         void OnTriggerStay(Collider other)
         {
-            GameObject parentobject = other.gameObject;
-            FVRPhysicalObject comp = parentobject.GetComponent<FVRPhysicalObject>();
+            GameObject otherObject = other.gameObject;
+            FVRPhysicalObject physObj = otherObject.GetComponent<FVRPhysicalObject>();
             // Only items that are not held and not in a quickbelt slot are captured, so a held
             // item passing through is left alone.
-            if (comp != null && parentobject != parent && comp.QBSlotType == FVRQuickBeltSlot.QuickbeltSlotType.Standard && comp.IsHeld == false && comp.m_quickbeltSlot == null)
+            if (physObj != null && otherObject != parent && physObj.QBSlotType == FVRQuickBeltSlot.QuickbeltSlotType.Standard && physObj.IsHeld == false && physObj.m_quickbeltSlot == null)
             {
-                Rigidbody rb = parentobject.GetComponent<Rigidbody>();
+                Rigidbody rb = otherObject.GetComponent<Rigidbody>();
                 if (rb != null)
                 {
-                    parentobject.transform.SetParent(parent.transform);
+                    otherObject.transform.SetParent(parent.transform);
                     rb.useGravity = false;
                     rb.isKinematic = true;
                 }
@@ -30,16 +30,16 @@ namespace PrineRen
         }
         void OnTriggerExit(Collider other)
         {
-            GameObject parentobject = other.gameObject;
-            FVRPhysicalObject comp = parentobject.GetComponent<FVRPhysicalObject>();
+            GameObject otherObject = other.gameObject;
+            FVRPhysicalObject physObj = otherObject.GetComponent<FVRPhysicalObject>();
             // Release requires the item to be held as it leaves, so a kinematic item never drops
             // out on its own.
-            if (comp != null && parentobject != parent && comp.QBSlotType == FVRQuickBeltSlot.QuickbeltSlotType.Standard && comp.IsHeld == true && comp.m_quickbeltSlot == null)
+            if (physObj != null && otherObject != parent && physObj.QBSlotType == FVRQuickBeltSlot.QuickbeltSlotType.Standard && physObj.IsHeld == true && physObj.m_quickbeltSlot == null)
             {
-                Rigidbody rb = parentobject.GetComponent<Rigidbody>();
+                Rigidbody rb = otherObject.GetComponent<Rigidbody>();
                 if (rb != null)
                 {
-                    parentobject.transform.SetParent(null);
+                    otherObject.transform.SetParent(null);
                     rb.useGravity = true;
                     rb.isKinematic = false;
                 }

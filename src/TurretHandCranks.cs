@@ -215,11 +215,11 @@ namespace PrineRen
             {
                 if (shell != null)
                 {
-                    GameObject i = Instantiate(shell.GetGameObject(), shelleject.transform.position, shelleject.transform.rotation);
-                    Rigidbody irb = i.GetComponent<Rigidbody>();
+                    GameObject shellObject = Instantiate(shell.GetGameObject(), shelleject.transform.position, shelleject.transform.rotation);
+                    Rigidbody shellBody = shellObject.GetComponent<Rigidbody>();
                     // VelocityChange ignores mass. Every shell leaves at 10 units/s along the
                     // ejector's forward axis.
-                    irb.AddRelativeForce(new Vector3(0, 0, 10), ForceMode.VelocityChange);
+                    shellBody.AddRelativeForce(new Vector3(0, 0, 10), ForceMode.VelocityChange);
                 }
 
                 ejected = true;
