@@ -136,7 +136,7 @@ namespace PrineRen
 			{
 				if (GameObject.Find(cannonposid) != null)
 				{
-					GameObject.Instantiate(cannon.GetGameObject(), GameObject.Find(cannonposid).transform.position, GameObject.Find(cannonposid).transform.rotation); ;
+					GameObject.Instantiate(cannon.GetGameObject(), GameObject.Find(cannonposid).transform.position, GameObject.Find(cannonposid).transform.rotation);
 
 				}
 
@@ -147,7 +147,7 @@ namespace PrineRen
 			{
 				if (GameObject.Find(bh) != null)
 				{
-					GameObject.Instantiate(wh.GetGameObject(), GameObject.Find(bh).transform.position, GameObject.Find(bh).transform.rotation); ;
+					GameObject.Instantiate(wh.GetGameObject(), GameObject.Find(bh).transform.position, GameObject.Find(bh).transform.rotation);
 
 				}
 
@@ -158,7 +158,7 @@ namespace PrineRen
 			{
 				if (GameObject.Find(bv) != null)
 				{
-					GameObject.Instantiate(wv.GetGameObject(), GameObject.Find(bv).transform.position, GameObject.Find(bv).transform.rotation); ;
+					GameObject.Instantiate(wv.GetGameObject(), GameObject.Find(bv).transform.position, GameObject.Find(bv).transform.rotation);
 
 				}
 			}

@@ -90,7 +90,7 @@ namespace PrineRen
                 // Accel is their mean. Steering is used only when the difference passes 0.2;
                 // example: 1.0 and 0.5 give a steer of 0.5 and an accel of 0.75. At exactly ±0.2
                 // the previous steer is kept.
-                if (GameObject.Find(geol).transform.transform.localPosition.z >= 0.2f || GameObject.Find(geor).transform.transform.localPosition.z >= 0.2f)
+                if (GameObject.Find(geol).transform.localPosition.z >= 0.2f || GameObject.Find(geor).transform.localPosition.z >= 0.2f)
                 {
                     veh.accel = (GameObject.Find(geol).transform.localPosition.z + GameObject.Find(geor).transform.localPosition.z) / 2;
                     veh.brake = false;
