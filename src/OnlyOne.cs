@@ -12,11 +12,9 @@ public class OnlyOne : MonoBehaviour
     // Use this for initialization
     void OnEnable()
     {
-	int aa = 0;
 	foreach (Object o in FindObjectsOfType(typeof(FVRPhysicalObject)))
 	{
 	    FVRPhysicalObject physObj = (FVRPhysicalObject) o;
-	    aa += 1;
 	    // Only objects carrying FVRPhysicalObject are compared, and the match with this object
 	    // itself is ignored.
 	    if (physObj.gameObject.name == gameObject.name)

@@ -26,9 +26,6 @@ namespace PrineRen
         public FVRObject sig;
         public string sigID;
         public GameObject firesig;
-        public TriggerH3MP()
-        {
-        }
 
         public void FixedUpdate()
 		{
