@@ -195,7 +195,7 @@ namespace PrineRen
 					cvobj = GameObject.Instantiate(cv.GetGameObject(), GameObject.Find(cvhid).transform.position, GameObject.Find(cvhid).transform.rotation);
 					ConfigurableJoint cj = cvobj.AddComponent<ConfigurableJoint>();
 					// An active object named rigcontLOW with a Rigidbody must exist at this point.
-					cj.connectedBody = GameObject.Find(rigcontLOW).gameObject.GetComponent<Rigidbody>();
+					cj.connectedBody = GameObject.Find(rigcontLOW).GetComponent<Rigidbody>();
 					cj.autoConfigureConnectedAnchor = false;
 					// Given in rigcontLOW's local space. x is mirrored against the other crank,
 					// -0.146 here and 0.154 there.
@@ -228,7 +228,7 @@ namespace PrineRen
 				{
 					chobj = GameObject.Instantiate(ch.GetGameObject(), GameObject.Find(chhid).transform.position, GameObject.Find(chhid).transform.rotation);
 					ConfigurableJoint cj = chobj.AddComponent<ConfigurableJoint>();
-					cj.connectedBody = GameObject.Find(rigcontLOW).gameObject.GetComponent<Rigidbody>();
+					cj.connectedBody = GameObject.Find(rigcontLOW).GetComponent<Rigidbody>();
 					cj.autoConfigureConnectedAnchor = false;
 					cj.connectedAnchor = new Vector3(0.154f, -0.01984214f, 0.02967263f);
 					cj.xMotion = ConfigurableJointMotion.Locked;
