@@ -11,36 +11,36 @@ namespace PrineRen
 	public class BMPTSwtich : MonoBehaviour
 	{
 		
-		KeywordRecognizer keyword;
+		KeywordRecognizer phraseRecognizer;
 
         public SpawnID spid;
 		public GameObject BMPTMesh;
 
-        Dictionary<string, System.Action> dic = new Dictionary<string, System.Action>();
+        Dictionary<string, System.Action> phraseActions = new Dictionary<string, System.Action>();
 			
 		
 		void Start ()
 		{
 			
-            // The recognizer returns these exact strings, and they are used as keys in dic.
+            // The recognizer returns these exact strings, and they are used as keys in phraseActions.
             // KeywordRecognizer works only on Windows.
-            dic.Add("Switch. BMPT.", IsBMPT);
-            dic.Add("Switch. Tank.", IsntBMPT);
+            phraseActions.Add("Switch. BMPT.", IsBMPT);
+            phraseActions.Add("Switch. Tank.", IsntBMPT);
 
-            keyword = new KeywordRecognizer(dic.Keys.ToArray());            
+            phraseRecognizer = new KeywordRecognizer(phraseActions.Keys.ToArray());            
 
-            keyword.OnPhraseRecognized += Keyword_OnPhraseRecognized;
+            phraseRecognizer.OnPhraseRecognized += Keyword_OnPhraseRecognized;
             
-            keyword.Start();
+            phraseRecognizer.Start();
 		    
 		}
 
         private void Keyword_OnPhraseRecognized(PhraseRecognizedEventArgs args)
         {
             Debug.Log(args.text);
-            // A phrase with no handler in dic would throw here. Every phrase passed to the
-            // recognizer comes from dic.Keys.
-            dic[args.text].Invoke();
+            // A phrase with no handler in phraseActions would throw here. Every phrase passed to the
+            // recognizer comes from phraseActions.Keys.
+            phraseActions[args.text].Invoke();
         }
 		public bool isBMPT = false;
 
@@ -92,9 +92,9 @@ namespace PrineRen
 		/// </summary>
 		private void OnDestroy()
 		{
-			keyword.Stop();
-			keyword.OnPhraseRecognized -= Keyword_OnPhraseRecognized;
-			keyword.Dispose();
+			phraseRecognizer.Stop();
+			phraseRecognizer.OnPhraseRecognized -= Keyword_OnPhraseRecognized;
+			phraseRecognizer.Dispose();
 		}
 	}
 }

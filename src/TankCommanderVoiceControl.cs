@@ -23,92 +23,92 @@ namespace PrineRen
         public GameObject Phys;
         public string geol = "SphereL(Clone)";
         public string geor = "SphereR(Clone)";
-        KeywordRecognizer keyword;
-        Dictionary<string, Action> dic = new Dictionary<string, Action>();
+        KeywordRecognizer phraseRecognizer;
+        Dictionary<string, Action> phraseActions = new Dictionary<string, Action>();
         // Start is called before the first frame update
         void Start()
         {
             // The physics object stays off until a driver is aboard; Update turns it on and off
             // with hasCrew.
             Phys.SetActive(false);
-            dic.Add("Водитель, введите.", CrewOn);
-            dic.Add("Водитель, уходите.", CrewOff);
-            dic.Add("Driver, on board.", CrewOn);
-            dic.Add("Driver, get in.", CrewOn);
-            dic.Add("Driver, off board.", CrewOff);
-            dic.Add("Driver, bail out.", CrewOff);
-            dic.Add("驾驶员，上车。", CrewOn);
-            dic.Add("驾驶员，登车。.", CrewOn);
-            dic.Add("驾驶员，下车。", CrewOff);
-            dic.Add("驾驶员，弃车。", CrewOff);
-            dic.Add("Водитель, запусти двигатель.", EngineOn);
-            dic.Add("Водитель, выключите двигатель.", EngineOff);
-            dic.Add("Водитель, вперед.", MoveFore);
-            dic.Add("Водитель, подай назад.", MoveRear);
-            dic.Add("Водитель, слева.", TurnLeft);
-            dic.Add("Водитель, справа.", TurnRight);
-            dic.Add("Водитель, впереди.", GoStraight);
-            dic.Add("Водитель, остановись.", HoldStop);
-            dic.Add("Водитель, выходи.", HatchOpen);
-            dic.Add("Водитель, садись.", HatchClose);
-            dic.Add("Driver, turn on the engine.", EngineOn);
-            dic.Add("Driver, start the engine.", EngineOn);
-            dic.Add("Driver, turn off the engine.", EngineOff);
-            dic.Add("Driver, stop the engine.", EngineOff);
-            dic.Add("驾驶员，启动引擎。", EngineOn);
-            dic.Add("驾驶员，引擎启动。", EngineOn);
-            dic.Add("驾驶员，关闭引擎。", EngineOff);
-            dic.Add("驾驶员，引擎关闭。", EngineOff);
-            dic.Add("Driver, keep moving forward.", MoveFore);
-            dic.Add("Driver, move forward.", MoveFore);
-            dic.Add("Driver, forward.", MoveFore2);
-            dic.Add("Driver, keep moving rearward.", MoveRear);
-            dic.Add("Driver, move backward.", MoveRear);
-            dic.Add("Driver, backward.", MoveRear);
-            dic.Add("Driver, keep turning Left.", TurnLeft);
-            dic.Add("Driver, turn Left.", TurnLeft);
-            dic.Add("Driver, Left.", TurnLeft2);
-            dic.Add("Driver, keep turning Right.", TurnRight);
-            dic.Add("Driver, turn Right.", TurnRight);
-            dic.Add("Driver, Right.", TurnRight2);
-            dic.Add("Driver, move straight.", GoStraight);
-            dic.Add("Driver, stop.", HoldStop);
-            dic.Add("Driver, hold position.", HoldStop);
-            dic.Add("驾驶员，保持前进。", MoveFore);
-            dic.Add("驾驶员，向前保持。", MoveFore);
-            dic.Add("驾驶员，前进。", MoveFore2);
-            dic.Add("驾驶员，后退。", MoveRear);
-            dic.Add("驾驶员，倒车。", MoveRear);
-            dic.Add("驾驶员，后撤。", MoveRear);
-            dic.Add("驾驶员，保持左转。", TurnLeft);
-            dic.Add("驾驶员，向左保持。", TurnLeft);
-            dic.Add("驾驶员，左转。", TurnLeft2);
-            dic.Add("驾驶员，保持右转。", TurnRight);
-            dic.Add("驾驶员，向右保持。", TurnRight);
-            dic.Add("驾驶员，右转。", TurnRight2);
-            dic.Add("驾驶员，直行。", GoStraight);
-            dic.Add("驾驶员，停下。", HoldStop);
-            dic.Add("驾驶员，停车。", HoldStop);
-            dic.Add("Driver, turn out.", HatchOpen);
-            dic.Add("Driver, open the hatch.", HatchOpen);
-            dic.Add("Driver, turn in.", HatchClose);
-            dic.Add("Driver, close the hatch.", HatchClose);
-            dic.Add("Driver, turn on the head light.", LightOn);
-            dic.Add("Driver, turn off the head light.", LightOff);
-            dic.Add("Водитель，высунуться.", HatchOpen);
-            dic.Add("Водитель，открытый люк.", HatchOpen);
-            dic.Add("Водитель，сжиматься назад.", HatchClose);
-            dic.Add("Водитель，закрыть люк.", HatchClose);
-            dic.Add("驾驶员，探出。", HatchOpen);
-            dic.Add("驾驶员，打开舱门。", HatchOpen);
-            dic.Add("驾驶员，缩回。", HatchClose);
-            dic.Add("驾驶员，关闭舱门。", HatchClose);
+            phraseActions.Add("Водитель, введите.", CrewOn);
+            phraseActions.Add("Водитель, уходите.", CrewOff);
+            phraseActions.Add("Driver, on board.", CrewOn);
+            phraseActions.Add("Driver, get in.", CrewOn);
+            phraseActions.Add("Driver, off board.", CrewOff);
+            phraseActions.Add("Driver, bail out.", CrewOff);
+            phraseActions.Add("驾驶员，上车。", CrewOn);
+            phraseActions.Add("驾驶员，登车。.", CrewOn);
+            phraseActions.Add("驾驶员，下车。", CrewOff);
+            phraseActions.Add("驾驶员，弃车。", CrewOff);
+            phraseActions.Add("Водитель, запусти двигатель.", EngineOn);
+            phraseActions.Add("Водитель, выключите двигатель.", EngineOff);
+            phraseActions.Add("Водитель, вперед.", MoveFore);
+            phraseActions.Add("Водитель, подай назад.", MoveRear);
+            phraseActions.Add("Водитель, слева.", TurnLeft);
+            phraseActions.Add("Водитель, справа.", TurnRight);
+            phraseActions.Add("Водитель, впереди.", GoStraight);
+            phraseActions.Add("Водитель, остановись.", HoldStop);
+            phraseActions.Add("Водитель, выходи.", HatchOpen);
+            phraseActions.Add("Водитель, садись.", HatchClose);
+            phraseActions.Add("Driver, turn on the engine.", EngineOn);
+            phraseActions.Add("Driver, start the engine.", EngineOn);
+            phraseActions.Add("Driver, turn off the engine.", EngineOff);
+            phraseActions.Add("Driver, stop the engine.", EngineOff);
+            phraseActions.Add("驾驶员，启动引擎。", EngineOn);
+            phraseActions.Add("驾驶员，引擎启动。", EngineOn);
+            phraseActions.Add("驾驶员，关闭引擎。", EngineOff);
+            phraseActions.Add("驾驶员，引擎关闭。", EngineOff);
+            phraseActions.Add("Driver, keep moving forward.", MoveFore);
+            phraseActions.Add("Driver, move forward.", MoveFore);
+            phraseActions.Add("Driver, forward.", MoveFore2);
+            phraseActions.Add("Driver, keep moving rearward.", MoveRear);
+            phraseActions.Add("Driver, move backward.", MoveRear);
+            phraseActions.Add("Driver, backward.", MoveRear);
+            phraseActions.Add("Driver, keep turning Left.", TurnLeft);
+            phraseActions.Add("Driver, turn Left.", TurnLeft);
+            phraseActions.Add("Driver, Left.", TurnLeft2);
+            phraseActions.Add("Driver, keep turning Right.", TurnRight);
+            phraseActions.Add("Driver, turn Right.", TurnRight);
+            phraseActions.Add("Driver, Right.", TurnRight2);
+            phraseActions.Add("Driver, move straight.", GoStraight);
+            phraseActions.Add("Driver, stop.", HoldStop);
+            phraseActions.Add("Driver, hold position.", HoldStop);
+            phraseActions.Add("驾驶员，保持前进。", MoveFore);
+            phraseActions.Add("驾驶员，向前保持。", MoveFore);
+            phraseActions.Add("驾驶员，前进。", MoveFore2);
+            phraseActions.Add("驾驶员，后退。", MoveRear);
+            phraseActions.Add("驾驶员，倒车。", MoveRear);
+            phraseActions.Add("驾驶员，后撤。", MoveRear);
+            phraseActions.Add("驾驶员，保持左转。", TurnLeft);
+            phraseActions.Add("驾驶员，向左保持。", TurnLeft);
+            phraseActions.Add("驾驶员，左转。", TurnLeft2);
+            phraseActions.Add("驾驶员，保持右转。", TurnRight);
+            phraseActions.Add("驾驶员，向右保持。", TurnRight);
+            phraseActions.Add("驾驶员，右转。", TurnRight2);
+            phraseActions.Add("驾驶员，直行。", GoStraight);
+            phraseActions.Add("驾驶员，停下。", HoldStop);
+            phraseActions.Add("驾驶员，停车。", HoldStop);
+            phraseActions.Add("Driver, turn out.", HatchOpen);
+            phraseActions.Add("Driver, open the hatch.", HatchOpen);
+            phraseActions.Add("Driver, turn in.", HatchClose);
+            phraseActions.Add("Driver, close the hatch.", HatchClose);
+            phraseActions.Add("Driver, turn on the head light.", LightOn);
+            phraseActions.Add("Driver, turn off the head light.", LightOff);
+            phraseActions.Add("Водитель，высунуться.", HatchOpen);
+            phraseActions.Add("Водитель，открытый люк.", HatchOpen);
+            phraseActions.Add("Водитель，сжиматься назад.", HatchClose);
+            phraseActions.Add("Водитель，закрыть люк.", HatchClose);
+            phraseActions.Add("驾驶员，探出。", HatchOpen);
+            phraseActions.Add("驾驶员，打开舱门。", HatchOpen);
+            phraseActions.Add("驾驶员，缩回。", HatchClose);
+            phraseActions.Add("驾驶员，关闭舱门。", HatchClose);
             // KeywordRecognizer only reports phrases passed here, so every recognized text is a
-            // key in dic. Dictionary.Add throws on a repeated phrase, so each phrase listed above
+            // key in phraseActions. Dictionary.Add throws on a repeated phrase, so each phrase listed above
             // must be unique.
-            keyword = new KeywordRecognizer(dic.Keys.ToArray());
-            keyword.OnPhraseRecognized += Keyword_OnPhraseRecognized;
-            keyword.Start();
+            phraseRecognizer = new KeywordRecognizer(phraseActions.Keys.ToArray());
+            phraseRecognizer.OnPhraseRecognized += Keyword_OnPhraseRecognized;
+            phraseRecognizer.Start();
         }
 
         /// <summary>
@@ -117,7 +117,7 @@ namespace PrineRen
         private void Keyword_OnPhraseRecognized(PhraseRecognizedEventArgs args)
         {
             Debug.Log(args.text);
-            dic[args.text].Invoke();
+            phraseActions[args.text].Invoke();
         }
         public bool hasCrew = false;
         public void CrewOn()
@@ -403,9 +403,9 @@ namespace PrineRen
         /// </summary>
         private void OnDestroy()
         {
-            keyword.Stop();
-            keyword.OnPhraseRecognized -= Keyword_OnPhraseRecognized;
-            keyword.Dispose();
+            phraseRecognizer.Stop();
+            phraseRecognizer.OnPhraseRecognized -= Keyword_OnPhraseRecognized;
+            phraseRecognizer.Dispose();
         }
     }
 }

@@ -25,7 +25,7 @@ namespace PrineRen
         public TurretHandCranks THC;
         public GameObject Phys;
         public GameObject PhysCannon;
-        KeywordRecognizer keyword;
+        KeywordRecognizer phraseRecognizer;
         public AR15HandleSightFlipper CannonTrigger;
         public AR15HandleSightFlipper GunnerHatch;
         public AR15HandleSightFlipper PKTTrigger;
@@ -36,7 +36,7 @@ namespace PrineRen
         public Transform FireArm;
         public AR15HandleSightFlipper IR;
         public AR15HandleSightFlipper Smoke;
-        private Dictionary<string, Action> dic = new Dictionary<string, Action>();
+        private Dictionary<string, Action> phraseActions = new Dictionary<string, Action>();
         public bool hasCrew = false;
         public bool moveLeft = false;
         public bool moveRight = false;
@@ -53,129 +53,129 @@ namespace PrineRen
         private void Start()
         {
             Phys.SetActive(false);
-            dic.Add("Наводчик, введите.", CrewOn);
-            dic.Add("Наводчик, уходите.", CrewOff);
-            dic.Add("Gunner, on board.", CrewOn);
-            dic.Add("Gunner, get in.", CrewOn);
-            dic.Add("Gunner, off board.", CrewOff);
-            dic.Add("Gunner, bail out.", CrewOff);
-            dic.Add("炮手，上车。", CrewOn);
-            dic.Add("炮手，下车。", CrewOff);
-            dic.Add("炮手，登车。", CrewOn);
-            dic.Add("炮手，弃车。", CrewOff);
-            dic.Add("Наводчик, слева.", TurnRight2);
-            dic.Add("Наводчик, справа.", TurnLeft2);
-            dic.Add("Наводчик, вверх.", MoveUp2);
-            dic.Add("Наводчик, вниз.", MoveDown2);
-            dic.Add("Наводчик, огонь.", FireCannon);
-            dic.Add("Наводчик, пулеметный огонь.", FirePKT);
-            dic.Add("Наводчик, захват цели.", LockTarget);
-            dic.Add("Наводчик, разблокируй.", CancelTarget);
-            dic.Add("Наводчик, выходи.", HatchOpen);
-            dic.Add("Наводчик, садись.", HatchClose);
-            dic.Add("Наводчик, остановись.", HoldStop);
+            phraseActions.Add("Наводчик, введите.", CrewOn);
+            phraseActions.Add("Наводчик, уходите.", CrewOff);
+            phraseActions.Add("Gunner, on board.", CrewOn);
+            phraseActions.Add("Gunner, get in.", CrewOn);
+            phraseActions.Add("Gunner, off board.", CrewOff);
+            phraseActions.Add("Gunner, bail out.", CrewOff);
+            phraseActions.Add("炮手，上车。", CrewOn);
+            phraseActions.Add("炮手，下车。", CrewOff);
+            phraseActions.Add("炮手，登车。", CrewOn);
+            phraseActions.Add("炮手，弃车。", CrewOff);
+            phraseActions.Add("Наводчик, слева.", TurnRight2);
+            phraseActions.Add("Наводчик, справа.", TurnLeft2);
+            phraseActions.Add("Наводчик, вверх.", MoveUp2);
+            phraseActions.Add("Наводчик, вниз.", MoveDown2);
+            phraseActions.Add("Наводчик, огонь.", FireCannon);
+            phraseActions.Add("Наводчик, пулеметный огонь.", FirePKT);
+            phraseActions.Add("Наводчик, захват цели.", LockTarget);
+            phraseActions.Add("Наводчик, разблокируй.", CancelTarget);
+            phraseActions.Add("Наводчик, выходи.", HatchOpen);
+            phraseActions.Add("Наводчик, садись.", HatchClose);
+            phraseActions.Add("Наводчик, остановись.", HoldStop);
 
-            dic.Add("Gunner, keep aiming upward.", MoveUp);
-            dic.Add("Gunner, aim upward.", MoveUp);
-            dic.Add("Gunner, upward.", MoveUp2);
-            dic.Add("Gunner, keep aiming downward.", MoveDown);
-            dic.Add("Gunner, aim downward.", MoveDown);
-            dic.Add("Gunner, downward.", MoveDown2);
+            phraseActions.Add("Gunner, keep aiming upward.", MoveUp);
+            phraseActions.Add("Gunner, aim upward.", MoveUp);
+            phraseActions.Add("Gunner, upward.", MoveUp2);
+            phraseActions.Add("Gunner, keep aiming downward.", MoveDown);
+            phraseActions.Add("Gunner, aim downward.", MoveDown);
+            phraseActions.Add("Gunner, downward.", MoveDown2);
             // The English "Left" phrases call the TurnRight handlers and the "Right" phrases call
             // the TurnLeft handlers, because moveRight drives positive hWheel torque; the Chinese
             // and Russian phrases map the same way.
-            dic.Add("Gunner, keep aiming Left.", TurnRight);
-            dic.Add("Gunner, turn Left.", TurnRight);
-            dic.Add("Gunner, Left.", TurnRight2);
-            dic.Add("Gunner, keep aiming Right.", TurnLeft);
-            dic.Add("Gunner, turn Right ward.", TurnLeft);
-            dic.Add("Gunner, Right.", TurnLeft2);
-            dic.Add("Gunner, fire.", FireCannon);
-            dic.Add("Gunner, open fire.", FireCannon);
-            dic.Add("Gunner, fire main gun.", FireCannon);
-            dic.Add("Gunner, PKT fire.", FirePKT);
-            dic.Add("Gunner, PKT open fire.", FirePKT);
-            dic.Add("Gunner, fire PKT.", FirePKT);
-            dic.Add("Gunner, stop.", HoldStop);
-            dic.Add("Gunner, hold position.", HoldStop);
-            dic.Add("Gunner, search target.", SeekTarget);
-            dic.Add("Gunner, look for target.", SeekTarget);
-            dic.Add("Gunner, lock on.", LockTarget);
-            dic.Add("Gunner, lock target.", LockTarget);
-            dic.Add("Gunner, lock.", LockTarget);
-            dic.Add("Gunner, aim target.", LockTarget);
-            dic.Add("Gunner, aim.", LockTarget);
-            dic.Add("Gunner, cancel target.", CancelTarget);
-            dic.Add("Gunner, cancel locking.", CancelTarget);
-            dic.Add("Gunner, cancel aiming.", CancelTarget);
-            dic.Add("Gunner, cancel.", CancelTarget);
+            phraseActions.Add("Gunner, keep aiming Left.", TurnRight);
+            phraseActions.Add("Gunner, turn Left.", TurnRight);
+            phraseActions.Add("Gunner, Left.", TurnRight2);
+            phraseActions.Add("Gunner, keep aiming Right.", TurnLeft);
+            phraseActions.Add("Gunner, turn Right ward.", TurnLeft);
+            phraseActions.Add("Gunner, Right.", TurnLeft2);
+            phraseActions.Add("Gunner, fire.", FireCannon);
+            phraseActions.Add("Gunner, open fire.", FireCannon);
+            phraseActions.Add("Gunner, fire main gun.", FireCannon);
+            phraseActions.Add("Gunner, PKT fire.", FirePKT);
+            phraseActions.Add("Gunner, PKT open fire.", FirePKT);
+            phraseActions.Add("Gunner, fire PKT.", FirePKT);
+            phraseActions.Add("Gunner, stop.", HoldStop);
+            phraseActions.Add("Gunner, hold position.", HoldStop);
+            phraseActions.Add("Gunner, search target.", SeekTarget);
+            phraseActions.Add("Gunner, look for target.", SeekTarget);
+            phraseActions.Add("Gunner, lock on.", LockTarget);
+            phraseActions.Add("Gunner, lock target.", LockTarget);
+            phraseActions.Add("Gunner, lock.", LockTarget);
+            phraseActions.Add("Gunner, aim target.", LockTarget);
+            phraseActions.Add("Gunner, aim.", LockTarget);
+            phraseActions.Add("Gunner, cancel target.", CancelTarget);
+            phraseActions.Add("Gunner, cancel locking.", CancelTarget);
+            phraseActions.Add("Gunner, cancel aiming.", CancelTarget);
+            phraseActions.Add("Gunner, cancel.", CancelTarget);
 
-            dic.Add("炮手，向上瞄准。", MoveUp);
-            dic.Add("炮手，往上瞄准。", MoveUp);
-            dic.Add("炮手，向上。", MoveUp2);
-            dic.Add("炮手，向下瞄准。", MoveDown);
-            dic.Add("炮手，往下瞄准。", MoveDown);
-            dic.Add("炮手，向下。", MoveDown2);
-            dic.Add("炮手，向左瞄准。", TurnRight);
-            dic.Add("炮手，往左瞄准。", TurnRight);
-            dic.Add("炮手，向左。", TurnRight2);
-            dic.Add("炮手，向右瞄准。", TurnLeft);
-            dic.Add("炮手，往右瞄准。", TurnLeft);
-            dic.Add("炮手，向右。", TurnLeft2);
-            dic.Add("炮手，开火。", FireCannon);
-            dic.Add("炮手，发射。", FireCannon);
-            dic.Add("炮手，主炮开火。", FireCannon);
-            dic.Add("炮手，机枪开火。", FirePKT);
-            dic.Add("炮手，机枪发射。", FirePKT);
-            dic.Add("炮手，机枪。", FirePKT);
-            dic.Add("炮手，停下。", HoldStop);
-            dic.Add("炮手，保持位置。", HoldStop);
-            dic.Add("炮手，瞄准目标。", LockTarget);
-            dic.Add("炮手，锁定目标。", LockTarget);
-            dic.Add("炮手，瞄准。", LockTarget);
-            dic.Add("炮手，锁定。", LockTarget);
-            dic.Add("炮手，给我瞅紧了对面那个逼。", LockTarget);
-            dic.Add("炮手，取消目标。", CancelTarget);
-            dic.Add("炮手，放弃目标。", CancelTarget);
-            dic.Add("炮手，取消瞄准。", CancelTarget);
-            dic.Add("炮手，取消。", CancelTarget);
+            phraseActions.Add("炮手，向上瞄准。", MoveUp);
+            phraseActions.Add("炮手，往上瞄准。", MoveUp);
+            phraseActions.Add("炮手，向上。", MoveUp2);
+            phraseActions.Add("炮手，向下瞄准。", MoveDown);
+            phraseActions.Add("炮手，往下瞄准。", MoveDown);
+            phraseActions.Add("炮手，向下。", MoveDown2);
+            phraseActions.Add("炮手，向左瞄准。", TurnRight);
+            phraseActions.Add("炮手，往左瞄准。", TurnRight);
+            phraseActions.Add("炮手，向左。", TurnRight2);
+            phraseActions.Add("炮手，向右瞄准。", TurnLeft);
+            phraseActions.Add("炮手，往右瞄准。", TurnLeft);
+            phraseActions.Add("炮手，向右。", TurnLeft2);
+            phraseActions.Add("炮手，开火。", FireCannon);
+            phraseActions.Add("炮手，发射。", FireCannon);
+            phraseActions.Add("炮手，主炮开火。", FireCannon);
+            phraseActions.Add("炮手，机枪开火。", FirePKT);
+            phraseActions.Add("炮手，机枪发射。", FirePKT);
+            phraseActions.Add("炮手，机枪。", FirePKT);
+            phraseActions.Add("炮手，停下。", HoldStop);
+            phraseActions.Add("炮手，保持位置。", HoldStop);
+            phraseActions.Add("炮手，瞄准目标。", LockTarget);
+            phraseActions.Add("炮手，锁定目标。", LockTarget);
+            phraseActions.Add("炮手，瞄准。", LockTarget);
+            phraseActions.Add("炮手，锁定。", LockTarget);
+            phraseActions.Add("炮手，给我瞅紧了对面那个逼。", LockTarget);
+            phraseActions.Add("炮手，取消目标。", CancelTarget);
+            phraseActions.Add("炮手，放弃目标。", CancelTarget);
+            phraseActions.Add("炮手，取消瞄准。", CancelTarget);
+            phraseActions.Add("炮手，取消。", CancelTarget);
 
-            dic.Add("Gunner, turn out.", HatchOpen);
-            dic.Add("Gunner, open the hatch.", HatchOpen);
-            dic.Add("Gunner, turn in.", HatchClose);
-            dic.Add("Gunner, close the hatch.", HatchClose);
-            dic.Add("Наводчик，высунуться.", HatchOpen);
-            dic.Add("Наводчик，открытый люк.", HatchOpen);
-            dic.Add("Наводчик，сжиматься назад.", HatchClose);
-            dic.Add("Наводчик，закрыть люк.", HatchClose);
-            dic.Add("炮手，探出。", HatchOpen);
-            dic.Add("炮手，打开舱门。", HatchOpen);
-            dic.Add("炮手，缩回。", HatchClose);
-            dic.Add("炮手，关闭舱门。", HatchClose);
+            phraseActions.Add("Gunner, turn out.", HatchOpen);
+            phraseActions.Add("Gunner, open the hatch.", HatchOpen);
+            phraseActions.Add("Gunner, turn in.", HatchClose);
+            phraseActions.Add("Gunner, close the hatch.", HatchClose);
+            phraseActions.Add("Наводчик，высунуться.", HatchOpen);
+            phraseActions.Add("Наводчик，открытый люк.", HatchOpen);
+            phraseActions.Add("Наводчик，сжиматься назад.", HatchClose);
+            phraseActions.Add("Наводчик，закрыть люк.", HatchClose);
+            phraseActions.Add("炮手，探出。", HatchOpen);
+            phraseActions.Add("炮手，打开舱门。", HatchOpen);
+            phraseActions.Add("炮手，缩回。", HatchClose);
+            phraseActions.Add("炮手，关闭舱门。", HatchClose);
 
-            dic.Add("Gunner, turn on IR light.", IROn);
-            dic.Add("Gunner, turn off IR light.", IROff);
-            dic.Add("Gunner, deploy smoke.", FireSmoke);
-            dic.Add("炮手，开启红外大灯。", IROn);
-            dic.Add("炮手，关闭红外大灯。", IROff);
-            dic.Add("Наводчик, Включи свет.", IROn);
-            dic.Add("Наводчик, Выключите свет.", IROff);
+            phraseActions.Add("Gunner, turn on IR light.", IROn);
+            phraseActions.Add("Gunner, turn off IR light.", IROff);
+            phraseActions.Add("Gunner, deploy smoke.", FireSmoke);
+            phraseActions.Add("炮手，开启红外大灯。", IROn);
+            phraseActions.Add("炮手，关闭红外大灯。", IROff);
+            phraseActions.Add("Наводчик, Включи свет.", IROn);
+            phraseActions.Add("Наводчик, Выключите свет.", IROff);
 
             // The recognizer is built once from the keys present at this point, so a phrase added
-            // to dic after this line is never heard. Dictionary.Add throws on a duplicate key,
+            // to phraseActions after this line is never heard. Dictionary.Add throws on a duplicate key,
             // which would stop Start before the recognizer exists.
-            keyword = new KeywordRecognizer(dic.Keys.ToArray());
-            keyword.OnPhraseRecognized += Keyword_OnPhraseRecognized;
-            keyword.Start();
+            phraseRecognizer = new KeywordRecognizer(phraseActions.Keys.ToArray());
+            phraseRecognizer.OnPhraseRecognized += Keyword_OnPhraseRecognized;
+            phraseRecognizer.Start();
         }
 
         private void Keyword_OnPhraseRecognized(PhraseRecognizedEventArgs args)
         {
             Debug.Log(args.text);
-            // Only phrases registered in dic are given to the recognizer, so a recognized text
+            // Only phrases registered in phraseActions are given to the recognizer, so a recognized text
             // always has an entry; a phrase added to the recognizer some other way would throw
             // KeyNotFoundException here.
-            dic[args.text].Invoke();
+            phraseActions[args.text].Invoke();
         }
 
         public void CrewOn()
@@ -659,10 +659,10 @@ namespace PrineRen
         {
             // Stopping the recognizer on destroy prevents the callback from reaching a destroyed
             // component.
-            keyword.Stop();
+            phraseRecognizer.Stop();
             // Unsubscribing and disposing release the recognizer itself.
-            keyword.OnPhraseRecognized -= Keyword_OnPhraseRecognized;
-            keyword.Dispose();
+            phraseRecognizer.OnPhraseRecognized -= Keyword_OnPhraseRecognized;
+            phraseRecognizer.Dispose();
         }
     }
 }

@@ -33,9 +33,9 @@ namespace PrineRen
         /// Keys must be unique: Dictionary.Add throws on a duplicate phrase, so adding a synonym
         /// means checking the list for a clash first.
         /// </summary>
-        Dictionary<string, Action> dic = new Dictionary<string, Action>();
+        Dictionary<string, Action> phraseActions = new Dictionary<string, Action>();
 
-        private KeywordRecognizer keyword;    //キーワード登録用クラス
+        private KeywordRecognizer phraseRecognizer;    //キーワード登録用クラス
 
         public AR15HandleSightFlipper CannonTriggerL;
         public AR15HandleSightFlipper CannonTriggerR;
@@ -89,72 +89,72 @@ namespace PrineRen
         void Start()
         {
             Phys.SetActive(false);
-            dic.Add("Operator, on board.", CrewOn2);
-            dic.Add("Operator, get in.", CrewOn2);
+            phraseActions.Add("Operator, on board.", CrewOn2);
+            phraseActions.Add("Operator, get in.", CrewOn2);
 
-            dic.Add("Operator, off board.", CrewOff2);
-            dic.Add("Operator, bail out.", CrewOff2);
+            phraseActions.Add("Operator, off board.", CrewOff2);
+            phraseActions.Add("Operator, bail out.", CrewOff2);
 
-            dic.Add("Operator, keep aiming upward.", MoveUp2);
-            dic.Add("Operator, aim upward.", MoveUp2);
+            phraseActions.Add("Operator, keep aiming upward.", MoveUp2);
+            phraseActions.Add("Operator, aim upward.", MoveUp2);
 
-            dic.Add("Operator, upward.", MoveUp22);
+            phraseActions.Add("Operator, upward.", MoveUp22);
 
-            dic.Add("Operator, keep aiming downward.", MoveDown2);
-            dic.Add("Operator, aim downward.", MoveDown2);
+            phraseActions.Add("Operator, keep aiming downward.", MoveDown2);
+            phraseActions.Add("Operator, aim downward.", MoveDown2);
 
-            dic.Add("Operator, downward.", MoveDown22);
+            phraseActions.Add("Operator, downward.", MoveDown22);
 
             // Left phrases map to TurnRight2 and right phrases to TurnLeft2, because moveRight
             // drives positive hWheel torque. Swapping these would reverse the turret.
-            dic.Add("Operator, keep aiming Left.", TurnRight2);
-            dic.Add("Operator, turn Left.", TurnRight2);
+            phraseActions.Add("Operator, keep aiming Left.", TurnRight2);
+            phraseActions.Add("Operator, turn Left.", TurnRight2);
 
-            dic.Add("Operator, Left.", TurnRight22);
+            phraseActions.Add("Operator, Left.", TurnRight22);
 
-            dic.Add("Operator, keep aiming Right.", TurnLeft2);
-            dic.Add("Operator, turn Right ward.", TurnLeft2);
+            phraseActions.Add("Operator, keep aiming Right.", TurnLeft2);
+            phraseActions.Add("Operator, turn Right ward.", TurnLeft2);
 
-            dic.Add("Operator, Right.", TurnLeft22);
+            phraseActions.Add("Operator, Right.", TurnLeft22);
 
-            dic.Add("Operator, fire.", FireCannon2);
-            dic.Add("Operator, open fire.", FireCannon2);
-            dic.Add("Operator, fire main gun.", FireCannon2);
+            phraseActions.Add("Operator, fire.", FireCannon2);
+            phraseActions.Add("Operator, open fire.", FireCannon2);
+            phraseActions.Add("Operator, fire main gun.", FireCannon2);
 
-            dic.Add("Operator, PKT fire.", FirePKT2);
-            dic.Add("Operator, PKT open fire.", FirePKT2);
-            dic.Add("Operator, fire PKT.", FirePKT2);
+            phraseActions.Add("Operator, PKT fire.", FirePKT2);
+            phraseActions.Add("Operator, PKT open fire.", FirePKT2);
+            phraseActions.Add("Operator, fire PKT.", FirePKT2);
 
-            dic.Add("Operator, stop.", HoldStop2);
-            dic.Add("Operator, hold position.", HoldStop2);
+            phraseActions.Add("Operator, stop.", HoldStop2);
+            phraseActions.Add("Operator, hold position.", HoldStop2);
 
-            dic.Add("Operator, search target.", SeekTarget2);
-            dic.Add("Operator, look for target.", SeekTarget2);
+            phraseActions.Add("Operator, search target.", SeekTarget2);
+            phraseActions.Add("Operator, look for target.", SeekTarget2);
 
-            dic.Add("Operator, lock on.", LockTarget2);
-            dic.Add("Operator, lock target.", LockTarget2);
-            dic.Add("Operator, lock.", LockTarget2);
-            dic.Add("Operator, aim target.", LockTarget2);
-            dic.Add("Operator, aim.", LockTarget2);
+            phraseActions.Add("Operator, lock on.", LockTarget2);
+            phraseActions.Add("Operator, lock target.", LockTarget2);
+            phraseActions.Add("Operator, lock.", LockTarget2);
+            phraseActions.Add("Operator, aim target.", LockTarget2);
+            phraseActions.Add("Operator, aim.", LockTarget2);
 
-            dic.Add("Operator, cancel target.", CancelTarget2);
-            dic.Add("Operator, cancel locking.", CancelTarget2);
-            dic.Add("Operator, cancel aiming.", CancelTarget2);
-            dic.Add("Operator, cancel.", CancelTarget2);
+            phraseActions.Add("Operator, cancel target.", CancelTarget2);
+            phraseActions.Add("Operator, cancel locking.", CancelTarget2);
+            phraseActions.Add("Operator, cancel aiming.", CancelTarget2);
+            phraseActions.Add("Operator, cancel.", CancelTarget2);
 
-            dic.Add("Operator, turn out.", HatchOpen2);
-            dic.Add("Operator, open the hatch.", HatchOpen2);
+            phraseActions.Add("Operator, turn out.", HatchOpen2);
+            phraseActions.Add("Operator, open the hatch.", HatchOpen2);
 
-            dic.Add("Operator, turn in.", HatchClose2);
-            dic.Add("Operator, close the hatch.", HatchClose2);
+            phraseActions.Add("Operator, turn in.", HatchClose2);
+            phraseActions.Add("Operator, close the hatch.", HatchClose2);
 
-            dic.Add("Operator, deploy smoke.", FireSmoke2);
+            phraseActions.Add("Operator, deploy smoke.", FireSmoke2);
 
             // The recognizer is built from the keys once, so phrases added after this line are
             // never heard.
-            keyword = new KeywordRecognizer(dic.Keys.ToArray());
-            keyword.OnPhraseRecognized += Keyword_OnPhraseRecognized;
-            keyword.Start();
+            phraseRecognizer = new KeywordRecognizer(phraseActions.Keys.ToArray());
+            phraseRecognizer.OnPhraseRecognized += Keyword_OnPhraseRecognized;
+            phraseRecognizer.Start();
         }
 
         //キーワードを聞き取った時の処理
@@ -162,7 +162,7 @@ namespace PrineRen
         {
             Debug.Log(args.text);
             // Only registered phrases are reported, so the indexer cannot miss a key here.
-            dic[args.text]();
+            phraseActions[args.text]();
         }
 
         public void CrewOn2()
@@ -661,9 +661,9 @@ namespace PrineRen
         private void OnDestroy()
         {
             //これを入れないと、Playモードを抜けてもMicが生きているので注意！
-            keyword.Stop();
-            keyword.OnPhraseRecognized -= Keyword_OnPhraseRecognized;
-            keyword.Dispose();
+            phraseRecognizer.Stop();
+            phraseRecognizer.OnPhraseRecognized -= Keyword_OnPhraseRecognized;
+            phraseRecognizer.Dispose();
         }
     }
 }
