@@ -529,50 +529,50 @@ namespace PrineRen
         {
 
             // The search covers a 500 m sphere around FireArm, with no limit on direction.
-            Collider[] array = Physics.OverlapSphere(FireArm.transform.position, 500f, LatchingMask.value);
-            List<Rigidbody> list = new List<Rigidbody>();
-            for (int i = 0; i < array.Length; i++)
+            Collider[] hitColliders = Physics.OverlapSphere(FireArm.transform.position, 500f, LatchingMask.value);
+            List<Rigidbody> hitBodies = new List<Rigidbody>();
+            for (int i = 0; i < hitColliders.Length; i++)
             {
                 // Several colliders can share one rigidbody, so each body is kept only once before
                 // the per-body checks.
-                if (array[i].attachedRigidbody != null && !list.Contains(array[i].attachedRigidbody))
+                if (hitColliders[i].attachedRigidbody != null && !hitBodies.Contains(hitColliders[i].attachedRigidbody))
                 {
-                    list.Add(array[i].attachedRigidbody);
+                    hitBodies.Add(hitColliders[i].attachedRigidbody);
                 }
             }
-            SosigLink sosigLink = null;
+            SosigLink chosenLink = null;
             // bestAngle is assigned but never compared here, and the angle test below is true for
             // every value Vector3.Angle returns (at most 180), so Links[0] is always used. The
             // result is the last unblocked live sosig in collider order, not the closest to the
             // barrel.
             float bestAngle = 360f;
-            for (int k = 0; k < list.Count; k++)
+            for (int k = 0; k < hitBodies.Count; k++)
             {
-                SosigLink component = list[k].GetComponent<SosigLink>();
+                SosigLink bodyLink = hitBodies[k].GetComponent<SosigLink>();
                 // A rigidbody without a SosigLink is skipped, and so is a dead sosig, so a target
                 // never comes from a corpse.
-                if (component != null && component.S.BodyState != Sosig.SosigBodyState.Dead)
+                if (bodyLink != null && bodyLink.S.BodyState != Sosig.SosigBodyState.Dead)
                 {
-                    Vector3 direction = list[k].transform.position - FireArm.transform.position;
+                    Vector3 direction = hitBodies[k].transform.position - FireArm.transform.position;
                     float angle = Vector3.Angle(direction, FireArm.transform.forward);
-                    Sosig s = component.S;
-                    SosigLink bossLink;
+                    Sosig s = bodyLink.S;
+                    SosigLink aimLink;
                     if (angle <= 360f)
                     {
-                        bossLink = s.Links[0];
+                        aimLink = s.Links[0];
                     }
                     else
                     {
-                        bossLink = s.Links[1];
+                        aimLink = s.Links[1];
                     }
-                    if (!Physics.Linecast(FireArm.transform.position, bossLink.transform.position, BlockingMask.value, QueryTriggerInteraction.Ignore))
+                    if (!Physics.Linecast(FireArm.transform.position, aimLink.transform.position, BlockingMask.value, QueryTriggerInteraction.Ignore))
                     {
-                        sosigLink = bossLink;
+                        chosenLink = aimLink;
                         bestAngle = angle;
                     }
                 }
             }
-            return sosigLink;
+            return chosenLink;
         }
 
         private SosigLink FindTarget()
@@ -582,49 +582,49 @@ namespace PrineRen
             float radius = EngageRange * Mathf.Tan(0.5f * EngageAngle * 0.0174532924f);
             // The capsule is only a broad pass around the barrel axis out to EngageRange; the
             // angle test below does the real cone filtering.
-            Collider[] array = Physics.OverlapCapsule(FireArm.transform.position, FireArm.transform.position + FireArm.transform.forward * EngageRange, radius, LatchingMask.value);
-            List<Rigidbody> list = new List<Rigidbody>();
-            for (int i = 0; i < array.Length; i++)
+            Collider[] hitColliders = Physics.OverlapCapsule(FireArm.transform.position, FireArm.transform.position + FireArm.transform.forward * EngageRange, radius, LatchingMask.value);
+            List<Rigidbody> hitBodies = new List<Rigidbody>();
+            for (int i = 0; i < hitColliders.Length; i++)
             {
-                if (array[i].attachedRigidbody != null && !list.Contains(array[i].attachedRigidbody))
+                if (hitColliders[i].attachedRigidbody != null && !hitBodies.Contains(hitColliders[i].attachedRigidbody))
                 {
-                    list.Add(array[i].attachedRigidbody);
+                    hitBodies.Add(hitColliders[i].attachedRigidbody);
                 }
             }
-            SosigLink sosigLink = null;
+            SosigLink chosenLink = null;
             // Starting at EngageAngle drops any body more than EngageAngle off the barrel axis.
             // Because the comparison is strict, a body at exactly that angle is also dropped, and
             // of the rest the one nearest the axis wins.
             float bestAngle = EngageAngle;
-            for (int k = 0; k < list.Count; k++)
+            for (int k = 0; k < hitBodies.Count; k++)
             {
-                SosigLink component = list[k].GetComponent<SosigLink>();
-                if (component != null && component.S.BodyState != Sosig.SosigBodyState.Dead)
+                SosigLink bodyLink = hitBodies[k].GetComponent<SosigLink>();
+                if (bodyLink != null && bodyLink.S.BodyState != Sosig.SosigBodyState.Dead)
                 {
-                    Vector3 direction = list[k].transform.position - FireArm.transform.position;
+                    Vector3 direction = hitBodies[k].transform.position - FireArm.transform.position;
                     float angle = Vector3.Angle(direction, FireArm.transform.forward);
-                    Sosig s = component.S;
-                    SosigLink bossLink;
+                    Sosig s = bodyLink.S;
+                    SosigLink aimLink;
                     // Within PrecisionAngle the first link is aimed at, otherwise the second. This
                     // assumes every sosig has at least two links.
                     if (angle <= PrecisionAngle)
                     {
-                        bossLink = s.Links[0];
+                        aimLink = s.Links[0];
                     }
                     else
                     {
-                        bossLink = s.Links[1];
+                        aimLink = s.Links[1];
                     }
                     // The line of sight is tested to the chosen link rather than to the rigidbody,
                     // and trigger colliders never block it.
-                    if (angle < bestAngle && !Physics.Linecast(FireArm.transform.position, bossLink.transform.position, BlockingMask.value, QueryTriggerInteraction.Ignore))
+                    if (angle < bestAngle && !Physics.Linecast(FireArm.transform.position, aimLink.transform.position, BlockingMask.value, QueryTriggerInteraction.Ignore))
                     {
-                        sosigLink = bossLink;
+                        chosenLink = aimLink;
                         bestAngle = angle;
                     }
                 }
             }
-            return sosigLink;
+            return chosenLink;
         }
 
         /// <summary>

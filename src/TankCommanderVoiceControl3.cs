@@ -541,20 +541,20 @@ namespace PrineRen
                         Vector3 dirToNPC = uniqueRbs[i].transform.position - FireArm.transform.position;
                         float angle = Vector3.Angle(dirToNPC, FireArm.transform.forward);
                         Sosig npc = link.S;
-                        SosigLink attackVector;
+                        SosigLink aimLink;
 
                         if (angle > 360)
                         {
-                            attackVector = npc.Links[1];
+                            aimLink = npc.Links[1];
                         }
                         else
                         {
-                            attackVector = npc.Links[0];
+                            aimLink = npc.Links[0];
                         }
 
-                        if (!Physics.Linecast(FireArm.transform.position, attackVector.transform.position, BlockingMask, QueryTriggerInteraction.Ignore))
+                        if (!Physics.Linecast(FireArm.transform.position, aimLink.transform.position, BlockingMask, QueryTriggerInteraction.Ignore))
                         {
-                            target = attackVector;
+                            target = aimLink;
                             targetAngle = angle;
                         }
                     }
@@ -598,22 +598,22 @@ namespace PrineRen
                         Vector3 dirToNPC = uniqueRbs[i].transform.position - FireArm.transform.position;
                         float angle = Vector3.Angle(dirToNPC, FireArm.transform.forward);
                         Sosig npc = link.S;
-                        SosigLink attackVector;
+                        SosigLink aimLink;
 
                         if (angle > PrecisionAngle)
                         {
                             //Target is outside of precision cone, target their body instead of their head
-                            attackVector = npc.Links[1];
+                            aimLink = npc.Links[1];
                         }
                         else
                         {
                             //If we're in the precision cone, target their head
-                            attackVector = npc.Links[0];
+                            aimLink = npc.Links[0];
                         }
 
-                        if (angle < targetAngle && !Physics.Linecast(FireArm.transform.position, attackVector.transform.position, BlockingMask, QueryTriggerInteraction.Ignore))
+                        if (angle < targetAngle && !Physics.Linecast(FireArm.transform.position, aimLink.transform.position, BlockingMask, QueryTriggerInteraction.Ignore))
                         {
-                            target = attackVector;
+                            target = aimLink;
                             targetAngle = angle;
                         }
                     }
