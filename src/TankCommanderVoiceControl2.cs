@@ -636,22 +636,22 @@ namespace PrineRen
         private void XAxisLookAt(Transform tr_self, Vector3 lookPos, Vector3 directionAxis)
         {
             Quaternion rotation = tr_self.rotation;
-            Vector3 from = lookPos - tr_self.position;
-            Vector3 vector = tr_self.rotation * directionAxis;
-            Vector3 normalized = Vector3.Cross(vector, from).normalized;
-            float angle = Vector3.Angle(vector, from);
-            tr_self.rotation = Quaternion.AngleAxis(angle, normalized) * rotation;
+            Vector3 toTarget = lookPos - tr_self.position;
+            Vector3 aimDir = tr_self.rotation * directionAxis;
+            Vector3 rotateAxis = Vector3.Cross(aimDir, toTarget).normalized;
+            float angle = Vector3.Angle(aimDir, toTarget);
+            tr_self.rotation = Quaternion.AngleAxis(angle, rotateAxis) * rotation;
             tr_self.localEulerAngles = new Vector3(tr_self.localEulerAngles.x, 0f, 0f);
         }
 
         private void YAxisLookAt(Transform tr_self, Vector3 lookPos, Vector3 directionAxis)
         {
             Quaternion rotation = tr_self.rotation;
-            Vector3 from = lookPos - tr_self.position;
-            Vector3 vector = tr_self.rotation * directionAxis;
-            Vector3 normalized = Vector3.Cross(vector, from).normalized;
-            float angle = Vector3.Angle(vector, from);
-            tr_self.rotation = Quaternion.AngleAxis(angle, normalized) * rotation;
+            Vector3 toTarget = lookPos - tr_self.position;
+            Vector3 aimDir = tr_self.rotation * directionAxis;
+            Vector3 rotateAxis = Vector3.Cross(aimDir, toTarget).normalized;
+            float angle = Vector3.Angle(aimDir, toTarget);
+            tr_self.rotation = Quaternion.AngleAxis(angle, rotateAxis) * rotation;
             tr_self.localEulerAngles = new Vector3(0f, tr_self.localEulerAngles.y, 0f);
         }
 
