@@ -577,9 +577,9 @@ namespace PrineRen
 
         private SosigLink FindTarget()
         {
-            // This is the capsule radius that matches the engage cone at its far end: 0.0174532924
+            // This is the capsule radius that matches the engage cone at its far end: Mathf.Deg2Rad
             // converts degrees to radians, so with range 15 and angle 45, 15 × tan(22.5°) ≈ 6.2.
-            float radius = EngageRange * Mathf.Tan(0.5f * EngageAngle * 0.0174532924f);
+            float radius = EngageRange * Mathf.Tan(0.5f * EngageAngle * Mathf.Deg2Rad);
             // The capsule is only a broad pass around the barrel axis out to EngageRange; the
             // angle test below does the real cone filtering.
             Collider[] hitColliders = Physics.OverlapCapsule(FireArm.transform.position, FireArm.transform.position + FireArm.transform.forward * EngageRange, radius, LatchingMask.value);
