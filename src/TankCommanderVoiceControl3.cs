@@ -625,35 +625,35 @@ namespace PrineRen
 
         /// <summary>
         /// Turns tr_self so that directionAxis points at lookPos along the shortest arc, then keeps
-        /// only the local pitch. YAxisLookAt does the same and keeps only the yaw. If d is parallel
-        /// to localDir the cross product is zero and the rotation does nothing.
+        /// only the local pitch. YAxisLookAt does the same and keeps only the yaw. If toTarget is parallel
+        /// to aimDir the cross product is zero and the rotation does nothing.
         /// </summary>
         void XAxisLookAt(Transform tr_self, Vector3 lookPos, Vector3 directionAxis)
         {
-            var localRotation = tr_self.rotation;
-            var d = lookPos - tr_self.position;
+            var startRotation = tr_self.rotation;
+            var toTarget = lookPos - tr_self.position;
 
-            var localDir = tr_self.rotation * directionAxis;
+            var aimDir = tr_self.rotation * directionAxis;
 
-            var axis = Vector3.Cross(localDir, d).normalized;
-            var theta = Vector3.Angle(localDir, d);
+            var axis = Vector3.Cross(aimDir, toTarget).normalized;
+            var theta = Vector3.Angle(aimDir, toTarget);
 
-            tr_self.rotation = Quaternion.AngleAxis(theta, axis) * localRotation;
+            tr_self.rotation = Quaternion.AngleAxis(theta, axis) * startRotation;
 
             tr_self.localEulerAngles = new Vector3(tr_self.localEulerAngles.x, 0, 0);
         }
 
         void YAxisLookAt(Transform tr_self, Vector3 lookPos, Vector3 directionAxis)
         {
-            var localRotation = tr_self.rotation;
-            var d = lookPos - tr_self.position;
+            var startRotation = tr_self.rotation;
+            var toTarget = lookPos - tr_self.position;
 
-            var localDir = tr_self.rotation * directionAxis;
+            var aimDir = tr_self.rotation * directionAxis;
 
-            var axis = Vector3.Cross(localDir, d).normalized;
-            var theta = Vector3.Angle(localDir, d);
+            var axis = Vector3.Cross(aimDir, toTarget).normalized;
+            var theta = Vector3.Angle(aimDir, toTarget);
 
-            tr_self.rotation = Quaternion.AngleAxis(theta, axis) * localRotation;
+            tr_self.rotation = Quaternion.AngleAxis(theta, axis) * startRotation;
 
             tr_self.localEulerAngles = new Vector3(0, tr_self.localEulerAngles.y, 0);
         }
