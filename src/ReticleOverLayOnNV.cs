@@ -85,16 +85,16 @@ public class ReticleOverLayOnNV : PIPScopeGUIDrawer
         Graphics.DrawMeshNow(PIPScopeGUIUtility.GetQuad(), m);
     }
 
-    public void DrawTransformIcon(PIPScope scope, Transform scopeTransform, Vector2 canvasSize, float degreesToPixels, Transform t)
+    public void DrawTransformIcon(PIPScope scope, Transform scopeTransform, Vector2 canvasSize, float degreesToPixels, Transform iconTarget)
     {
         // Dot position in the scope camera's local space, so the angles below are measured from
         // the scope's forward axis.
-        Vector3 pointInLocalSpace = scopeTransform.worldToLocalMatrix.MultiplyPoint3x4(t.position);
+        Vector3 pointInLocalSpace = scopeTransform.worldToLocalMatrix.MultiplyPoint3x4(iconTarget.position);
         Vector3 normalizedPoint = Vector3.Normalize(pointInLocalSpace);
         Vector3 eulerAngleFromForward = Quaternion.LookRotation(normalizedPoint).eulerAngles;
 
         // Offset from the canvas centre in pixels.
-        Vector2 rawSuppasPos = this.EulerAngleToDirection(eulerAngleFromForward, degreesToPixels);
+        Vector2 rawIconPos = this.EulerAngleToDirection(eulerAngleFromForward, degreesToPixels);
 
         float currIconSize = this.iconSize;
         if (scaleWithDistance)
@@ -116,10 +116,10 @@ public class ReticleOverLayOnNV : PIPScopeGUIDrawer
             // Keeps the whole icon inside the circle: the radius is shrunk by half the icon and
             // the edge offset, and the direction is kept.
             float maxCircleRadius = ((Mathf.Min(canvasSize.x, canvasSize.y) - currIconSize) * 0.5f) - iconEdgeOffset;
-            float sqrDist = (rawSuppasPos.x * rawSuppasPos.x) + (rawSuppasPos.y * rawSuppasPos.y);
+            float sqrDist = (rawIconPos.x * rawIconPos.x) + (rawIconPos.y * rawIconPos.y);
             if (sqrDist > (maxCircleRadius * maxCircleRadius))
             {
-                rawSuppasPos *= maxCircleRadius / Mathf.Sqrt(sqrDist);
+                rawIconPos *= maxCircleRadius / Mathf.Sqrt(sqrDist);
             }
         }
         else
@@ -128,19 +128,19 @@ public class ReticleOverLayOnNV : PIPScopeGUIDrawer
                                         ((canvasSize.y - currIconSize) * 0.5f) - iconEdgeOffset);
             // Slides the icon along its direction until it meets the nearer edge of the inset
             // rectangle.
-            if (Mathf.Abs(rawSuppasPos.x) > canvasForIcons.x || Mathf.Abs(rawSuppasPos.y) > canvasForIcons.y)
+            if (Mathf.Abs(rawIconPos.x) > canvasForIcons.x || Mathf.Abs(rawIconPos.y) > canvasForIcons.y)
             {
-                Vector2 suppasPosNormalized = rawSuppasPos.normalized;
-                float angle = Vector2.Angle(Vector2.right, suppasPosNormalized);
+                Vector2 iconPosNormalized = rawIconPos.normalized;
+                float angle = Vector2.Angle(Vector2.right, iconPosNormalized);
                 float xDist = Mathf.Abs(canvasForIcons.y / Mathf.Cos((90 - angle) * Mathf.Deg2Rad));
                 float yDist = Mathf.Abs(canvasForIcons.x / Mathf.Sin((90 - angle) * Mathf.Deg2Rad));
-                rawSuppasPos = suppasPosNormalized * Mathf.Min(xDist, yDist);
+                rawIconPos = iconPosNormalized * Mathf.Min(xDist, yDist);
             }
         }
         // Snaps the icon to whole pixels.
-        rawSuppasPos.x = Mathf.Round(rawSuppasPos.x);
-        rawSuppasPos.y = Mathf.Round(rawSuppasPos.y);
-        DrawIcon(rawSuppasPos, new Vector2(currIconSize, currIconSize));
+        rawIconPos.x = Mathf.Round(rawIconPos.x);
+        rawIconPos.y = Mathf.Round(rawIconPos.y);
+        DrawIcon(rawIconPos, new Vector2(currIconSize, currIconSize));
     }
 
     public Vector2 EulerAngleToDirection(Vector3 eulerAngle, float degreesToPixels)
@@ -170,8 +170,8 @@ public class ReticleOverLayOnNV : PIPScopeGUIDrawer
     {
         // E.g. 60° vertical at aspect 16/9: tan 30° = 0.577, times 1.778 = 1.026, and atan * 2 ≈
         // 91.5° horizontal.
-        float verticalHalfsideLength = (verticalFOV / 2.0f) * Mathf.Deg2Rad;
-        float horizontalHalfsideLength = Mathf.Tan(verticalHalfsideLength) * aspect;
+        float verticalHalfAngle = (verticalFOV / 2.0f) * Mathf.Deg2Rad;
+        float horizontalHalfsideLength = Mathf.Tan(verticalHalfAngle) * aspect;
 
         return Mathf.Atan(horizontalHalfsideLength) * 2.0f * Mathf.Rad2Deg;
     }
