@@ -434,10 +434,10 @@ namespace PrineRen
 		private void AxisLookAt(Transform tr_self, Vector3 lookPos, Vector3 directionAxis)
 		{
 			Quaternion rotation = tr_self.rotation;
-			Vector3 vector = lookPos - tr_self.position;
-			Vector3 vector2 = tr_self.rotation * directionAxis;
-			Vector3 axis = Vector3.Cross(vector2, vector).normalized;
-			float angle = Vector3.Angle(vector2, vector);
+			Vector3 toLook = lookPos - tr_self.position;
+			Vector3 pointing = tr_self.rotation * directionAxis;
+			Vector3 axis = Vector3.Cross(pointing, toLook).normalized;
+			float angle = Vector3.Angle(pointing, toLook);
 			tr_self.rotation = Quaternion.AngleAxis(angle, axis) * rotation;
 			tr_self.localEulerAngles = new Vector3(tr_self.localEulerAngles.x, tr_self.localEulerAngles.y, 0f);
 		}
@@ -449,10 +449,10 @@ namespace PrineRen
 		private void AxisLookAtY(Transform tr_self, Vector3 lookPos, Vector3 directionAxis)
 		{
 			Quaternion rotation = tr_self.rotation;
-			Vector3 vector = lookPos - tr_self.position;
-			Vector3 vector2 = tr_self.rotation * directionAxis;
-			Vector3 axis = Vector3.Cross(vector2, vector).normalized;
-			float angle = Vector3.Angle(vector2, vector);
+			Vector3 toLook = lookPos - tr_self.position;
+			Vector3 pointing = tr_self.rotation * directionAxis;
+			Vector3 axis = Vector3.Cross(pointing, toLook).normalized;
+			float angle = Vector3.Angle(pointing, toLook);
 			tr_self.rotation = Quaternion.AngleAxis(angle, axis) * rotation;
 			tr_self.localEulerAngles = new Vector3(tr_self.localEulerAngles.x, 0f, 0f);
 		}
@@ -517,11 +517,11 @@ namespace PrineRen
 		/// </summary>
 		private Vector3 GetNearestPointOnLine(Vector3 lineStart, Vector3 lineEnd, Vector3 point)
 		{
-			Vector3 normalized = (lineEnd - lineStart).normalized;
+			Vector3 lineDir = (lineEnd - lineStart).normalized;
 			float maxDistance = Vector3.Distance(lineStart, lineEnd);
-			float projection = Vector3.Dot(point - lineStart, normalized);
+			float projection = Vector3.Dot(point - lineStart, lineDir);
 			projection = Mathf.Clamp(projection, 0f, maxDistance);
-			return lineStart + normalized * projection;
+			return lineStart + lineDir * projection;
 		}
 
 		/// <summary>
