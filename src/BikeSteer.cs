@@ -48,13 +48,13 @@ namespace PrineRen
             rotAmt = steerwheel.transform.localEulerAngles.y;
             SetRot();
 
-            bool brakeT = false;
+            bool touchpadBrake = false;
 
             // Pressing the touchpad more than 0.25 from its centre brakes, and braking overrides
             // the trigger.
-            if (hand.Input.TouchpadPressed && hand.Input.TouchpadAxes.magnitude > 0.25f) brakeT = true;
+            if (hand.Input.TouchpadPressed && hand.Input.TouchpadAxes.magnitude > 0.25f) touchpadBrake = true;
 
-            if (brakeT)
+            if (touchpadBrake)
             {
                 // Squared and negated: a half push gives -0.25.
                 vehicle.accel = -((float)Math.Pow(hand.Input.TouchpadAxes.magnitude, 2));
@@ -102,14 +102,14 @@ namespace PrineRen
             // Euler Y lies in 0–360. Above 180 it is read as 360 minus the angle, in the opposite
             // direction. With maxRot 45, 30 gives -0.67 and 330 gives 0.67. 90 gives -2, and
             // maxRot must not be 0.
-            bool lesser = rotAmt > 180f;
+            bool turnedLeft = rotAmt > 180f;
 
-            if (!lesser)
+            if (!turnedLeft)
             {
                 lerp = Mathf.Abs(rotAmt) / maxRot;
                 lerp *= -1f;
             }
-            else if (lesser)
+            else if (turnedLeft)
             {
                 lerp = Mathf.Abs((360f - rotAmt)) / maxRot;
             }

@@ -198,7 +198,7 @@ namespace PrineRen
     {
         public VehicleControl vc;
         public GameObject trackinghead;
-        private float move;
+        private float leanX;
 
         void Update()
         {
@@ -208,15 +208,15 @@ namespace PrineRen
                 // to 0.2.
                 if (trackinghead.transform.localPosition.x > 0.15f)//If the players head moves to the right
                 {
-                    move = trackinghead.transform.localPosition.x;
-                    if (move > 0.2f) { move = 0.2f; }
-                    vc.carSetting.shiftCentre = (new Vector3(move, 0.25f, 0.3f));//Set the shift centre to the position
+                    leanX = trackinghead.transform.localPosition.x;
+                    if (leanX > 0.2f) { leanX = 0.2f; }
+                    vc.carSetting.shiftCentre = (new Vector3(leanX, 0.25f, 0.3f));//Set the shift centre to the position
                 }
                 if (trackinghead.transform.localPosition.x < -0.15f)//If the players head moves to the left
                 {
-                    move = trackinghead.transform.localPosition.x;
-                    if (move < -0.2f) { move = -0.2f; }
-                    vc.carSetting.shiftCentre = (new Vector3(move, 0.25f, 0.3f));//Set the shift centre to the position
+                    leanX = trackinghead.transform.localPosition.x;
+                    if (leanX < -0.2f) { leanX = -0.2f; }
+                    vc.carSetting.shiftCentre = (new Vector3(leanX, 0.25f, 0.3f));//Set the shift centre to the position
                 }
             }
 
