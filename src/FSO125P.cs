@@ -17,9 +17,9 @@ namespace PrineRen
 		/// </summary>
 		public void Start()
 		{
-			Fiat131EasyDrive componentInParent = base.GetComponent<Fiat131EasyDrive>();
-			bool flag = componentInParent != null && componentInParent.enabled;
-			if (!flag)
+			Fiat131EasyDrive easyDriver = base.GetComponent<Fiat131EasyDrive>();
+			bool easyDriverOn = easyDriver != null && easyDriver.enabled;
+			if (!easyDriverOn)
 			{
 				this.CarRig.ResetCenterOfMass();
 				this.CarRig.centerOfMass = this.CarRig.transform.InverseTransformPoint(this.CarMassC.transform.position);
@@ -35,10 +35,10 @@ namespace PrineRen
 		private void AxisLookAtXZ(Transform tr_self, Vector3 lookPos, Vector3 directionAxis)
 		{
 			Quaternion rotation = tr_self.rotation;
-			Vector3 vector = lookPos - tr_self.position;
-			Vector3 lhs = tr_self.rotation * directionAxis;
-			Vector3 axis = Vector3.Cross(lhs, vector).normalized;
-			float angle = Vector3.Angle(lhs, vector);
+			Vector3 toLookPos = lookPos - tr_self.position;
+			Vector3 aimedAxis = tr_self.rotation * directionAxis;
+			Vector3 axis = Vector3.Cross(aimedAxis, toLookPos).normalized;
+			float angle = Vector3.Angle(aimedAxis, toLookPos);
 			tr_self.rotation = Quaternion.AngleAxis(angle, axis) * rotation;
 			tr_self.localEulerAngles = new Vector3(tr_self.localEulerAngles.x, tr_self.localEulerAngles.y, 0f);
 		}
@@ -50,10 +50,10 @@ namespace PrineRen
 		private void AxisLookAtY(Transform tr_self, Vector3 lookPos, Vector3 directionAxis)
 		{
 			Quaternion rotation = tr_self.rotation;
-			Vector3 vector = lookPos - tr_self.position;
-			Vector3 lhs = tr_self.rotation * directionAxis;
-			Vector3 axis = Vector3.Cross(lhs, vector).normalized;
-			float angle = Vector3.Angle(lhs, vector);
+			Vector3 toLookPos = lookPos - tr_self.position;
+			Vector3 aimedAxis = tr_self.rotation * directionAxis;
+			Vector3 axis = Vector3.Cross(aimedAxis, toLookPos).normalized;
+			float angle = Vector3.Angle(aimedAxis, toLookPos);
 			tr_self.rotation = Quaternion.AngleAxis(angle, axis) * rotation;
 			tr_self.localEulerAngles = new Vector3(tr_self.localEulerAngles.x, 0f, 0f);
 		}
@@ -64,9 +64,9 @@ namespace PrineRen
 		/// </summary>
 		private void Update()
 		{
-			Fiat131EasyDrive componentInParent = base.GetComponent<Fiat131EasyDrive>();
-			bool flag = componentInParent != null && componentInParent.enabled;
-			if (!flag)
+			Fiat131EasyDrive easyDriver = base.GetComponent<Fiat131EasyDrive>();
+			bool easyDriverOn = easyDriver != null && easyDriver.enabled;
+			if (!easyDriverOn)
 			{
 				// The handbrake hand reference may only travel along local y in [0, 1]. The engage
 				// threshold of 0.75 and release threshold of 0.25 below are measured on this
