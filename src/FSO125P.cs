@@ -78,11 +78,11 @@ namespace PrineRen
 				{
 					// Squeezing the trigger past 0.75, or pushing the lever below 0.25, releases
 					// the handbrake.
-					bool flag2 = this.grabobjHB.m_hand.Input.TriggerFloat > 0.75f || this.HandRefHB.transform.localPosition.y < 0.25f;
-					if (flag2)
+					bool hbReleaseAsked = this.grabobjHB.m_hand.Input.TriggerFloat > 0.75f || this.HandRefHB.transform.localPosition.y < 0.25f;
+					if (hbReleaseAsked)
 					{
-						bool flag3 = this.isHandBrakeOn;
-						if (flag3)
+						bool hbWasOn = this.isHandBrakeOn;
+						if (hbWasOn)
 						{
 							this.isHandBrakeOn = false;
 							this.HandBrakeOff.Play();
@@ -90,19 +90,19 @@ namespace PrineRen
 					}
 					// While the brake is engaged the reference stops following the hand, so the
 					// lever stays up until it is released.
-					bool flag4 = !this.isHandBrakeOn;
-					if (flag4)
+					bool hbFollowsHand = !this.isHandBrakeOn;
+					if (hbFollowsHand)
 					{
 						this.HandRefHB.transform.position = this.grabobjHB.m_hand.gameObject.transform.position;
 					}
 					// The brake engages only when the lever is above 0.75 with the trigger not
 					// squeezed. This stops the squeeze that released it from re-engaging it in the
 					// same frame.
-					bool flag5 = this.HandRefHB.transform.localPosition.y > 0.75f && this.grabobjHB.m_hand.Input.TriggerFloat <= 0.75f;
-					if (flag5)
+					bool hbEngageAsked = this.HandRefHB.transform.localPosition.y > 0.75f && this.grabobjHB.m_hand.Input.TriggerFloat <= 0.75f;
+					if (hbEngageAsked)
 					{
-						bool flag6 = !this.isHandBrakeOn;
-						if (flag6)
+						bool hbWasOff = !this.isHandBrakeOn;
+						if (hbWasOff)
 						{
 							this.isHandBrakeOn = true;
 							this.HandBrakeOn.Play();
@@ -119,37 +119,37 @@ namespace PrineRen
 					this.maxspeed = Mathf.Lerp(this.maxspeed, this.speedlim, Time.deltaTime);
 				// Beyond 45 degrees the key counts as turned. Once let go, it springs back to 45
 				// at rate 25.
-				bool flag7 = this.IgnitionKeyHole.transform.localEulerAngles.x > 45f;
-				if (flag7)
+				bool keyTurned = this.IgnitionKeyHole.transform.localEulerAngles.x > 45f;
+				if (keyTurned)
 				{
-					bool flag8 = !this.isEngineOn;
-					if (flag8)
+					bool engineWasOff = !this.isEngineOn;
+					if (engineWasOff)
 					{
 						this.IsIgniting = true;
 					}
-					bool flag9 = this.IgnitionInt.m_hand == null;
-					if (flag9)
+					bool keyLetGo = this.IgnitionInt.m_hand == null;
+					if (keyLetGo)
 					{
 						this.IgnitionKeyHole.transform.localEulerAngles = Vector3.Lerp(this.IgnitionKeyHole.transform.localEulerAngles, new Vector3(45f, 0f, 0f), Time.deltaTime * 25f);
 					}
 				}
 				// IsIgniting survives this check only above 75 degrees. The key must be held past
 				// 75 to crank, and releasing it to 45 stops cranking.
-				bool flag10 = this.IgnitionKeyHole.transform.localEulerAngles.x <= 75f;
-				if (flag10)
+				bool keyShortOfCrank = this.IgnitionKeyHole.transform.localEulerAngles.x <= 75f;
+				if (keyShortOfCrank)
 				{
 					this.IsIgniting = false;
 				}
 				// Below 15 degrees the key is off. A running engine shuts down and the key eases
 				// back to 0.
-				bool flag11 = this.IgnitionKeyHole.transform.localEulerAngles.x < 15f;
-				if (flag11)
+				bool keyAtOff = this.IgnitionKeyHole.transform.localEulerAngles.x < 15f;
+				if (keyAtOff)
 				{
-					bool flag12 = this.isEngineOn;
-					if (flag12)
+					bool runningAtKeyOff = this.isEngineOn;
+					if (runningAtKeyOff)
 					{
-						bool flag13 = !this.EngineOff.isPlaying;
-						if (flag13)
+						bool offSoundSilent = !this.EngineOff.isPlaying;
+						if (offSoundSilent)
 						{
 							this.EngineOff.Play();
 						}
@@ -157,23 +157,23 @@ namespace PrineRen
 						this.isEngineOn = false;
 						this.isIgnited = false;
 					}
-					bool flag14 = this.IgnitionInt.m_hand == null;
-					if (flag14)
+					bool offKeyLetGo = this.IgnitionInt.m_hand == null;
+					if (offKeyLetGo)
 					{
 						this.IgnitionKeyHole.transform.localEulerAngles = Vector3.Lerp(this.IgnitionKeyHole.transform.localEulerAngles, new Vector3(0f, 0f, 0f), Time.deltaTime * 5f);
 					}
 				}
 				// The shift hand's trigger acts as the clutch pedal: above 0.25 it is pressed.
-				bool flag15 = this.DriveShiftInt.m_hand != null;
-				if (flag15)
+				bool shifterHeld = this.DriveShiftInt.m_hand != null;
+				if (shifterHeld)
 				{
-					bool flag16 = this.DriveShiftInt.m_hand.Input.TriggerFloat > 0.25f;
-					if (flag16)
+					bool clutchSqueezed = this.DriveShiftInt.m_hand.Input.TriggerFloat > 0.25f;
+					if (clutchSqueezed)
 					{
 						this.altPressed = true;
 					}
-					bool flag17 = this.DriveShiftInt.m_hand.Input.TriggerFloat <= 0.25f;
-					if (flag17)
+					bool clutchUnsqueezed = this.DriveShiftInt.m_hand.Input.TriggerFloat <= 0.25f;
+					if (clutchUnsqueezed)
 					{
 						this.altPressed = false;
 					}
@@ -184,8 +184,8 @@ namespace PrineRen
 				{
 					// Letting go of the shifter re-centres the hand reference and releases the
 					// clutch. The lever geometry then springs into place on its own.
-					bool flag18 = this.DriveShiftInt.m_hand == null;
-					if (flag18)
+					bool shifterLetGo = this.DriveShiftInt.m_hand == null;
+					if (shifterLetGo)
 					{
 						this.HandRef.transform.localPosition = new Vector3(0f, 0f, 0f);
 						this.altPressed = false;
@@ -198,8 +198,8 @@ namespace PrineRen
 				this.GearGeo.transform.localPosition = new Vector3(Mathf.Clamp(this.GearGeo.transform.localPosition.x, this.Left.transform.localPosition.x, this.Right.transform.localPosition.x), 0f, Mathf.Clamp(this.GearGeo.transform.localPosition.z, this.Middle.transform.localPosition.z - 1f, this.Middle.transform.localPosition.z + 1f));
 				// Between the three columns the lever may not leave the neutral lane. z is held
 				// within ±0.1 of Middle here.
-				bool flag19 = (double)this.GearGeo.transform.localPosition.x > (double)this.Left.transform.localPosition.x + 0.1 && this.GearGeo.transform.localPosition.x < this.Middle.transform.localPosition.x - 0.1f || ((double)this.GearGeo.transform.localPosition.x > (double)this.Middle.transform.localPosition.x + 0.1 && this.GearGeo.transform.localPosition.x < this.Right.transform.localPosition.x - 0.1f);
-				if (flag19)
+				bool leverBetweenColumns = (double)this.GearGeo.transform.localPosition.x > (double)this.Left.transform.localPosition.x + 0.1 && this.GearGeo.transform.localPosition.x < this.Middle.transform.localPosition.x - 0.1f || ((double)this.GearGeo.transform.localPosition.x > (double)this.Middle.transform.localPosition.x + 0.1 && this.GearGeo.transform.localPosition.x < this.Right.transform.localPosition.x - 0.1f);
+				if (leverBetweenColumns)
 				{
 					this.GearGeo.transform.localPosition = new Vector3(Mathf.Clamp(this.GearGeo.transform.localPosition.x, this.Left.transform.localPosition.x, this.Right.transform.localPosition.x), 0f, Mathf.Clamp(this.GearGeo.transform.localPosition.z, this.Middle.transform.localPosition.z - 0.1f, this.Middle.transform.localPosition.z + 0.1f));
 				}
@@ -208,11 +208,11 @@ namespace PrineRen
 				this.currentRPM = Mathf.Clamp(this.currentRPM, 0f, this.MaxRPM);
 				// releasing the clutch after a shift plays the clunk once and re-arms the shift
 				// flag.
-				bool flag20 = !this.isclutchstepped;
-				if (flag20)
+				bool clutchBackUp = !this.isclutchstepped;
+				if (clutchBackUp)
 				{
-					bool flag21 = this.shifted;
-					if (flag21)
+					bool justShifted = this.shifted;
+					if (justShifted)
 					{
 						this.HandBrakeOff.Play();
 						this.shifted = false;
@@ -220,20 +220,20 @@ namespace PrineRen
 				}
 				// The visible stick is aimed at the lever point, so it tilts with it.
 				this.AxisLookAtXZ(this.shiftGeo.transform, this.GearGeo.transform.position, Vector3.forward);
-				bool flag22 = this.shiftPressed;
-				if (flag22)
+				bool leverGrabbed = this.shiftPressed;
+				if (leverGrabbed)
 				{
 					// Outside the neutral lane only z follows the hand, at rate 15. The lever
 					// therefore cannot cut sideways while it sits in a slot.
-					bool flag23 = this.GearGeo.transform.localPosition.z > this.Middle.transform.localPosition.z + 0.1f || this.GearGeo.transform.localPosition.z < this.Middle.transform.localPosition.z - 0.1f;
-					if (flag23)
+					bool leverOutOfLane = this.GearGeo.transform.localPosition.z > this.Middle.transform.localPosition.z + 0.1f || this.GearGeo.transform.localPosition.z < this.Middle.transform.localPosition.z - 0.1f;
+					if (leverOutOfLane)
 					{
 						this.GearGeo.transform.localPosition = new Vector3(this.GearGeo.transform.localPosition.x, 0f, Mathf.Lerp(this.GearGeo.transform.localPosition.z, this.HandRef.transform.localPosition.z, Time.deltaTime * 15f));
 					}
 					// Inside the neutral lane x follows at half the z rate (7.5 vs 15), letting
 					// the lever sweep across columns.
-					bool flag24 = this.GearGeo.transform.localPosition.z >= this.Middle.transform.localPosition.z - 0.1f && this.GearGeo.transform.localPosition.z <= this.Middle.transform.localPosition.z + 0.1f;
-					if (flag24)
+					bool leverInLane = this.GearGeo.transform.localPosition.z >= this.Middle.transform.localPosition.z - 0.1f && this.GearGeo.transform.localPosition.z <= this.Middle.transform.localPosition.z + 0.1f;
+					if (leverInLane)
 					{
 						this.GearGeo.transform.localPosition = new Vector3(Mathf.Lerp(this.GearGeo.transform.localPosition.x, this.HandRef.transform.localPosition.x, Time.deltaTime * 7.5f), 0f, Mathf.Lerp(this.GearGeo.transform.localPosition.z, this.HandRef.transform.localPosition.z, Time.deltaTime * 15f));
 					}
@@ -242,27 +242,27 @@ namespace PrineRen
 				// Gate map in curGear terms: Right column forward is reverse (0). Left forward is
 				// 2, Left back is 3. Middle forward is 4, Middle back is 5. The middle band (|dz|
 				// ≤ 0.5) is neutral (1). curGear indexes gearRatios, so 0 is -3.8 and 1 is 0.
-				bool flag25 = this.GearGeo.transform.localPosition.x >= this.Right.transform.localPosition.x - 0.1f;
-				if (flag25)
+				bool atRightColumn = this.GearGeo.transform.localPosition.x >= this.Right.transform.localPosition.x - 0.1f;
+				if (atRightColumn)
 				{
-					bool flag26 = this.GearGeo.transform.localPosition.z > this.Middle.transform.localPosition.z + 0.5f;
-					if (flag26)
+					bool rightFwdSlot = this.GearGeo.transform.localPosition.z > this.Middle.transform.localPosition.z + 0.5f;
+					if (rightFwdSlot)
 					{
-						bool flag27 = !this.shiftPressed;
-						if (flag27)
+						bool rightFwdLeverFree = !this.shiftPressed;
+						if (rightFwdLeverFree)
 						{
 							this.GearGeo.transform.localPosition = new Vector3(Mathf.Lerp(this.GearGeo.transform.localPosition.x, this.Right.transform.localPosition.x, Time.deltaTime * 10f), 0f, Mathf.Lerp(this.GearGeo.transform.localPosition.z, this.Middle.transform.localPosition.z + 1f, Time.deltaTime * 10f));
 						}
 						// With the clutch pressed, each slot entry plays a clunk and then locks
 						// for 0.5 s via ShiftCD. shifted stays set until the clutch is released.
-						bool flag28 = !this.shifted;
-						if (flag28)
+						bool rightFwdNotShifted = !this.shifted;
+						if (rightFwdNotShifted)
 						{
-							bool flag29 = this.isclutchstepped;
-							if (flag29)
+							bool rightFwdClutchDown = this.isclutchstepped;
+							if (rightFwdClutchDown)
 							{
-								bool flag30 = this.ShiftCD <= 0f;
-								if (flag30)
+								bool rightFwdCdDone = this.ShiftCD <= 0f;
+								if (rightFwdCdDone)
 								{
 									this.HandBrakeOff.Play();
 									this.ShiftCD = 0.5f;
@@ -273,8 +273,8 @@ namespace PrineRen
 						}
 						// PrevGear records the gear being left only on a real change. The
 						// clutch-release logic later reads it to apply a one-shot RPM jolt.
-						bool flag31 = this.curGear != 0;
-						if (flag31)
+						bool rightFwdNewGear = this.curGear != 0;
+						if (rightFwdNewGear)
 						{
 							this.ShiftGear.Play();
 							this.PrevGear = this.curGear;
@@ -282,25 +282,25 @@ namespace PrineRen
 						this.curGear = 0;
 					}
 				}
-				bool flag32 = this.GearGeo.transform.localPosition.x <= this.Left.transform.localPosition.x + 0.1f;
-				if (flag32)
+				bool atLeftColumn = this.GearGeo.transform.localPosition.x <= this.Left.transform.localPosition.x + 0.1f;
+				if (atLeftColumn)
 				{
-					bool flag33 = this.GearGeo.transform.localPosition.z > this.Middle.transform.localPosition.z + 0.5f;
-					if (flag33)
+					bool leftFwdSlot = this.GearGeo.transform.localPosition.z > this.Middle.transform.localPosition.z + 0.5f;
+					if (leftFwdSlot)
 					{
-						bool flag34 = !this.shiftPressed;
-						if (flag34)
+						bool leftFwdLeverFree = !this.shiftPressed;
+						if (leftFwdLeverFree)
 						{
 							this.GearGeo.transform.localPosition = new Vector3(Mathf.Lerp(this.GearGeo.transform.localPosition.x, this.Left.transform.localPosition.x, Time.deltaTime * 10f), 0f, Mathf.Lerp(this.GearGeo.transform.localPosition.z, this.Middle.transform.localPosition.z + 1f, Time.deltaTime * 10f));
 						}
-						bool flag35 = !this.shifted;
-						if (flag35)
+						bool leftFwdNotShifted = !this.shifted;
+						if (leftFwdNotShifted)
 						{
-							bool flag36 = this.isclutchstepped;
-							if (flag36)
+							bool leftFwdClutchDown = this.isclutchstepped;
+							if (leftFwdClutchDown)
 							{
-								bool flag37 = this.ShiftCD <= 0f;
-								if (flag37)
+								bool leftFwdCdDone = this.ShiftCD <= 0f;
+								if (leftFwdCdDone)
 								{
 									this.HandBrakeOff.Play();
 									this.ShiftCD = 0.5f;
@@ -309,30 +309,30 @@ namespace PrineRen
 								}
 							}
 						}
-						bool flag38 = this.curGear != 2;
-						if (flag38)
+						bool leftFwdNewGear = this.curGear != 2;
+						if (leftFwdNewGear)
 						{
 							this.ShiftGear.Play();
 							this.PrevGear = this.curGear;
 						}
 						this.curGear = 2;
 					}
-					bool flag39 = this.GearGeo.transform.localPosition.z < this.Middle.transform.localPosition.z - 0.5f;
-					if (flag39)
+					bool leftBackSlot = this.GearGeo.transform.localPosition.z < this.Middle.transform.localPosition.z - 0.5f;
+					if (leftBackSlot)
 					{
-						bool flag40 = !this.shiftPressed;
-						if (flag40)
+						bool leftBackLeverFree = !this.shiftPressed;
+						if (leftBackLeverFree)
 						{
 							this.GearGeo.transform.localPosition = new Vector3(Mathf.Lerp(this.GearGeo.transform.localPosition.x, this.Left.transform.localPosition.x, Time.deltaTime * 10f), 0f, Mathf.Lerp(this.GearGeo.transform.localPosition.z, this.Middle.transform.localPosition.z - 1f, Time.deltaTime * 10f));
 						}
-						bool flag41 = !this.shifted;
-						if (flag41)
+						bool leftBackNotShifted = !this.shifted;
+						if (leftBackNotShifted)
 						{
-							bool flag42 = this.isclutchstepped;
-							if (flag42)
+							bool leftBackClutchDown = this.isclutchstepped;
+							if (leftBackClutchDown)
 							{
-								bool flag43 = this.ShiftCD <= 0f;
-								if (flag43)
+								bool leftBackCdDone = this.ShiftCD <= 0f;
+								if (leftBackCdDone)
 								{
 									this.HandBrakeOff.Play();
 									this.ShiftCD = 0.5f;
@@ -341,8 +341,8 @@ namespace PrineRen
 								}
 							}
 						}
-						bool flag44 = this.curGear != 3;
-						if (flag44)
+						bool leftBackNewGear = this.curGear != 3;
+						if (leftBackNewGear)
 						{
 							this.ShiftGear.Play();
 							this.PrevGear = this.curGear;
@@ -350,25 +350,25 @@ namespace PrineRen
 						this.curGear = 3;
 					}
 				}
-				bool flag45 = this.GearGeo.transform.localPosition.x <= this.Middle.transform.localPosition.x + 0.1f && this.GearGeo.transform.localPosition.x >= this.Middle.transform.localPosition.x - 0.1f;
-				if (flag45)
+				bool atMiddleColumn = this.GearGeo.transform.localPosition.x <= this.Middle.transform.localPosition.x + 0.1f && this.GearGeo.transform.localPosition.x >= this.Middle.transform.localPosition.x - 0.1f;
+				if (atMiddleColumn)
 				{
-					bool flag46 = this.GearGeo.transform.localPosition.z > this.Middle.transform.localPosition.z + 0.5f;
-					if (flag46)
+					bool midFwdSlot = this.GearGeo.transform.localPosition.z > this.Middle.transform.localPosition.z + 0.5f;
+					if (midFwdSlot)
 					{
-						bool flag47 = !this.shiftPressed;
-						if (flag47)
+						bool midFwdLeverFree = !this.shiftPressed;
+						if (midFwdLeverFree)
 						{
 							this.GearGeo.transform.localPosition = new Vector3(Mathf.Lerp(this.GearGeo.transform.localPosition.x, this.Middle.transform.localPosition.x, Time.deltaTime * 10f), 0f, Mathf.Lerp(this.GearGeo.transform.localPosition.z, this.Middle.transform.localPosition.z + 1f, Time.deltaTime * 10f));
 						}
-						bool flag48 = !this.shifted;
-						if (flag48)
+						bool midFwdNotShifted = !this.shifted;
+						if (midFwdNotShifted)
 						{
-							bool flag49 = this.isclutchstepped;
-							if (flag49)
+							bool midFwdClutchDown = this.isclutchstepped;
+							if (midFwdClutchDown)
 							{
-								bool flag50 = this.ShiftCD <= 0f;
-								if (flag50)
+								bool midFwdCdDone = this.ShiftCD <= 0f;
+								if (midFwdCdDone)
 								{
 									this.HandBrakeOff.Play();
 									this.ShiftCD = 0.5f;
@@ -377,30 +377,30 @@ namespace PrineRen
 								}
 							}
 						}
-						bool flag51 = this.curGear != 4;
-						if (flag51)
+						bool midFwdNewGear = this.curGear != 4;
+						if (midFwdNewGear)
 						{
 							this.ShiftGear.Play();
 							this.PrevGear = this.curGear;
 						}
 						this.curGear = 4;
 					}
-					bool flag52 = this.GearGeo.transform.localPosition.z < this.Middle.transform.localPosition.z - 0.5f;
-					if (flag52)
+					bool midBackSlot = this.GearGeo.transform.localPosition.z < this.Middle.transform.localPosition.z - 0.5f;
+					if (midBackSlot)
 					{
-						bool flag53 = !this.shiftPressed;
-						if (flag53)
+						bool midBackLeverFree = !this.shiftPressed;
+						if (midBackLeverFree)
 						{
 							this.GearGeo.transform.localPosition = new Vector3(Mathf.Lerp(this.GearGeo.transform.localPosition.x, this.Middle.transform.localPosition.x, Time.deltaTime * 10f), 0f, Mathf.Lerp(this.GearGeo.transform.localPosition.z, this.Middle.transform.localPosition.z - 1f, Time.deltaTime * 10f));
 						}
-						bool flag54 = !this.shifted;
-						if (flag54)
+						bool midBackNotShifted = !this.shifted;
+						if (midBackNotShifted)
 						{
-							bool flag55 = this.isclutchstepped;
-							if (flag55)
+							bool midBackClutchDown = this.isclutchstepped;
+							if (midBackClutchDown)
 							{
-								bool flag56 = this.ShiftCD <= 0f;
-								if (flag56)
+								bool midBackCdDone = this.ShiftCD <= 0f;
+								if (midBackCdDone)
 								{
 									this.HandBrakeOff.Play();
 									this.ShiftCD = 0.5f;
@@ -409,8 +409,8 @@ namespace PrineRen
 								}
 							}
 						}
-						bool flag57 = this.curGear != 5;
-						if (flag57)
+						bool midBackNewGear = this.curGear != 5;
+						if (midBackNewGear)
 						{
 							this.ShiftGear.Play();
 							this.PrevGear = this.curGear;
@@ -420,24 +420,24 @@ namespace PrineRen
 				}
 				// In the neutral band with the lever released, the gear drops to neutral. PrevGear
 				// is also set to 1 and the lever centres.
-				bool flag58 = this.GearGeo.transform.localPosition.z <= this.Middle.transform.localPosition.z + 0.5f && this.GearGeo.transform.localPosition.z >= this.Middle.transform.localPosition.z - 0.5f;
-				if (flag58)
+				bool inNeutralBand = this.GearGeo.transform.localPosition.z <= this.Middle.transform.localPosition.z + 0.5f && this.GearGeo.transform.localPosition.z >= this.Middle.transform.localPosition.z - 0.5f;
+				if (inNeutralBand)
 				{
-					bool flag59 = !this.shiftPressed;
-					if (flag59)
+					bool neutralLeverFree = !this.shiftPressed;
+					if (neutralLeverFree)
 					{
 						this.curGear = 1;
 						this.PrevGear = 1;
 						this.GearGeo.transform.localPosition = new Vector3(Mathf.Lerp(this.GearGeo.transform.localPosition.x, this.Middle.transform.localPosition.x, Time.deltaTime * 10f), 0f, Mathf.Lerp(this.GearGeo.transform.localPosition.z, this.Middle.transform.localPosition.z, Time.deltaTime * 10f));
 					}
-					bool flag60 = !this.shifted;
-					if (flag60)
+					bool neutralNotShifted = !this.shifted;
+					if (neutralNotShifted)
 					{
-						bool flag61 = this.isclutchstepped;
-						if (flag61)
+						bool neutralClutchDown = this.isclutchstepped;
+						if (neutralClutchDown)
 						{
-							bool flag62 = this.ShiftCD <= 0f;
-							if (flag62)
+							bool neutralCdDone = this.ShiftCD <= 0f;
+							if (neutralCdDone)
 							{
 								this.HandBrakeOff.Play();
 								this.ShiftCD = 0.5f;
