@@ -450,37 +450,37 @@ namespace PrineRen
 				// In the neutral lane x may range over the whole gate. Inside a slot it is pinned
 				// to ±0.075 of that column. Right is also limited to z ≥ Middle-0.1, so there is
 				// no rear slot there.
-				bool flag63 = Mathf.Abs(this.GearGeo.transform.localPosition.z - this.Middle.transform.localPosition.z) <= 0.1f;
-				if (flag63)
+				bool xFreeInLane = Mathf.Abs(this.GearGeo.transform.localPosition.z - this.Middle.transform.localPosition.z) <= 0.1f;
+				if (xFreeInLane)
 				{
 					this.GearGeo.transform.localPosition = new Vector3(Mathf.Clamp(this.GearGeo.transform.localPosition.x, this.Left.transform.localPosition.x, this.Right.transform.localPosition.x), 0f, this.GearGeo.transform.localPosition.z);
 				}
-				bool flag64 = Mathf.Abs(this.GearGeo.transform.localPosition.z - this.Middle.transform.localPosition.z) > 0.1f;
-				if (flag64)
+				bool xPinnedInSlot = Mathf.Abs(this.GearGeo.transform.localPosition.z - this.Middle.transform.localPosition.z) > 0.1f;
+				if (xPinnedInSlot)
 				{
-					bool flag65 = this.GearGeo.transform.localPosition.x <= this.Left.transform.localPosition.x + 0.1f;
-					if (flag65)
+					bool pinToLeftColumn = this.GearGeo.transform.localPosition.x <= this.Left.transform.localPosition.x + 0.1f;
+					if (pinToLeftColumn)
 					{
 						this.GearGeo.transform.localPosition = new Vector3(Mathf.Clamp(this.GearGeo.transform.localPosition.x, this.Left.transform.localPosition.x, this.Left.transform.localPosition.x + 0.075f), 0f, this.GearGeo.transform.localPosition.z);
 					}
-					bool flag66 = this.GearGeo.transform.localPosition.x >= this.Right.transform.localPosition.x - 0.1f;
-					if (flag66)
+					bool pinToRightColumn = this.GearGeo.transform.localPosition.x >= this.Right.transform.localPosition.x - 0.1f;
+					if (pinToRightColumn)
 					{
 						this.GearGeo.transform.localPosition = new Vector3(Mathf.Clamp(this.GearGeo.transform.localPosition.x, this.Right.transform.localPosition.x - 0.075f, this.Right.transform.localPosition.x), 0f, Mathf.Clamp(this.GearGeo.transform.localPosition.z, this.Middle.transform.localPosition.z - 0.1f, this.Middle.transform.localPosition.z + 1f));
 					}
-					bool flag67 = this.GearGeo.transform.localPosition.x >= this.Middle.transform.localPosition.x - 0.1f && this.GearGeo.transform.localPosition.x <= this.Middle.transform.localPosition.x + 0.1f;
-					if (flag67)
+					bool pinToMiddleColumn = this.GearGeo.transform.localPosition.x >= this.Middle.transform.localPosition.x - 0.1f && this.GearGeo.transform.localPosition.x <= this.Middle.transform.localPosition.x + 0.1f;
+					if (pinToMiddleColumn)
 					{
 						this.GearGeo.transform.localPosition = new Vector3(Mathf.Clamp(this.GearGeo.transform.localPosition.x, this.Middle.transform.localPosition.x - 0.075f, this.Middle.transform.localPosition.x + 0.075f), 0f, this.GearGeo.transform.localPosition.z);
 					}
 				}
 				// Near any column, slot-entry rules apply. Elsewhere every failure marker is
 				// hidden.
-				bool flag68 = (double)Mathf.Abs(this.GearGeo.transform.localPosition.x - this.Middle.transform.localPosition.x) <= 0.1 || Mathf.Abs(this.GearGeo.transform.localPosition.x - this.Right.transform.localPosition.x) <= 0.1f || Mathf.Abs(this.GearGeo.transform.localPosition.x - this.Left.transform.localPosition.x) <= 0.1f;
-				if (flag68)
+				bool nearAnyColumn = (double)Mathf.Abs(this.GearGeo.transform.localPosition.x - this.Middle.transform.localPosition.x) <= 0.1 || Mathf.Abs(this.GearGeo.transform.localPosition.x - this.Right.transform.localPosition.x) <= 0.1f || Mathf.Abs(this.GearGeo.transform.localPosition.x - this.Left.transform.localPosition.x) <= 0.1f;
+				if (nearAnyColumn)
 				{
-					bool flag69 = this.isclutchstepped;
-					if (flag69)
+					bool clutchDownNearColumn = this.isclutchstepped;
+					if (clutchDownNearColumn)
 					{
 						this.Gear1Failed.SetActive(false);
 						this.Gear2Failed.SetActive(false);
@@ -492,11 +492,11 @@ namespace PrineRen
 					// Clutch up while pushing the lever: z is pinned to ±0.1 of Middle unless the
 					// lever is already past ±0.75. A gear cannot be entered without the clutch,
 					// and the matching failure marker shows.
-					bool flag70 = !this.isclutchstepped;
-					if (flag70)
+					bool clutchUpNearColumn = !this.isclutchstepped;
+					if (clutchUpNearColumn)
 					{
-						bool flag71 = !this.shiftPressed;
-						if (flag71)
+						bool leverFreeNoClutch = !this.shiftPressed;
+						if (leverFreeNoClutch)
 						{
 							this.Gear1Failed.SetActive(false);
 							this.Gear2Failed.SetActive(false);
@@ -504,11 +504,11 @@ namespace PrineRen
 							this.Gear4Failed.SetActive(false);
 							this.GearRFailed.SetActive(false);
 						}
-						bool flag72 = this.shiftPressed;
-						if (flag72)
+						bool leverPushedNoClutch = this.shiftPressed;
+						if (leverPushedNoClutch)
 						{
-							bool flag73 = this.GearGeo.transform.localPosition.z <= this.Middle.transform.localPosition.z + 0.075f || this.GearGeo.transform.localPosition.z >= this.Middle.transform.localPosition.z - 0.075f;
-							if (flag73)
+							bool nearLaneNoClutch = this.GearGeo.transform.localPosition.z <= this.Middle.transform.localPosition.z + 0.075f || this.GearGeo.transform.localPosition.z >= this.Middle.transform.localPosition.z - 0.075f;
+							if (nearLaneNoClutch)
 							{
 								this.Gear1Failed.SetActive(false);
 								this.Gear2Failed.SetActive(false);
@@ -518,73 +518,73 @@ namespace PrineRen
 							}
 							// Forward half-entry: left column marks Gear1Failed, middle marks
 							// Gear3Failed, right marks GearRFailed.
-							bool flag74 = this.GearGeo.transform.localPosition.z > this.Middle.transform.localPosition.z + 0.075f && this.GearGeo.transform.localPosition.z < this.Middle.transform.localPosition.z + 0.75f;
-							if (flag74)
+							bool halfIntoFront = this.GearGeo.transform.localPosition.z > this.Middle.transform.localPosition.z + 0.075f && this.GearGeo.transform.localPosition.z < this.Middle.transform.localPosition.z + 0.75f;
+							if (halfIntoFront)
 							{
-								bool flag75 = this.GearGeo.transform.localPosition.x < this.Left.transform.localPosition.x + 0.1f;
-								if (flag75)
+								bool leftFwdMarkOn = this.GearGeo.transform.localPosition.x < this.Left.transform.localPosition.x + 0.1f;
+								if (leftFwdMarkOn)
 								{
 									this.Gear1Failed.SetActive(true);
 								}
-								bool flag76 = this.GearGeo.transform.localPosition.x >= this.Left.transform.localPosition.x + 0.1f;
-								if (flag76)
+								bool leftFwdMarkOff = this.GearGeo.transform.localPosition.x >= this.Left.transform.localPosition.x + 0.1f;
+								if (leftFwdMarkOff)
 								{
 									this.Gear1Failed.SetActive(false);
 								}
-								bool flag77 = this.GearGeo.transform.localPosition.x > this.Middle.transform.localPosition.x - 0.1f && this.GearGeo.transform.localPosition.x < this.Middle.transform.localPosition.x + 0.1f;
-								if (flag77)
+								bool midFwdMarkOn = this.GearGeo.transform.localPosition.x > this.Middle.transform.localPosition.x - 0.1f && this.GearGeo.transform.localPosition.x < this.Middle.transform.localPosition.x + 0.1f;
+								if (midFwdMarkOn)
 								{
 									this.Gear3Failed.SetActive(true);
 								}
-								bool flag78 = this.GearGeo.transform.localPosition.x < this.Middle.transform.localPosition.x - 0.1f || this.GearGeo.transform.localPosition.x > this.Middle.transform.localPosition.x + 0.1f;
-								if (flag78)
+								bool midFwdMarkOff = this.GearGeo.transform.localPosition.x < this.Middle.transform.localPosition.x - 0.1f || this.GearGeo.transform.localPosition.x > this.Middle.transform.localPosition.x + 0.1f;
+								if (midFwdMarkOff)
 								{
 									this.Gear3Failed.SetActive(false);
 								}
-								bool flag79 = this.GearGeo.transform.localPosition.x > this.Right.transform.localPosition.x - 0.1f;
-								if (flag79)
+								bool rightFwdMarkOn = this.GearGeo.transform.localPosition.x > this.Right.transform.localPosition.x - 0.1f;
+								if (rightFwdMarkOn)
 								{
 									this.GearRFailed.SetActive(true);
 								}
-								bool flag80 = this.GearGeo.transform.localPosition.x <= this.Right.transform.localPosition.x - 0.1f;
-								if (flag80)
+								bool rightFwdMarkOff = this.GearGeo.transform.localPosition.x <= this.Right.transform.localPosition.x - 0.1f;
+								if (rightFwdMarkOff)
 								{
 									this.GearRFailed.SetActive(false);
 								}
 							}
 							// Rearward half-entry: left marks Gear2Failed, middle marks
 							// Gear4Failed.
-							bool flag81 = this.GearGeo.transform.localPosition.z < this.Middle.transform.localPosition.z - 0.075f && this.GearGeo.transform.localPosition.z > this.Middle.transform.localPosition.z - 0.75f;
-							if (flag81)
+							bool halfIntoBack = this.GearGeo.transform.localPosition.z < this.Middle.transform.localPosition.z - 0.075f && this.GearGeo.transform.localPosition.z > this.Middle.transform.localPosition.z - 0.75f;
+							if (halfIntoBack)
 							{
-								bool flag82 = this.GearGeo.transform.localPosition.x < this.Left.transform.localPosition.x + 0.1f;
-								if (flag82)
+								bool leftBackMarkOn = this.GearGeo.transform.localPosition.x < this.Left.transform.localPosition.x + 0.1f;
+								if (leftBackMarkOn)
 								{
 									this.Gear2Failed.SetActive(true);
 								}
-								bool flag83 = this.GearGeo.transform.localPosition.x >= this.Left.transform.localPosition.x + 0.1f;
-								if (flag83)
+								bool leftBackMarkOff = this.GearGeo.transform.localPosition.x >= this.Left.transform.localPosition.x + 0.1f;
+								if (leftBackMarkOff)
 								{
 									this.Gear2Failed.SetActive(false);
 								}
-								bool flag84 = this.GearGeo.transform.localPosition.x > this.Middle.transform.localPosition.x - 0.1f && this.GearGeo.transform.localPosition.x < this.Middle.transform.localPosition.x + 0.1f;
-								if (flag84)
+								bool midBackMarkOn = this.GearGeo.transform.localPosition.x > this.Middle.transform.localPosition.x - 0.1f && this.GearGeo.transform.localPosition.x < this.Middle.transform.localPosition.x + 0.1f;
+								if (midBackMarkOn)
 								{
 									this.Gear4Failed.SetActive(true);
 								}
-								bool flag85 = this.GearGeo.transform.localPosition.x < this.Middle.transform.localPosition.x - 0.1f || this.GearGeo.transform.localPosition.x > this.Middle.transform.localPosition.x + 0.1f;
-								if (flag85)
+								bool midBackMarkOff = this.GearGeo.transform.localPosition.x < this.Middle.transform.localPosition.x - 0.1f || this.GearGeo.transform.localPosition.x > this.Middle.transform.localPosition.x + 0.1f;
+								if (midBackMarkOff)
 								{
 									this.Gear4Failed.SetActive(false);
 								}
 							}
-							bool flag86 = this.GearGeo.transform.localPosition.z < this.Middle.transform.localPosition.z + 0.75f && this.GearGeo.transform.localPosition.z > this.Middle.transform.localPosition.z - 0.75f;
-							if (flag86)
+							bool shortOfSlot = this.GearGeo.transform.localPosition.z < this.Middle.transform.localPosition.z + 0.75f && this.GearGeo.transform.localPosition.z > this.Middle.transform.localPosition.z - 0.75f;
+							if (shortOfSlot)
 							{
 								this.GearGeo.transform.localPosition = new Vector3(this.GearGeo.transform.localPosition.x, 0f, Mathf.Clamp(this.GearGeo.transform.localPosition.z, this.Middle.transform.localPosition.z - 0.1f, this.Middle.transform.localPosition.z + 0.1f));
 							}
-							bool flag87 = this.GearGeo.transform.localPosition.z >= this.Middle.transform.localPosition.z + 0.75f || this.GearGeo.transform.localPosition.z <= this.Middle.transform.localPosition.z - 0.75f;
-							if (flag87)
+							bool pastSlotEdge = this.GearGeo.transform.localPosition.z >= this.Middle.transform.localPosition.z + 0.75f || this.GearGeo.transform.localPosition.z <= this.Middle.transform.localPosition.z - 0.75f;
+							if (pastSlotEdge)
 							{
 								this.GearGeo.transform.localPosition = new Vector3(this.GearGeo.transform.localPosition.x, 0f, Mathf.Clamp(this.GearGeo.transform.localPosition.z, this.Middle.transform.localPosition.z - 1f, this.Middle.transform.localPosition.z + 1f));
 							}
@@ -601,8 +601,8 @@ namespace PrineRen
 				}
 				// Repeated after the slot logic so its moves cannot leave the lever off the
 				// neutral lane between columns.
-				bool flag88 = (this.GearGeo.transform.localPosition.x > this.Left.transform.localPosition.x + 0.1f && this.GearGeo.transform.localPosition.x < this.Middle.transform.localPosition.x - 0.1f) || (this.GearGeo.transform.localPosition.x > this.Middle.transform.localPosition.x + 0.1f && this.GearGeo.transform.localPosition.x < this.Right.transform.localPosition.x - 0.1f);
-				if (flag88)
+				bool leverStillBetweenColumns = (this.GearGeo.transform.localPosition.x > this.Left.transform.localPosition.x + 0.1f && this.GearGeo.transform.localPosition.x < this.Middle.transform.localPosition.x - 0.1f) || (this.GearGeo.transform.localPosition.x > this.Middle.transform.localPosition.x + 0.1f && this.GearGeo.transform.localPosition.x < this.Right.transform.localPosition.x - 0.1f);
+				if (leverStillBetweenColumns)
 				{
 					this.GearGeo.transform.localPosition = new Vector3(this.GearGeo.transform.localPosition.x, 0f, Mathf.Clamp(this.GearGeo.transform.localPosition.z, this.Middle.transform.localPosition.z - 0.1f, this.Middle.transform.localPosition.z + 0.1f));
 				}
@@ -635,55 +635,55 @@ namespace PrineRen
 				this.WheelColRF.steerAngle = this.curSteer;
 				// The shift lockout counts down and is floored at 0, so `ShiftCD <= 0f` above is
 				// reliable.
-				bool flag89 = this.ShiftCD > 0f;
-				if (flag89)
+				bool shiftCdRunning = this.ShiftCD > 0f;
+				if (shiftCdRunning)
 				{
 					this.ShiftCD -= Time.deltaTime;
 				}
 				else
 				{
-					bool flag90 = (double)this.ShiftCD < 0.0;
-					if (flag90)
+					bool shiftCdBelowZero = (double)this.ShiftCD < 0.0;
+					if (shiftCdBelowZero)
 					{
 						this.ShiftCD = 0f;
 					}
 				}
 				// Brakes act only on the rear colliders. The handbrake adds HandBrakeForce on top
 				// of the foot brake and cuts rear motor torque for the frame.
-				bool flag91 = this.isHandBrakeOn;
-				if (flag91)
+				bool hbOnBraking = this.isHandBrakeOn;
+				if (hbOnBraking)
 				{
 					this.WheelColLR.brakeTorque = this.BrakeForce * this.BrakeInput + this.HandBrakeForce;
 					this.WheelColRR.brakeTorque = this.BrakeForce * this.BrakeInput + this.HandBrakeForce;
-					bool flag92 = this.SteeringwheelInt.m_hand != null;
-					if (flag92)
+					bool hbWheelHeld = this.SteeringwheelInt.m_hand != null;
+					if (hbWheelHeld)
 					{
 						// Touchpad y below -0.5 on the steering hand is the foot brake. BrakeInput
 						// ramps at 5 per second, reaching full in 0.2 s.
-						bool flag93 = this.SteeringwheelInt.m_hand.Input.TouchpadAxes.y < -0.5f;
-						if (flag93)
+						bool hbFootBrakeDown = this.SteeringwheelInt.m_hand.Input.TouchpadAxes.y < -0.5f;
+						if (hbFootBrakeDown)
 						{
 							this.BrakeInput = Mathf.MoveTowards(this.BrakeInput, 1f, Time.deltaTime * 5f);
-							bool flag94 = this.isEngineOn;
-							if (flag94)
+							bool hbBrakeEngineOn = this.isEngineOn;
+							if (hbBrakeEngineOn)
 							{
 								this.BrakeLight.SetActive(true);
 							}
 							else
 							{
-								bool flag95 = !this.isEngineOn;
-								if (flag95)
+								bool hbBrakeEngineOff = !this.isEngineOn;
+								if (hbBrakeEngineOff)
 								{
-									bool flag96 = this.curGear != 1;
-									if (flag96)
+									bool hbBrakeNotNeutral = this.curGear != 1;
+									if (hbBrakeNotNeutral)
 									{
 										this.BrakeLight.SetActive(false);
 									}
 								}
 							}
 						}
-						bool flag97 = this.SteeringwheelInt.m_hand.Input.TouchpadAxes.y >= -0.5f;
-						if (flag97)
+						bool hbFootBrakeUp = this.SteeringwheelInt.m_hand.Input.TouchpadAxes.y >= -0.5f;
+						if (hbFootBrakeUp)
 						{
 							this.BrakeInput = Mathf.MoveTowards(this.BrakeInput, 0f, Time.deltaTime * 5f);
 							this.WheelColLR.brakeTorque = this.HandBrakeForce;
@@ -693,8 +693,8 @@ namespace PrineRen
 					}
 					else
 					{
-						bool flag98 = this.SteeringwheelInt.m_hand == null;
-						if (flag98)
+						bool hbWheelLetGo = this.SteeringwheelInt.m_hand == null;
+						if (hbWheelLetGo)
 						{
 							this.BrakeInput = Mathf.MoveTowards(this.BrakeInput, 0f, Time.deltaTime * 5f);
 							this.WheelColLR.brakeTorque = this.HandBrakeForce;
@@ -707,31 +707,31 @@ namespace PrineRen
 				}
 				else
 				{
-					bool flag99 = !this.isHandBrakeOn;
-					if (flag99)
+					bool hbOffBraking = !this.isHandBrakeOn;
+					if (hbOffBraking)
 					{
 						this.WheelColLR.brakeTorque = this.BrakeForce * this.BrakeInput;
 						this.WheelColRR.brakeTorque = this.BrakeForce * this.BrakeInput;
-						bool flag100 = this.SteeringwheelInt.m_hand != null;
-						if (flag100)
+						bool brakeWheelHeld = this.SteeringwheelInt.m_hand != null;
+						if (brakeWheelHeld)
 						{
-							bool flag101 = this.SteeringwheelInt.m_hand.Input.TouchpadAxes.y < -0.5f;
-							if (flag101)
+							bool footBrakeDown = this.SteeringwheelInt.m_hand.Input.TouchpadAxes.y < -0.5f;
+							if (footBrakeDown)
 							{
 								this.BrakeInput = Mathf.MoveTowards(this.BrakeInput, 1f, Time.deltaTime * 5f);
 								this.BrakeLight.SetActive(true);
-								bool flag102 = this.isEngineOn;
-								if (flag102)
+								bool brakeEngineOn = this.isEngineOn;
+								if (brakeEngineOn)
 								{
 									this.BrakeLight.SetActive(true);
 								}
 								else
 								{
-									bool flag103 = !this.isEngineOn;
-									if (flag103)
+									bool brakeEngineOff = !this.isEngineOn;
+									if (brakeEngineOff)
 									{
-										bool flag104 = this.curGear != 1;
-										if (flag104)
+										bool brakeNotNeutral = this.curGear != 1;
+										if (brakeNotNeutral)
 										{
 											this.BrakeLight.SetActive(false);
 										}
@@ -740,8 +740,8 @@ namespace PrineRen
 							}
 							else
 							{
-								bool flag105 = this.SteeringwheelInt.m_hand.Input.TouchpadAxes.y > -0.5f;
-								if (flag105)
+								bool footBrakeUp = this.SteeringwheelInt.m_hand.Input.TouchpadAxes.y > -0.5f;
+								if (footBrakeUp)
 								{
 									this.BrakeInput = Mathf.MoveTowards(this.BrakeInput, 0f, Time.deltaTime * 5f);
 									this.BrakeLight.SetActive(false);
@@ -750,8 +750,8 @@ namespace PrineRen
 						}
 						else
 						{
-							bool flag106 = this.SteeringwheelInt.m_hand == null;
-							if (flag106)
+							bool brakeWheelLetGo = this.SteeringwheelInt.m_hand == null;
+							if (brakeWheelLetGo)
 							{
 								this.BrakeInput = Mathf.MoveTowards(this.BrakeInput, 0f, Time.deltaTime * 5f);
 								this.BrakeLight.SetActive(false);
@@ -760,8 +760,8 @@ namespace PrineRen
 					}
 				}
 				// clutchInput runs 0 (pressed) to 1 (released) at 5 per second.
-				bool flag107 = this.altPressed;
-				if (flag107)
+				bool clutchHandSqueezed = this.altPressed;
+				if (clutchHandSqueezed)
 				{
 					this.clutchInput = Mathf.MoveTowards(this.clutchInput, 0f, Time.deltaTime * 5f);
 				}
@@ -771,13 +771,13 @@ namespace PrineRen
 				}
 				// Hysteresis: the clutch counts as pressed below 0.5 and as released only above
 				// 0.75. Values in between keep the previous state, so it doesn't flicker.
-				bool flag108 = (double)this.clutchInput < 0.5 && !this.isclutchstepped;
-				if (flag108)
+				bool clutchPressesDown = (double)this.clutchInput < 0.5 && !this.isclutchstepped;
+				if (clutchPressesDown)
 				{
 					this.isclutchstepped = true;
 				}
-				bool flag109 = (double)this.clutchInput > 0.75 && this.isclutchstepped;
-				if (flag109)
+				bool clutchLetsUp = (double)this.clutchInput > 0.75 && this.isclutchstepped;
+				if (clutchLetsUp)
 				{
 					this.isclutchstepped = false;
 				}
