@@ -781,12 +781,12 @@ namespace PrineRen
 				{
 					this.isclutchstepped = false;
 				}
-				bool flag110 = this.isEngineOn;
-				if (flag110)
+				bool engineRunning = this.isEngineOn;
+				if (engineRunning)
 				{
 					// Over the gear's top speed, speed is eased down at rate dt rather than cut.
-					bool flag111 = this.CarRig.velocity.magnitude > this.maxspeed;
-					if (flag111)
+					bool overTopSpeed = this.CarRig.velocity.magnitude > this.maxspeed;
+					if (overTopSpeed)
 					{
 						float magnitude = this.CarRig.velocity.magnitude;
 						magnitude = Mathf.Lerp(magnitude, this.maxspeed, Time.deltaTime);
@@ -796,59 +796,59 @@ namespace PrineRen
 					// 3000 rpm and full throttle: 125/(4.1*3.75)*3000 ≈ 24390. Reverse gives a
 					// negative value, about -24070, which drives backwards. Neutral is forced to
 					// 0.
-					float num = this.gearRatios[this.curGear];
-					float num2 = this.torqueCurve.Evaluate(this.currentRPM);
-					float num3 = this.throttleInput * num2;
-					bool flag112 = this.CarRig.velocity.magnitude < this.maxspeed;
-					if (flag112)
+					float curRatio = this.gearRatios[this.curGear];
+					float curveTorque = this.torqueCurve.Evaluate(this.currentRPM);
+					float throttledTorque = this.throttleInput * curveTorque;
+					bool belowTopSpeed = this.CarRig.velocity.magnitude < this.maxspeed;
+					if (belowTopSpeed)
 					{
-						bool flag113 = this.curGear != 1;
-						if (flag113)
+						bool inGearForTorque = this.curGear != 1;
+						if (inGearForTorque)
 						{
-							this.wheelTorque = num3 / (this.finalDriveRatio * num) * this.currentRPM;
+							this.wheelTorque = throttledTorque / (this.finalDriveRatio * curRatio) * this.currentRPM;
 						}
 						else
 						{
-							bool flag114 = this.curGear == 1;
-							if (flag114)
+							bool inNeutralForTorque = this.curGear == 1;
+							if (inNeutralForTorque)
 							{
 								this.wheelTorque = 0f;
 							}
 						}
 					}
-					bool flag115 = this.CarRig.velocity.magnitude >= this.maxspeed;
-					if (flag115)
+					bool atTopSpeed = this.CarRig.velocity.magnitude >= this.maxspeed;
+					if (atTopSpeed)
 					{
 						this.wheelTorque = 0f;
 					}
 					// Torque reaches the rear wheels only with the clutch up and the handbrake off,
 					// split evenly between them.
-					bool flag116 = !this.isclutchstepped && !this.isHandBrakeOn;
-					if (flag116)
+					bool torqueReachesWheels = !this.isclutchstepped && !this.isHandBrakeOn;
+					if (torqueReachesWheels)
 					{
 						this.WheelColLR.motorTorque = this.wheelTorque / 2f;
 						this.WheelColRR.motorTorque = this.wheelTorque / 2f;
 					}
-					bool flag117 = this.isclutchstepped;
-					if (flag117)
+					bool clutchHeldDown = this.isclutchstepped;
+					if (clutchHeldDown)
 					{
 						this.torque = 0f;
 						this.WheelColLR.motorTorque = this.WheelColRR.motorTorque = 0f;
 					}
 					else
 					{
-						bool flag118 = !this.isclutchstepped;
-						if (flag118)
+						bool clutchNowUp = !this.isclutchstepped;
+						if (clutchNowUp)
 						{
 							// Runs once on clutch release after a gear change. It scales RPMRef
 							// and idle pitch by a factor per from/to pair and sets PrevGear to -1
 							// so it does not repeat. For example, from neutral straight into the
 							// top slot, RPMRef becomes 0.2 of its value.
-							bool flag119 = this.PrevGear == 0;
-							if (flag119)
+							bool fromReverse = this.PrevGear == 0;
+							if (fromReverse)
 							{
-								bool flag120 = this.curGear == 1;
-								if (flag120)
+								bool revToNeutral = this.curGear == 1;
+								if (revToNeutral)
 								{
 									this.RPMRef *= 0.8f;
 									this.torque += 600f;
@@ -856,8 +856,8 @@ namespace PrineRen
 									Debug.Log("RPMLOW");
 									this.PrevGear = -1;
 								}
-								bool flag121 = this.curGear == 2;
-								if (flag121)
+								bool revToG2 = this.curGear == 2;
+								if (revToG2)
 								{
 									this.RPMRef *= 0.85f;
 									this.torque += 550f;
@@ -865,8 +865,8 @@ namespace PrineRen
 									Debug.Log("RPMLOW");
 									this.PrevGear = -1;
 								}
-								bool flag122 = this.curGear == 3;
-								if (flag122)
+								bool revToG3 = this.curGear == 3;
+								if (revToG3)
 								{
 									this.RPMRef *= 0.65f;
 									this.torque += 1500f;
@@ -874,8 +874,8 @@ namespace PrineRen
 									Debug.Log("RPMLOW");
 									this.PrevGear = -1;
 								}
-								bool flag123 = this.curGear == 4;
-								if (flag123)
+								bool revToG4 = this.curGear == 4;
+								if (revToG4)
 								{
 									this.RPMRef *= 0.46f;
 									this.torque += 3500f;
@@ -883,8 +883,8 @@ namespace PrineRen
 									Debug.Log("RPMLOW");
 									this.PrevGear = -1;
 								}
-								bool flag124 = this.curGear == 5;
-								if (flag124)
+								bool revToG5 = this.curGear == 5;
+								if (revToG5)
 								{
 									this.RPMRef *= 0.2f;
 									this.torque += 5500f;
@@ -893,11 +893,11 @@ namespace PrineRen
 									this.PrevGear = -1;
 								}
 							}
-							bool flag125 = this.PrevGear == 2;
-							if (flag125)
+							bool fromG2 = this.PrevGear == 2;
+							if (fromG2)
 							{
-								bool flag126 = this.curGear == 0;
-								if (flag126)
+								bool g2ToRev = this.curGear == 0;
+								if (g2ToRev)
 								{
 									this.RPMRef *= 1.08f;
 									this.torque -= 100f;
@@ -905,8 +905,8 @@ namespace PrineRen
 									Debug.Log("RPMHIGH");
 									this.PrevGear = -1;
 								}
-								bool flag127 = this.curGear == 1;
-								if (flag127)
+								bool g2ToNeutral = this.curGear == 1;
+								if (g2ToNeutral)
 								{
 									this.RPMRef *= 0.9f;
 									this.torque += 500f;
@@ -914,8 +914,8 @@ namespace PrineRen
 									Debug.Log("RPMLOW");
 									this.PrevGear = -1;
 								}
-								bool flag128 = this.curGear == 3;
-								if (flag128)
+								bool g2ToG3 = this.curGear == 3;
+								if (g2ToG3)
 								{
 									this.RPMRef *= 0.6f;
 									this.torque += 1600f;
@@ -923,8 +923,8 @@ namespace PrineRen
 									Debug.Log("RPMLOW");
 									this.PrevGear = -1;
 								}
-								bool flag129 = this.curGear == 4;
-								if (flag129)
+								bool g2ToG4 = this.curGear == 4;
+								if (g2ToG4)
 								{
 									this.RPMRef *= 0.4f;
 									this.torque += 4000f;
@@ -932,8 +932,8 @@ namespace PrineRen
 									Debug.Log("RPMLOW");
 									this.PrevGear = -1;
 								}
-								bool flag130 = this.curGear == 5;
-								if (flag130)
+								bool g2ToG5 = this.curGear == 5;
+								if (g2ToG5)
 								{
 									this.RPMRef *= 0.18f;
 									this.torque += 6000f;
@@ -942,11 +942,11 @@ namespace PrineRen
 									this.PrevGear = -1;
 								}
 							}
-							bool flag131 = this.PrevGear == 3;
-							if (flag131)
+							bool fromG3 = this.PrevGear == 3;
+							if (fromG3)
 							{
-								bool flag132 = this.curGear == 0;
-								if (flag132)
+								bool g3ToRev = this.curGear == 0;
+								if (g3ToRev)
 								{
 									this.RPMRef *= 1.28f;
 									this.torque -= 1500f;
@@ -954,8 +954,8 @@ namespace PrineRen
 									Debug.Log("RPMHIGH");
 									this.PrevGear = -1;
 								}
-								bool flag133 = this.curGear == 1;
-								if (flag133)
+								bool g3ToNeutral = this.curGear == 1;
+								if (g3ToNeutral)
 								{
 									this.RPMRef *= 1.19f;
 									this.torque -= 450f;
@@ -963,8 +963,8 @@ namespace PrineRen
 									Debug.Log("RPMHIGH");
 									this.PrevGear = -1;
 								}
-								bool flag134 = this.curGear == 2;
-								if (flag134)
+								bool g3ToG2 = this.curGear == 2;
+								if (g3ToG2)
 								{
 									this.RPMRef *= 1.05f;
 									this.torque -= 200f;
@@ -972,8 +972,8 @@ namespace PrineRen
 									Debug.Log("RPMHIGH");
 									this.PrevGear = -1;
 								}
-								bool flag135 = this.curGear == 4;
-								if (flag135)
+								bool g3ToG4 = this.curGear == 4;
+								if (g3ToG4)
 								{
 									this.RPMRef *= 0.75f;
 									this.torque += 2000f;
@@ -981,8 +981,8 @@ namespace PrineRen
 									Debug.Log("RPMLOW");
 									this.PrevGear = -1;
 								}
-								bool flag136 = this.curGear == 5;
-								if (flag136)
+								bool g3ToG5 = this.curGear == 5;
+								if (g3ToG5)
 								{
 									this.RPMRef *= 0.58f;
 									this.torque += 4000f;
@@ -991,11 +991,11 @@ namespace PrineRen
 									this.PrevGear = -1;
 								}
 							}
-							bool flag137 = this.PrevGear == 4;
-							if (flag137)
+							bool fromG4 = this.PrevGear == 4;
+							if (fromG4)
 							{
-								bool flag138 = this.curGear == 0;
-								if (flag138)
+								bool g4ToRev = this.curGear == 0;
+								if (g4ToRev)
 								{
 									this.RPMRef *= 1.38f;
 									this.torque -= 3500f;
@@ -1003,8 +1003,8 @@ namespace PrineRen
 									Debug.Log("RPMHIGH");
 									this.PrevGear = -1;
 								}
-								bool flag139 = this.curGear == 1;
-								if (flag139)
+								bool g4ToNeutral = this.curGear == 1;
+								if (g4ToNeutral)
 								{
 									this.RPMRef *= 1.29f;
 									this.torque -= 2550f;
@@ -1012,8 +1012,8 @@ namespace PrineRen
 									Debug.Log("RPMHIGH");
 									this.PrevGear = -1;
 								}
-								bool flag140 = this.curGear == 2;
-								if (flag140)
+								bool g4ToG2 = this.curGear == 2;
+								if (g4ToG2)
 								{
 									this.RPMRef *= 1.15f;
 									this.torque -= 1550f;
@@ -1021,8 +1021,8 @@ namespace PrineRen
 									Debug.Log("RPMHIGH");
 									this.PrevGear = -1;
 								}
-								bool flag141 = this.curGear == 3;
-								if (flag141)
+								bool g4ToG3 = this.curGear == 3;
+								if (g4ToG3)
 								{
 									this.RPMRef *= 1.05f;
 									this.torque -= 2000f;
@@ -1030,8 +1030,8 @@ namespace PrineRen
 									Debug.Log("RPMHIGH");
 									this.PrevGear = -1;
 								}
-								bool flag142 = this.curGear == 5;
-								if (flag142)
+								bool g4ToG5 = this.curGear == 5;
+								if (g4ToG5)
 								{
 									this.RPMRef *= 0.68f;
 									this.torque += 1500f;
@@ -1040,11 +1040,11 @@ namespace PrineRen
 									this.PrevGear = -1;
 								}
 							}
-							bool flag143 = this.PrevGear == 5;
-							if (flag143)
+							bool fromG5 = this.PrevGear == 5;
+							if (fromG5)
 							{
-								bool flag144 = this.curGear == 0;
-								if (flag144)
+								bool g5ToRev = this.curGear == 0;
+								if (g5ToRev)
 								{
 									this.RPMRef *= 1.48f;
 									this.torque -= 4500f;
@@ -1052,8 +1052,8 @@ namespace PrineRen
 									Debug.Log("RPMHIGH");
 									this.PrevGear = -1;
 								}
-								bool flag145 = this.curGear == 1;
-								if (flag145)
+								bool g5ToNeutral = this.curGear == 1;
+								if (g5ToNeutral)
 								{
 									this.RPMRef *= 1.39f;
 									this.torque -= 3550f;
@@ -1061,8 +1061,8 @@ namespace PrineRen
 									Debug.Log("RPMHIGH");
 									this.PrevGear = -1;
 								}
-								bool flag146 = this.curGear == 2;
-								if (flag146)
+								bool g5ToG2 = this.curGear == 2;
+								if (g5ToG2)
 								{
 									this.RPMRef *= 1.25f;
 									this.torque -= 2550f;
@@ -1070,8 +1070,8 @@ namespace PrineRen
 									Debug.Log("RPMHIGH");
 									this.PrevGear = -1;
 								}
-								bool flag147 = this.curGear == 3;
-								if (flag147)
+								bool g5ToG3 = this.curGear == 3;
+								if (g5ToG3)
 								{
 									this.RPMRef *= 1.17f;
 									this.torque -= 2000f;
@@ -1079,8 +1079,8 @@ namespace PrineRen
 									Debug.Log("RPMHIGH");
 									this.PrevGear = -1;
 								}
-								bool flag148 = this.curGear == 4;
-								if (flag148)
+								bool g5ToG4 = this.curGear == 4;
+								if (g5ToG4)
 								{
 									this.RPMRef *= 1.07f;
 									this.torque -= 1500f;
@@ -1089,11 +1089,11 @@ namespace PrineRen
 									this.PrevGear = -1;
 								}
 							}
-							bool flag149 = this.PrevGear == 1;
-							if (flag149)
+							bool fromNeutral = this.PrevGear == 1;
+							if (fromNeutral)
 							{
-								bool flag150 = this.curGear == 0;
-								if (flag150)
+								bool neutralToRev = this.curGear == 0;
+								if (neutralToRev)
 								{
 									this.RPMRef *= 0.8f;
 									this.torque += 2550f;
@@ -1101,8 +1101,8 @@ namespace PrineRen
 									Debug.Log("RPMLOW");
 									this.PrevGear = -1;
 								}
-								bool flag151 = this.curGear == 2;
-								if (flag151)
+								bool neutralToG2 = this.curGear == 2;
+								if (neutralToG2)
 								{
 									this.RPMRef *= 0.9f;
 									this.torque += 2500f;
@@ -1110,8 +1110,8 @@ namespace PrineRen
 									Debug.Log("RPMLOW");
 									this.PrevGear = -1;
 								}
-								bool flag152 = this.curGear == 3;
-								if (flag152)
+								bool neutralToG3 = this.curGear == 3;
+								if (neutralToG3)
 								{
 									this.RPMRef *= 0.6f;
 									this.torque += 5600f;
@@ -1119,8 +1119,8 @@ namespace PrineRen
 									Debug.Log("RPMLOW");
 									this.PrevGear = -1;
 								}
-								bool flag153 = this.curGear == 4;
-								if (flag153)
+								bool neutralToG4 = this.curGear == 4;
+								if (neutralToG4)
 								{
 									this.RPMRef *= 0.4f;
 									this.torque += 8000f;
@@ -1128,8 +1128,8 @@ namespace PrineRen
 									Debug.Log("RPMLOW");
 									this.PrevGear = -1;
 								}
-								bool flag154 = this.curGear == 5;
-								if (flag154)
+								bool neutralToG5 = this.curGear == 5;
+								if (neutralToG5)
 								{
 									this.RPMRef *= 0.18f;
 									this.torque += 16000f;
@@ -1144,11 +1144,11 @@ namespace PrineRen
 					// Stall test, clutch up only: too slow with too little RPM and too much torque
 					// for the chosen gear. Reverse tests torque below -150, since its torque is
 					// negative.
-					bool flag155 = (double)this.curVel <= 4.0 && (double)this.currentRPM < 5500.0 && (double)this.torque > 400.0 && this.curGear == 5 && !this.isclutchstepped || ((double)this.curVel <= 2.0 && (double)this.currentRPM < 4500.0 && (double)this.torque > 250.0 && this.curGear == 4 && !this.isclutchstepped || ((double)this.curVel <= 1.5 && (double)this.currentRPM < 2500.0 && (double)this.torque > 500.0 && this.curGear == 3 && !this.isclutchstepped || ((double)this.curVel <= 0.25 && (double)this.currentRPM < 1500.0 && (double)this.torque > 150.0 && this.curGear == 2 && !this.isclutchstepped || ((double)this.curVel <= 0.25 && (double)this.currentRPM < 1500.0 && (double)this.torque < -150.0 && this.curGear == 0 && !this.isclutchstepped))));
-					if (flag155)
+					bool stallsNow = (double)this.curVel <= 4.0 && (double)this.currentRPM < 5500.0 && (double)this.torque > 400.0 && this.curGear == 5 && !this.isclutchstepped || ((double)this.curVel <= 2.0 && (double)this.currentRPM < 4500.0 && (double)this.torque > 250.0 && this.curGear == 4 && !this.isclutchstepped || ((double)this.curVel <= 1.5 && (double)this.currentRPM < 2500.0 && (double)this.torque > 500.0 && this.curGear == 3 && !this.isclutchstepped || ((double)this.curVel <= 0.25 && (double)this.currentRPM < 1500.0 && (double)this.torque > 150.0 && this.curGear == 2 && !this.isclutchstepped || ((double)this.curVel <= 0.25 && (double)this.currentRPM < 1500.0 && (double)this.torque < -150.0 && this.curGear == 0 && !this.isclutchstepped))));
+					if (stallsNow)
 					{
-						bool flag156 = this.isEngineOn;
-						if (flag156)
+						bool runningAtStall = this.isEngineOn;
+						if (runningAtStall)
 						{
 							// A stall zeroes RPM and torque, starts the 0.5 s shift lockout and
 							// kicks the body with impulse lift and pitch.
@@ -1168,8 +1168,8 @@ namespace PrineRen
 					}
 					// RPMRef creeps back to MaxRPM over about 1.25 s, undoing the shift jolts.
 					this.RPMRef = Mathf.SmoothDamp(this.RPMRef, this.MaxRPM, ref this.RPMRefref, 1.25f);
-					bool flag157 = this.curGear != 1;
-					if (flag157)
+					bool inGearForRpm = this.curGear != 1;
+					if (inGearForRpm)
 					{
 						// In gear the RPM target is Lerp(500, 400+(0.5+v/MaxVel)*(RPMRef-450),
 						// throttle). At rest with RPMRef 6000 and full throttle: 400+0.5*5550 =
@@ -1179,8 +1179,8 @@ namespace PrineRen
 					}
 					else
 					{
-						bool flag158 = this.curGear == 1;
-						if (flag158)
+						bool inNeutralForRpm = this.curGear == 1;
+						if (inNeutralForRpm)
 						{
 							// In neutral, RPM free-revs between 900 idle and RPMRef with a fixed
 							// 0.25 s smoothing.
@@ -1192,38 +1192,38 @@ namespace PrineRen
 					this.EngineIdle.pitch = Mathf.Lerp(this.EngineIdle.pitch, 0.75f + 0.5f * this.currentRPM / this.MaxRPM, Time.deltaTime);
 					// With no hand on the wheel, throttle settles to an idle creep of 0.05. At or
 					// above top speed it drops 50 times faster.
-					bool flag159 = this.SteeringwheelInt.m_hand == null;
-					if (flag159)
+					bool noHandOnWheel = this.SteeringwheelInt.m_hand == null;
+					if (noHandOnWheel)
 					{
-						bool flag160 = this.CarRig.velocity.magnitude < this.maxspeed;
-						if (flag160)
+						bool creepBelowTop = this.CarRig.velocity.magnitude < this.maxspeed;
+						if (creepBelowTop)
 						{
 							this.throttleInput = Mathf.MoveTowards(this.throttleInput, 0.05f, Time.deltaTime);
 						}
-						bool flag161 = this.CarRig.velocity.magnitude >= this.maxspeed;
-						if (flag161)
+						bool creepAtTop = this.CarRig.velocity.magnitude >= this.maxspeed;
+						if (creepAtTop)
 						{
 							this.throttleInput = Mathf.MoveTowards(this.throttleInput, 0.05f, Time.deltaTime * 50f);
 						}
 					}
-					bool flag162 = this.SteeringwheelInt.m_hand != null;
-					if (flag162)
+					bool handOnWheel = this.SteeringwheelInt.m_hand != null;
+					if (handOnWheel)
 					{
-						bool flag163 = this.SteeringwheelInt.m_hand.Input.TriggerFloat > 0.5f;
-						if (flag163)
+						bool throttleSqueezed = this.SteeringwheelInt.m_hand.Input.TriggerFloat > 0.5f;
+						if (throttleSqueezed)
 						{
-							bool flag164 = this.CarRig.velocity.magnitude < this.maxspeed && this.currentRPM < 0.99f * this.MaxRPM;
-							if (flag164)
+							bool roomToAccelerate = this.CarRig.velocity.magnitude < this.maxspeed && this.currentRPM < 0.99f * this.MaxRPM;
+							if (roomToAccelerate)
 							{
-								bool flag165 = this.curGear == 1;
-								if (flag165)
+								bool revvingInNeutral = this.curGear == 1;
+								if (revvingInNeutral)
 								{
 									this.throttleInput = Mathf.MoveTowards(this.throttleInput, 1f, Time.deltaTime);
 								}
 								else
 								{
-									bool flag166 = this.curGear != 1;
-									if (flag166)
+									bool revvingInGear = this.curGear != 1;
+									if (revvingInGear)
 									{
 										// Throttle rises more slowly in higher gears: rate
 										// dt/|curGear-1|. Full rate in reverse and the 2nd slot, a
@@ -1234,37 +1234,37 @@ namespace PrineRen
 							}
 							// The throttle is cut hard at top speed or at 99% of MaxRPM, acting as
 							// a limiter.
-							bool flag167 = this.CarRig.velocity.magnitude >= this.maxspeed || this.currentRPM >= 0.99f * this.MaxRPM;
-							if (flag167)
+							bool limiterHit = this.CarRig.velocity.magnitude >= this.maxspeed || this.currentRPM >= 0.99f * this.MaxRPM;
+							if (limiterHit)
 							{
 								this.throttleInput = Mathf.MoveTowards(this.throttleInput, 0.05f, Time.deltaTime * 50f);
 							}
 						}
-						bool flag168 = this.SteeringwheelInt.m_hand.Input.TriggerFloat <= 0.5f;
-						if (flag168)
+						bool throttleUnsqueezed = this.SteeringwheelInt.m_hand.Input.TriggerFloat <= 0.5f;
+						if (throttleUnsqueezed)
 						{
-							bool flag169 = this.CarRig.velocity.magnitude < this.maxspeed;
-							if (flag169)
+							bool coastBelowTop = this.CarRig.velocity.magnitude < this.maxspeed;
+							if (coastBelowTop)
 							{
-								bool flag170 = this.SteeringwheelInt.m_hand.Input.TouchpadAxes.y < -0.5f;
-								if (flag170)
+								bool coastBraking = this.SteeringwheelInt.m_hand.Input.TouchpadAxes.y < -0.5f;
+								if (coastBraking)
 								{
 									this.throttleInput = Mathf.MoveTowards(this.throttleInput, 0.05f, Time.deltaTime);
 								}
 								else
 								{
-									bool flag171 = this.SteeringwheelInt.m_hand.Input.TouchpadAxes.y >= -0.5f;
-									if (flag171)
+									bool coastNoBrake = this.SteeringwheelInt.m_hand.Input.TouchpadAxes.y >= -0.5f;
+									if (coastNoBrake)
 									{
-										bool flag172 = this.curGear == 1;
-										if (flag172)
+										bool coastInNeutral = this.curGear == 1;
+										if (coastInNeutral)
 										{
 											this.throttleInput = Mathf.MoveTowards(this.throttleInput, 0.05f, Time.deltaTime * 5f);
 										}
 										else
 										{
-											bool flag173 = this.curGear != 1;
-											if (flag173)
+											bool coastInGear = this.curGear != 1;
+											if (coastInGear)
 											{
 												this.throttleInput = Mathf.MoveTowards(this.throttleInput, 0.05f, Time.deltaTime * 5f);
 											}
@@ -1272,52 +1272,52 @@ namespace PrineRen
 									}
 								}
 							}
-							bool flag174 = this.CarRig.velocity.magnitude >= this.maxspeed;
-							if (flag174)
+							bool coastAtTop = this.CarRig.velocity.magnitude >= this.maxspeed;
+							if (coastAtTop)
 							{
 								this.throttleInput = Mathf.MoveTowards(this.throttleInput, 0.05f, Time.deltaTime * 50f);
 							}
 						}
 					}
-					bool flag175 = this.curGear == 0;
-					if (flag175)
+					bool reverseLightOn = this.curGear == 0;
+					if (reverseLightOn)
 					{
 						this.ReverseLight.SetActive(true);
 					}
-					bool flag176 = this.curGear == 1;
-					if (flag176)
+					bool noReverseNeutral = this.curGear == 1;
+					if (noReverseNeutral)
 					{
 						this.ReverseLight.SetActive(false);
 					}
-					bool flag177 = this.curGear == 2;
-					if (flag177)
+					bool noReverseG2 = this.curGear == 2;
+					if (noReverseG2)
 					{
 						this.ReverseLight.SetActive(false);
 					}
-					bool flag178 = this.curGear == 3;
-					if (flag178)
+					bool noReverseG3 = this.curGear == 3;
+					if (noReverseG3)
 					{
 						this.ReverseLight.SetActive(false);
 					}
-					bool flag179 = this.curGear == 4;
-					if (flag179)
+					bool noReverseG4 = this.curGear == 4;
+					if (noReverseG4)
 					{
 						this.ReverseLight.SetActive(false);
 					}
-					bool flag180 = this.curGear == 5;
-					if (flag180)
+					bool noReverseG5 = this.curGear == 5;
+					if (noReverseG5)
 					{
 						this.ReverseLight.SetActive(false);
 					}
 				}
 				else
 				{
-					bool flag181 = !this.isEngineOn;
-					if (flag181)
+					bool engineStopped = !this.isEngineOn;
+					if (engineStopped)
 					{
 						// A stopped engine locks the rear wheels whenever speed exceeds 1 m/s.
-						bool flag182 = this.CarRig.velocity.magnitude > 1f;
-						if (flag182)
+						bool rollingWhileOff = this.CarRig.velocity.magnitude > 1f;
+						if (rollingWhileOff)
 						{
 							this.WheelColLR.brakeTorque = 500000f;
 							this.WheelColRR.brakeTorque = 500000f;
@@ -1337,17 +1337,17 @@ namespace PrineRen
 						// Cranking needs the key past 75 degrees in neutral. EngineOn plays once.
 						// When it finishes with the key still held, the engine is on and idle
 						// starts.
-						bool flag183 = this.IsIgniting && this.curGear == 1;
-						if (flag183)
+						bool crankAsked = this.IsIgniting && this.curGear == 1;
+						if (crankAsked)
 						{
-							bool flag184 = !this.EngineIdle.isPlaying;
-							if (flag184)
+							bool crankIdleSilent = !this.EngineIdle.isPlaying;
+							if (crankIdleSilent)
 							{
-								bool flag185 = !this.EngineOn.isPlaying;
-								if (flag185)
+								bool crankStartSilent = !this.EngineOn.isPlaying;
+								if (crankStartSilent)
 								{
-									bool flag186 = !this.isIgnited;
-									if (flag186)
+									bool notYetIgnited = !this.isIgnited;
+									if (notYetIgnited)
 									{
 										this.isIgnited = true;
 										this.EngineOn.Play();
@@ -1357,28 +1357,28 @@ namespace PrineRen
 						}
 						// Letting go of the key or leaving neutral mid-crank aborts the start
 						// sound.
-						bool flag187 = !this.IsIgniting || this.curGear != 1;
-						if (flag187)
+						bool crankAborted = !this.IsIgniting || this.curGear != 1;
+						if (crankAborted)
 						{
-							bool flag188 = !this.EngineIdle.isPlaying;
-							if (flag188)
+							bool abortIdleSilent = !this.EngineIdle.isPlaying;
+							if (abortIdleSilent)
 							{
-								bool flag189 = this.EngineOn.isPlaying;
-								if (flag189)
+								bool startSoundPlaying = this.EngineOn.isPlaying;
+								if (startSoundPlaying)
 								{
 									this.isIgnited = false;
 									this.EngineOn.Stop();
 								}
 							}
 						}
-						bool flag190 = this.isIgnited;
-						if (flag190)
+						bool ignitionDone = this.isIgnited;
+						if (ignitionDone)
 						{
-							bool flag191 = !this.EngineIdle.isPlaying;
-							if (flag191)
+							bool doneIdleSilent = !this.EngineIdle.isPlaying;
+							if (doneIdleSilent)
 							{
-								bool flag192 = !this.EngineOn.isPlaying;
-								if (flag192)
+								bool startSoundOver = !this.EngineOn.isPlaying;
+								if (startSoundOver)
 								{
 									this.isEngineOn = true;
 									this.EngineIdle.Play();
@@ -1390,22 +1390,22 @@ namespace PrineRen
 				}
 				// The visible wheel turns -510 degrees per unit of CurSteer.
 				this.SteeringWheelGeo.transform.localEulerAngles = new Vector3(0f, 0f, this.SteeringwheelInt.CurSteer * -510f);
-				bool flag193 = this.SteeringwheelInt.m_hand != null;
-				if (flag193)
+				bool steeringHeld = this.SteeringwheelInt.m_hand != null;
+				if (steeringHeld)
 				{
 					// Steering updates only while held. When released, the last angle stays and is
 					// then clamped to ±MaxSteer.
 					this.curSteer = this.MaxSteer * this.SteeringwheelInt.CurSteer;
 				}
-				bool flag194 = this.curSteer < -this.MaxSteer;
-				if (flag194)
+				bool steerPastLeft = this.curSteer < -this.MaxSteer;
+				if (steerPastLeft)
 				{
 					this.curSteer = -this.MaxSteer;
 				}
 				else
 				{
-					bool flag195 = this.curSteer > this.MaxSteer;
-					if (flag195)
+					bool steerPastRight = this.curSteer > this.MaxSteer;
+					if (steerPastRight)
 					{
 						this.curSteer = this.MaxSteer;
 					}
