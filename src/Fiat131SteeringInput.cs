@@ -73,19 +73,19 @@ namespace PrineRen
         private float filteredRotation;
         private bool  angleValid;
         private bool  lastUsedHandLine;
-        private SteeringWheel   original;
-        private FIATSteeringWheel alternate;
+        private SteeringWheel   steeringWheel;
+        private FIATSteeringWheel fiatWheel;
         private Rigidbody vehicleBody;
         private WheelCollider[] returnWheels;
         private void Awake()
         {
             restRotation = transform.localRotation;
             restPosition = transform.localPosition;
-            original  = GetComponent<SteeringWheel>();
-            alternate = GetComponent<FIATSteeringWheel>();
+            steeringWheel = GetComponent<SteeringWheel>();
+            fiatWheel     = GetComponent<FIATSteeringWheel>();
 
             if (master==null)
-                master=original!=null?(FVRInteractiveObject)original:alternate;
+                master=steeringWheel!=null?(FVRInteractiveObject)steeringWheel:fiatWheel;
             if (vehicleFrame == null)
             {
                 Fiat131EasyDrive drive=GetComponentInParent<Fiat131EasyDrive>();
@@ -189,10 +189,10 @@ namespace PrineRen
                 Vector3 center=second!=null ? (first.transform.position+second.transform.position)*0.5f
                     : first.transform.position;
                 float length=1f;
-                float stable=Mathf.Max(0.035f,centreDeadzone);
+                float innerRadius=Mathf.Max(0.035f,centreDeadzone);
                 Vector3 local=Quaternion.Inverse(wheelWorldRotation)*
                     (center-transform.position)/length;
-                bool currentLine=second!=null && new Vector2(local.x,local.z).sqrMagnitude<=stable*stable;
+                bool currentLine=second!=null && new Vector2(local.x,local.z).sqrMagnitude<=innerRadius*innerRadius;
                 if (currentLine)
                     local=Quaternion.Inverse(wheelWorldRotation)*
                         (second.transform.position-first.transform.position)/length;
@@ -201,12 +201,12 @@ namespace PrineRen
                 if (currentLine!=lastUsedHandLine) angleValid=false;
                 lastUsedHandLine=currentLine;
                 Vector2 measured=new Vector2(local.x,local.z); float radius=measured.magnitude;
-                if (Fiat131InputMath.ValidRadius(radius,stable,angleValid))
+                if (Fiat131InputMath.ValidRadius(radius,innerRadius,angleValid))
                 {
                     float angle=Mathf.Atan2(local.x,local.z)*Mathf.Rad2Deg;
                     if (angleValid)
                     {
-                        float delta=Fiat131InputMath.SafeDelta(lastAngle,angle,radius,stable,Time.deltaTime);
+                        float delta=Fiat131InputMath.SafeDelta(lastAngle,angle,radius,innerRadius,Time.deltaTime);
                         // Changes under 0.15 degrees are treated as tracking jitter.
                         if (Mathf.Abs(delta)>0.15f) rotation=Mathf.Clamp(rotation-delta*(second!=null?
                             dualHandSensitivity:singleHandSensitivity),-maxRotation,maxRotation);
@@ -264,8 +264,8 @@ namespace PrineRen
             if (serviceBrake>0f) trigger=0f;
             trigger=Fiat131InputMath.Throttle(trigger);
             throttle=VehicleInteractionMath.SmoothInput(throttle,trigger,Time.deltaTime,0.015f,0.015f);
-            if (original!=null) { original.rotAmt=filteredRotation; original.lerp=steer; }
-            if (alternate!=null) { alternate.rotAmt=filteredRotation; alternate.CurSteer=steer; }
+            if (steeringWheel!=null) { steeringWheel.rotAmt=filteredRotation; steeringWheel.lerp=steer; }
+            if (fiatWheel!=null) { fiatWheel.rotAmt=filteredRotation; fiatWheel.CurSteer=steer; }
         }
 
         /// <summary>
