@@ -304,11 +304,11 @@ public class Fiat131EasyDrive : MonoBehaviour {
     /// </summary>
     void UpdateIgnition() {
         float angle = Mathf.DeltaAngle(0, alternate.IgnitionKeyHole.transform.localEulerAngles.x);
-        bool token = angle > 75;
-        alternate.IsIgniting = token;
+        bool keyTurned = angle > 75;
+        alternate.IsIgniting = keyTurned;
         if (angle < 15 && alternate.isEngineOn) StopEngine();
         if (!alternate.isEngineOn) {
-            if (token && gear < 0 && !alternate.isIgnited && alternate.EngineOn != null && alternate.EngineOn.clip != null) {
+            if (keyTurned && gear < 0 && !alternate.isIgnited && alternate.EngineOn != null && alternate.EngineOn.clip != null) {
                 alternate.EngineOn.enabled = true; alternate.EngineOn.loop = false; alternate.EngineOn.Play(); starterTimer = 0; alternate.isIgnited = true;
             }
             if (alternate.isIgnited) {
@@ -331,9 +331,9 @@ public class Fiat131EasyDrive : MonoBehaviour {
             ? VehicleInteractionMath.RallyStarterFinished(elapsed, sound.clip.length, sound.pitch)
             : VehicleInteractionMath.StarterFinished(sound.isPlaying, elapsed, sound.clip.length, sound.pitch); }
     void UpdateLegacyIgnition() {
-        if (ignition == null) return; bool token = ignition.engineswitch.transform.localEulerAngles.x > 45;
+        if (ignition == null) return; bool keyTurned = ignition.engineswitch.transform.localEulerAngles.x > 45;
         // Engaging a gear cancels cranking, but a running engine keeps running in gear.
-        if (!token || (!vehicle.isOn && gear >= 0)) {
+        if (!keyTurned || (!vehicle.isOn && gear >= 0)) {
             if (ignition.ignited || vehicle.isOn) { if (ignition.audioon) ignition.audioon.Stop(); PlayOneShot(ignition.audiooff); }
             ignition.ignited = false; vehicle.isOn = false; starterTimer = 0;
         } else {
