@@ -74,7 +74,7 @@ public class Fiat131EasyDrive : MonoBehaviour {
     public Transform headlightSwitch;
     public HingeJoint impactHood;
     public float hoodImpactGain = .012f;
-    VehicleControl vehicle; FSO125P alternate; DriveShiftGrab shift; TurnOnEngine ignition; Rigidbody body;
+    VehicleControl vehicle; FSO125P fso; DriveShiftGrab shift; TurnOnEngine ignition; Rigidbody body;
     WheelCollider[] wheels; Transform[] meshes; Quaternion[] meshOffsets; FVRInteractiveObject lever, handbrake; Transform reference, visual, hbReference, hbVisual;
     float wheelbase = 2.673f; Vector3 gate = new Vector3(1, 0, 0.5f); float minX = 0, maxX = 2, minZ = 0, maxZ = 1;
     bool reverseAtTop, dragging, hbDragging, brakeLatched, hbMomentary;
@@ -109,7 +109,7 @@ public class Fiat131EasyDrive : MonoBehaviour {
     /// At the neutral centre (1, 0.5) the legacy pose is always (5, 0, −5) and the FSO125P pose is
     /// identity, whatever the visual scales. The scales only widen the swing away from centre.
     /// </summary>
-    Quaternion ShifterPose() => alternate == null
+    Quaternion ShifterPose() => fso == null
         ? Quaternion.Euler(5 + (Mathf.Lerp(10, 0, gate.z) - 5) * gateVisualDepth, 0,
             -5 + (-Mathf.Lerp(20, -10, gate.x * .5f) + 5) * gateVisualWidth)
         : Quaternion.Euler(Mathf.Lerp(10, -10, gate.z) * gateVisualDepth,
@@ -126,20 +126,20 @@ public class Fiat131EasyDrive : MonoBehaviour {
         if (shifterGripTransform) gripRest = shifterGripTransform.localRotation;
         if (throttlePositionTransform && pointA) throttlePositionTransform.position = pointA.position;
         UpdateCoDriver();
-        body = GetComponent<Rigidbody>(); vehicle = GetComponent<VehicleControl>(); alternate = GetComponent<FSO125P>();
-        if (simulate131 && alternate == null) { Debug.LogError("131 simulation requires FSO125P.", this); enabled = false; return; }
+        body = GetComponent<Rigidbody>(); vehicle = GetComponent<VehicleControl>(); fso = GetComponent<FSO125P>();
+        if (simulate131 && fso == null) { Debug.LogError("131 simulation requires FSO125P.", this); enabled = false; return; }
         shift = GetComponent<DriveShiftGrab>(); ignition = GetComponent<TurnOnEngine>();
-        if (alternate != null) {
+        if (fso != null) {
             // Wheel order is RF, LF, RR, LR. Indices 0–1 are steered and 2–3 are driven, and
             // AntiRoll takes the right wheel first.
-            wheels = new[]{alternate.WheelColRF,alternate.WheelColLF,alternate.WheelColRR,alternate.WheelColLR};
-            meshes = new[]{alternate.WheelGeoRF.transform,alternate.WheelGeoLF.transform,alternate.WheelGeoRR.transform,alternate.WheelGeoLR.transform};
-            lever = alternate.DriveShiftInt; reference = alternate.GearGeo.transform; visual = alternate.shiftGeo.transform;
-            handbrake = alternate.grabobjHB; hbReference = alternate.HandRefHB.transform; hbVisual = alternate.HBGeo.transform;
-            minX = alternate.Left.transform.localPosition.x; maxX = alternate.Right.transform.localPosition.x;
+            wheels = new[]{fso.WheelColRF,fso.WheelColLF,fso.WheelColRR,fso.WheelColLR};
+            meshes = new[]{fso.WheelGeoRF.transform,fso.WheelGeoLF.transform,fso.WheelGeoRR.transform,fso.WheelGeoLR.transform};
+            lever = fso.DriveShiftInt; reference = fso.GearGeo.transform; visual = fso.shiftGeo.transform;
+            handbrake = fso.grabobjHB; hbReference = fso.HandRefHB.transform; hbVisual = fso.HBGeo.transform;
+            minX = fso.Left.transform.localPosition.x; maxX = fso.Right.transform.localPosition.x;
             // The shifter depth spans two units centred on the Middle marker.
-            minZ = alternate.Middle.transform.localPosition.z - 1; maxZ = minZ + 2; reverseAtTop = true;
-            brakeLatched = alternate.isHandBrakeOn;
+            minZ = fso.Middle.transform.localPosition.z - 1; maxZ = minZ + 2; reverseAtTop = true;
+            brakeLatched = fso.isHandBrakeOn;
         } else {
             var source = vehicle.carWheels.wheels; meshes = new[]{source.frontRight,source.frontLeft,source.backRight,source.backLeft}; wheels = new WheelCollider[4];
             var all = GetComponentsInChildren<WheelCollider>();
@@ -166,7 +166,7 @@ public class Fiat131EasyDrive : MonoBehaviour {
             body.angularDrag = .05f;
             gameObject.AddComponent<Fiat131PlayerCollisionFilter>();
             foreach (var source in GetComponentsInChildren<AudioSource>(true)) source.dopplerLevel = 0;
-            if (alternate.EngineIdle) alternate.EngineIdle.loop = true;
+            if (fso.EngineIdle) fso.EngineIdle.loop = true;
             Vector3 front = (wheels[0].transform.position + wheels[1].transform.position) * .5f;
             Vector3 rear = (wheels[2].transform.position + wheels[3].transform.position) * .5f;
             // Puts the centre of mass 53% of the way from the rear axle to the front, 18 cm up. On
@@ -201,7 +201,7 @@ public class Fiat131EasyDrive : MonoBehaviour {
         // FixedUpdate do nothing until this is set.
         ready = true;
         // Network capture reads FSO125P fields, so sync only starts when that component exists.
-        if (optionalH3MP && alternate != null) InitializeNetwork();
+        if (optionalH3MP && fso != null) InitializeNetwork();
     }
     void Update() {
         if (!ready) return;
@@ -225,9 +225,9 @@ public class Fiat131EasyDrive : MonoBehaviour {
             if (gear > 1 && selected > 0 && selected < gear) downshiftCheckUntil = Time.time + .8f; else downshiftCheckUntil = 0;
             stallTimer = 0;
             // The 0.12 s window opens the clutch and, in the legacy path, lets rpm rev freely.
-            gear = selected; shiftUntil = Time.time + .12f; var sound = alternate ? alternate.ShiftGear : vehicle.carSounds.switchGear; PlayOneShot(sound);
+            gear = selected; shiftUntil = Time.time + .12f; var sound = fso ? fso.ShiftGear : vehicle.carSounds.switchGear; PlayOneShot(sound);
         }
-        if (alternate == null) {
+        if (fso == null) {
             // Node mapping is neutral → 1, reverse → 0 and forward n → n+1. curGear uses the same
             // mapping elsewhere.
             visual.localRotation = ShifterPose(); vehicle.currentGear = gear >= 0 ? gear : 0; vehicle.NeutralGear = gear < 0; shift.DR.currentNode = gear >= 0 ? (gear != 0 ? gear + 1 : 0) : 1;
@@ -236,7 +236,7 @@ public class Fiat131EasyDrive : MonoBehaviour {
             UpdateLegacyIgnition();
         } else {
             // The failed-gear indicators are forced off every frame.
-            alternate.curGear = gear >= 0 ? (gear != 0 ? gear + 1 : 0) : 1; alternate.shiftPressed = active; alternate.altPressed = active; alternate.Gear1Failed.SetActive(false); alternate.Gear2Failed.SetActive(false); alternate.Gear3Failed.SetActive(false); alternate.Gear4Failed.SetActive(false); alternate.GearRFailed.SetActive(false);
+            fso.curGear = gear >= 0 ? (gear != 0 ? gear + 1 : 0) : 1; fso.shiftPressed = active; fso.altPressed = active; fso.Gear1Failed.SetActive(false); fso.Gear2Failed.SetActive(false); fso.Gear3Failed.SetActive(false); fso.Gear4Failed.SetActive(false); fso.GearRFailed.SetActive(false);
             visual.localRotation = ShifterPose(); UpdateIgnition();
         }
         UpdateHandbrake();
@@ -274,7 +274,7 @@ public class Fiat131EasyDrive : MonoBehaviour {
             // Hysteresis: below 0.25 releases, above 0.75 latches, and the band between keeps the
             // previous state.
             if (hbReference.localPosition.y < .25f) brakeLatched = false; else if (hbReference.localPosition.y > .75f) brakeLatched = true;
-        } else if (alternate == null) brakeLatched = shift.HB.isOn;
+        } else if (fso == null) brakeLatched = shift.HB.isOn;
         if (hbMomentary) {
             // A released momentary lever springs back at 6 units/s, from a full pull to rest in
             // about 0.17 s.
@@ -288,14 +288,14 @@ public class Fiat131EasyDrive : MonoBehaviour {
         hbDragging = hand;
         if (!brakeLatched) { parkingReleaseRequired = false; stoppedBrakeTime = 0; }
         if (before != brakeLatched) {
-            if (alternate != null) PlayOneShot(brakeLatched ? alternate.HandBrakeOn : alternate.HandBrakeOff);
+            if (fso != null) PlayOneShot(brakeLatched ? fso.HandBrakeOn : fso.HandBrakeOff);
             else if (hand && shift.HB.audioSet != null) SM.PlayGenericSound(brakeLatched ? shift.HB.audioSet.HandbrakeUp : shift.HB.audioSet.HandbrakeDown, hbVisual.position);
         }
         // A full pull maps to handbrakeMinAngle and rest to handbrakeMaxAngle, 0° and 40° by
         // default.
         float pull = Mathf.Clamp01(hbReference.localPosition.y), angle = Mathf.Clamp(Mathf.Lerp(handbrakeMaxAngle, handbrakeMinAngle, pull), handbrakeMinAngle, handbrakeMaxAngle);
         hbVisual.localRotation = Quaternion.Euler(angle, 0, 0);
-        if (alternate != null) alternate.isHandBrakeOn = brakeLatched;
+        if (fso != null) fso.isHandBrakeOn = brakeLatched;
         else { shift.HB.isOn = brakeLatched; vehicle.brake = brakeLatched; shift.HB.transform.localRotation = Quaternion.Euler(angle, 0, 0); shift.down.SetActive(!brakeLatched); shift.click.SetActive(brakeLatched); }
     }
     /// <summary>
@@ -303,26 +303,26 @@ public class Fiat131EasyDrive : MonoBehaviour {
     /// stops the engine, and cranking only begins in neutral.
     /// </summary>
     void UpdateIgnition() {
-        float angle = Mathf.DeltaAngle(0, alternate.IgnitionKeyHole.transform.localEulerAngles.x);
+        float angle = Mathf.DeltaAngle(0, fso.IgnitionKeyHole.transform.localEulerAngles.x);
         bool keyTurned = angle > 75;
-        alternate.IsIgniting = keyTurned;
-        if (angle < 15 && alternate.isEngineOn) StopEngine();
-        if (!alternate.isEngineOn) {
-            if (keyTurned && gear < 0 && !alternate.isIgnited && alternate.EngineOn != null && alternate.EngineOn.clip != null) {
-                alternate.EngineOn.enabled = true; alternate.EngineOn.loop = false; alternate.EngineOn.Play(); starterTimer = 0; alternate.isIgnited = true;
+        fso.IsIgniting = keyTurned;
+        if (angle < 15 && fso.isEngineOn) StopEngine();
+        if (!fso.isEngineOn) {
+            if (keyTurned && gear < 0 && !fso.isIgnited && fso.EngineOn != null && fso.EngineOn.clip != null) {
+                fso.EngineOn.enabled = true; fso.EngineOn.loop = false; fso.EngineOn.Play(); starterTimer = 0; fso.isIgnited = true;
             }
-            if (alternate.isIgnited) {
+            if (fso.isIgnited) {
                 // Cranking is aborted if the key drops or a gear is selected before the starter
                 // clip finishes.
-                if (angle < 15 || gear >= 0) { alternate.EngineOn.Stop(); starterTimer = 0; alternate.isIgnited = false; }
-                else { starterTimer += Time.deltaTime; if (StarterCompleted(alternate.EngineOn, starterTimer)) { alternate.isEngineOn = true; alternate.isIgnited = false; engineRPM = simulate131 ? 0f
+                if (angle < 15 || gear >= 0) { fso.EngineOn.Stop(); starterTimer = 0; fso.isIgnited = false; }
+                else { starterTimer += Time.deltaTime; if (StarterCompleted(fso.EngineOn, starterTimer)) { fso.isEngineOn = true; fso.isIgnited = false; engineRPM = simulate131 ? 0f
                         : controllableRally ? 0 : idleRPM; ignitionStartedAt = Time.time;
                     limiterCut = false; stallTimer = 0;
-                    if (alternate.EngineIdle != null) alternate.EngineIdle.Play(); } }
+                    if (fso.EngineIdle != null) fso.EngineIdle.Play(); } }
             }
         } else starterTimer = 0;
         // A released key springs back to 45° at 150°/s, from 90° in 0.3 s.
-        if (alternate.IgnitionInt.m_hand == null && angle > 45) alternate.IgnitionKeyHole.transform.localRotation = Quaternion.Euler(Mathf.MoveTowards(angle, 45, 150 * Time.deltaTime), 0, 0);
+        if (fso.IgnitionInt.m_hand == null && angle > 45) fso.IgnitionKeyHole.transform.localRotation = Quaternion.Euler(Mathf.MoveTowards(angle, 45, 150 * Time.deltaTime), 0, 0);
     }
     bool StarterCompleted(AudioSource sound, float elapsed) {
         // A missing clip means the starter never completes.
@@ -346,7 +346,7 @@ public class Fiat131EasyDrive : MonoBehaviour {
     /// <summary>
     /// A stall punish kicks the body with the configured up and roll impulses.
     /// </summary>
-    void StopEngine(bool punish = false) { alternate.isEngineOn = false; alternate.isIgnited = false; engineRPM = 0; stallTimer = 0; if (alternate.EngineIdle) alternate.EngineIdle.Stop(); if (alternate.EngineOff) alternate.EngineOff.Play(); if (punish) { body.AddRelativeForce(Vector3.up * alternate.upforce, ForceMode.Impulse); body.AddRelativeTorque(Vector3.right * alternate.rotforce, ForceMode.Impulse); } }
+    void StopEngine(bool punish = false) { fso.isEngineOn = false; fso.isIgnited = false; engineRPM = 0; stallTimer = 0; if (fso.EngineIdle) fso.EngineIdle.Stop(); if (fso.EngineOff) fso.EngineOff.Play(); if (punish) { body.AddRelativeForce(Vector3.up * fso.upforce, ForceMode.Impulse); body.AddRelativeTorque(Vector3.right * fso.rotforce, ForceMode.Impulse); } }
     void FixedUpdate() {
         if (!ready) return;
         if (network != null && network.Remote) return;
@@ -354,7 +354,7 @@ public class Fiat131EasyDrive : MonoBehaviour {
         float dt = Time.fixedDeltaTime, speed = body.velocity.magnitude;
         float throttle = steering.throttle, brake = steering.serviceBrake;
         requestedThrottle = throttle;
-        bool on = alternate != null ? alternate.isEngineOn : vehicle.isOn, neutral = gear < 0;
+        bool on = fso != null ? fso.isEngineOn : vehicle.isOn, neutral = gear < 0;
         float ratio = neutral ? 0 : ratios[Mathf.Clamp(gear, 0, ratios.Length - 1)] * finalDrive;
         // Example: rear wheels at 300 rpm in second give 300 × 1.895 × 5.125 ≈ 2914 engine rpm.
         // The reverse ratio is negative, hence Abs.
@@ -376,7 +376,7 @@ public class Fiat131EasyDrive : MonoBehaviour {
         // rpm/s.
         engineRPM = Mathf.MoveTowards(engineRPM, Mathf.Clamp(targetRPM, 0, maxRPM + 500),
             (controllableRally ? (targetRPM > engineRPM ? rpmRiseRate : rpmFallRate) : 9000) * dt);
-        if (alternate != null) {
+        if (fso != null) {
             float stallDelay = VehicleInteractionMath.StallDelay(on, shifting, gear, engineRPM,
                 idleRPM, VehicleInteractionMath.RallyTorque(engineRPM) *
                     Mathf.Max(throttle, appliedThrottle), driven, maxRPM, brakeLatched,
@@ -384,9 +384,9 @@ public class Fiat131EasyDrive : MonoBehaviour {
             // controllableRally never stalls in this path.
             if (controllableRally) stallDelay = 0;
             stallTimer = stallDelay > 0 ? stallTimer + dt : 0;
-            alternate.StallCD = Mathf.Max(0, stallDelay - stallTimer);
+            fso.StallCD = Mathf.Max(0, stallDelay - stallTimer);
             if (stallDelay > 0 && stallTimer > stallDelay) { StopEngine(true); on = false; }
-            alternate.currentRPM = engineRPM; alternate.RPMRef = engineRPM; alternate.curVel = speed; alternate.isclutchstepped = shifting; alternate.ShiftCD = Mathf.Max(0, shiftUntil - Time.time); alternate.curSteer = steering.steer * 34;
+            fso.currentRPM = engineRPM; fso.RPMRef = engineRPM; fso.curVel = speed; fso.isclutchstepped = shifting; fso.ShiftCD = Mathf.Max(0, shiftUntil - Time.time); fso.curSteer = steering.steer * 34;
         } else { vehicle.motorRPM = engineRPM; vehicle.speed = speed * 3.6f; vehicle.steer = steering.steer; vehicle.accel = brake > 0 ? -brake : throttle; }
         // The clutch takes 0.125 s for full travel.
         clutch = Mathf.MoveTowards(clutch, shifting ? 0 : 1, dt * 8);
@@ -454,7 +454,7 @@ public class Fiat131EasyDrive : MonoBehaviour {
             // Only ever raises rpm, at up to 16000 rpm/s, toward a throttle-based load of idle to
             // 7500.
             engineRPM = Mathf.MoveTowards(engineRPM, Mathf.Max(engineRPM, load), 16000 * dt);
-            if (alternate != null) { alternate.currentRPM = engineRPM; alternate.RPMRef = engineRPM; }
+            if (fso != null) { fso.currentRPM = engineRPM; fso.RPMRef = engineRPM; }
             else vehicle.motorRPM = engineRPM;
         }
         float engineTorque = gear == 1
@@ -554,7 +554,7 @@ public class Fiat131EasyDrive : MonoBehaviour {
     }
     void Simulate131() {
         float dt = Time.fixedDeltaTime, speed = body.velocity.magnitude;
-        bool on = alternate.isEngineOn, neutral = gear < 0;
+        bool on = fso.isEngineOn, neutral = gear < 0;
         float ratio = neutral ? 0 : ratios[Mathf.Clamp(gear, 0, ratios.Length - 1)] * finalDrive;
         requestedThrottle = Mathf.Clamp01(steering.throttle);
         Vector3 velocity = transform.InverseTransformDirection(body.velocity);
@@ -582,7 +582,7 @@ public class Fiat131EasyDrive : MonoBehaviour {
         // below 7950, so it does not chatter on one threshold.
         if (engineRPM >= maxRPM) limiterCut = true; else if (engineRPM < maxRPM - 250) limiterCut = false;
         float friction = 12 + engineRPM * .003f;
-        float curve = Mathf.Max(0, alternate.torqueCurve.Evaluate(engineRPM));
+        float curve = Mathf.Max(0, fso.torqueCurve.Evaluate(engineRPM));
         if (gear == 1 && !disengaged && !brakeLatched) {
             // The first-gear boost band ramps in from 800 to 1600 rpm, holds to 4500 and fades out
             // by 6000. The boost is clamped to 30% here, against 50% in the other drive path.
@@ -636,7 +636,7 @@ public class Fiat131EasyDrive : MonoBehaviour {
         lateral *= 1 - release + support;
         float longitudinal = rearLongitudinalGrip * (1 - release);
         float sliding = Mathf.Min(.95f, rearSlidingGrip + support);
-        float steerAngle = steering.steer * alternate.MaxSteer;
+        float steerAngle = steering.steer * fso.MaxSteer;
         wheels[0].steerAngle = wheels[1].steerAngle = steerAngle;
         int contacts = 0;
         for (int i = 0; i < 4; i++) {
@@ -663,12 +663,12 @@ public class Fiat131EasyDrive : MonoBehaviour {
             body.AddForce(-body.velocity.normalized * Mathf.Min(resistance, body.mass * speed / dt));
         }
         RallyAntiRoll(wheels[0], wheels[1], frontAntiRoll); RallyAntiRoll(wheels[2], wheels[3], rearAntiRoll);
-        alternate.currentRPM = engineRPM; alternate.RPMRef = engineRPM; alternate.curVel = speed; alternate.isclutchstepped = disengaged;
-        alternate.ShiftCD = Mathf.Max(0, shiftUntil - Time.time); alternate.StallCD = on ? Mathf.Max(0, stallDelaySeconds - stallTimer) : 0; alternate.curSteer = steerAngle;
+        fso.currentRPM = engineRPM; fso.RPMRef = engineRPM; fso.curVel = speed; fso.isclutchstepped = disengaged;
+        fso.ShiftCD = Mathf.Max(0, shiftUntil - Time.time); fso.StallCD = on ? Mathf.Max(0, stallDelaySeconds - stallTimer) : 0; fso.curSteer = steerAngle;
         UpdateDisplays(on, neutral, steering.serviceBrake);
         // UpdateDisplays overwrites torque and wheelTorque from motor torque, so these engine
         // values must be written after it.
-        alternate.torque = combustion - friction; alternate.wheelTorque = axle;
+        fso.torque = combustion - friction; fso.wheelTorque = axle;
         // Logs at most every 0.5 s of unscaled time.
         if (lowGearDiagnostics && gear >= 1 && gear <= 2 && requestedThrottle > .25f && Time.unscaledTime >= nextLowGearDiagnostic) {
             nextLowGearDiagnostic = Time.unscaledTime + .5f;
@@ -700,14 +700,14 @@ public class Fiat131EasyDrive : MonoBehaviour {
         body.AddForceAtPosition(right.transform.up * force, right.transform.position);
     }
     void UpdateDisplays(bool on, bool neutral, float brake) {
-        if (alternate != null) {
-            alternate.wheelTorque = wheels[2].motorTorque + wheels[3].motorTorque; alternate.torque = alternate.wheelTorque;
-            alternate.SteeringWheelGeo.transform.localRotation = Quaternion.Euler(0, 0, steering.VisualRotation);
-            alternate.ReverseLight.SetActive(on && gear == 0); alternate.BrakeLight.SetActive(on && brake > .05f);
+        if (fso != null) {
+            fso.wheelTorque = wheels[2].motorTorque + wheels[3].motorTorque; fso.torque = fso.wheelTorque;
+            fso.SteeringWheelGeo.transform.localRotation = Quaternion.Euler(0, 0, steering.VisualRotation);
+            fso.ReverseLight.SetActive(on && gear == 0); fso.BrakeLight.SetActive(on && brake > .05f);
             // Exponential smoothing with a 0.1 s time constant, independent of frame rate.
             audibleRPM = Mathf.Lerp(audibleRPM, engineRPM, 1 - Mathf.Exp(-Time.deltaTime / .1f));
             // Pitch runs from 0.8 at 0 rpm to 2 at maxRPM.
-            if (alternate.EngineIdle) alternate.EngineIdle.pitch = on ? Mathf.Lerp(.8f, 2, (simulate131 ? audibleRPM : engineRPM) / maxRPM) : 0;
+            if (fso.EngineIdle) fso.EngineIdle.pitch = on ? Mathf.Lerp(.8f, 2, (simulate131 ? audibleRPM : engineRPM) / maxRPM) : 0;
         } else {
             if (vehicle.carSetting.carSteer) vehicle.carSetting.carSteer.localRotation = Quaternion.Euler(0, 0, steering.VisualRotation);
             foreach (var light in vehicle.carLights.brakeLights) if (light) { light.enabled = on && brake > .05f; light.intensity = 8; }
@@ -729,19 +729,19 @@ public class Fiat131EasyDrive : MonoBehaviour {
         if (simulate131) UpdateSurfaceAudio();
         visual.localRotation = ShifterPose();
         UpdateInputAnimation();
-        bool on = alternate != null ? alternate.isEngineOn : vehicle.isOn;
+        bool on = fso != null ? fso.isEngineOn : vehicle.isOn;
         bool lights = headlightSwitch != null && headlightSwitch.localEulerAngles.x >= 45;
         // Light power stays on with the engine running or the headlight switch on.
         if (lightPowerRoot) lightPowerRoot.SetActive(on || lights);
         if (headlightEffect) headlightEffect.SetActive(lights);
         if (tailLightRoot) tailLightRoot.SetActive(on);
-        if (alternate != null) {
-            alternate.BrakeLight.SetActive(on && steering.serviceBrake > .05f);
-            alternate.ReverseLight.SetActive(on && gear == 0);
+        if (fso != null) {
+            fso.BrakeLight.SetActive(on && steering.serviceBrake > .05f);
+            fso.ReverseLight.SetActive(on && gear == 0);
             // The lights' visibility comes from the parent SetActive above, so the child lights
             // are kept enabled.
-            foreach (var light in alternate.BrakeLight.GetComponentsInChildren<Light>(true)) { light.enabled = true; light.intensity = 8; }
-            foreach (var light in alternate.ReverseLight.GetComponentsInChildren<Light>(true)) { light.enabled = true; light.intensity = 8; }
+            foreach (var light in fso.BrakeLight.GetComponentsInChildren<Light>(true)) { light.enabled = true; light.intensity = 8; }
+            foreach (var light in fso.ReverseLight.GetComponentsInChildren<Light>(true)) { light.enabled = true; light.intensity = 8; }
         }
     }
     void UpdateSurfaceAudio() {
@@ -750,7 +750,7 @@ public class Fiat131EasyDrive : MonoBehaviour {
             surfaceAudio = gameObject.AddComponent<AudioSource>();
             surfaceAudio.playOnAwake = false; surfaceAudio.loop = true; surfaceAudio.clip = surfaceSound;
             surfaceAudio.spatialBlend = 1; surfaceAudio.dopplerLevel = 0; surfaceAudio.minDistance = 2; surfaceAudio.maxDistance = 35; surfaceAudio.volume = 0;
-            if (alternate != null && alternate.EngineIdle != null) surfaceAudio.outputAudioMixerGroup = alternate.EngineIdle.outputAudioMixerGroup;
+            if (fso != null && fso.EngineIdle != null) surfaceAudio.outputAudioMixerGroup = fso.EngineIdle.outputAudioMixerGroup;
         }
         bool remote = network != null && network.Remote;
         Vector3 velocity = remote && networkState != null ? networkState.velocity : body.velocity;
@@ -906,12 +906,12 @@ public class Fiat131EasyDrive : MonoBehaviour {
     }
     public Fiat131NetworkState NetworkCapture(bool occupied) {
         var state = new Fiat131NetworkState {
-            layout = networkLayout, gear = gear, engine = alternate.isEngineOn, starting = alternate.isIgnited,
+            layout = networkLayout, gear = gear, engine = fso.isEngineOn, starting = fso.isIgnited,
             handbrake = brakeLatched, gripping = dragging, occupied = occupied, brakesLocked = BrakesLocked(),
             rpm = engineRPM, clutch = clutch, throttle = steering.throttle, brake = steering.serviceBrake,
             steer = steering.steer, rotation = steering.VisualRotation,
             hbPull = Mathf.Clamp01(hbReference.localPosition.y),
-            keyAngle = Mathf.DeltaAngle(0, alternate.IgnitionKeyHole.transform.localEulerAngles.x),
+            keyAngle = Mathf.DeltaAngle(0, fso.IgnitionKeyHole.transform.localEulerAngles.x),
             lightAngle = headlightSwitch != null ? Mathf.DeltaAngle(0, headlightSwitch.localEulerAngles.x) : 0,
             shiftTime = Mathf.Clamp(shiftUntil - Time.time, 0, 2),
             ignitionAge = Mathf.Clamp(Time.time - ignitionStartedAt, 0, 30),
@@ -927,32 +927,32 @@ public class Fiat131EasyDrive : MonoBehaviour {
     public void NetworkReceive(Fiat131NetworkState state) {
         // Sounds come from changes between consecutive states, so the first state plays none.
         if (networkState != null) {
-            if (state.gear != networkState.gear) PlayOneShot(alternate.ShiftGear);
-            if (state.handbrake != networkState.handbrake) PlayOneShot(state.handbrake ? alternate.HandBrakeOn : alternate.HandBrakeOff);
-            if (state.starting && !networkState.starting) PlayOneShot(alternate.EngineOn);
-            if (!state.engine && networkState.engine) PlayOneShot(alternate.EngineOff);
+            if (state.gear != networkState.gear) PlayOneShot(fso.ShiftGear);
+            if (state.handbrake != networkState.handbrake) PlayOneShot(state.handbrake ? fso.HandBrakeOn : fso.HandBrakeOff);
+            if (state.starting && !networkState.starting) PlayOneShot(fso.EngineOn);
+            if (!state.engine && networkState.engine) PlayOneShot(fso.EngineOff);
         }
         networkState = state;
     }
     void NetworkApplyScalars(Fiat131NetworkState s) {
         gear = s.gear; gate = s.gate; engineRPM = s.rpm; clutch = s.clutch; brakeLatched = s.handbrake; dragging = s.gripping;
         shiftUntil = Time.time + s.shiftTime; ignitionStartedAt = Time.time - s.ignitionAge;
-        alternate.isEngineOn = s.engine; alternate.isIgnited = s.starting; alternate.isHandBrakeOn = s.handbrake;
-        alternate.curGear = gear >= 0 ? (gear != 0 ? gear + 1 : 0) : 1;
-        alternate.currentRPM = s.rpm; alternate.RPMRef = s.rpm; alternate.curVel = s.speed; alternate.isclutchstepped = s.clutch < .05f;
-        alternate.curSteer = s.steer * alternate.MaxSteer;
+        fso.isEngineOn = s.engine; fso.isIgnited = s.starting; fso.isHandBrakeOn = s.handbrake;
+        fso.curGear = gear >= 0 ? (gear != 0 ? gear + 1 : 0) : 1;
+        fso.currentRPM = s.rpm; fso.RPMRef = s.rpm; fso.curVel = s.speed; fso.isclutchstepped = s.clutch < .05f;
+        fso.curSteer = s.steer * fso.MaxSteer;
         requestedThrottle = s.throttle; appliedThrottle = s.engine ? s.throttle : 0;
         steering.NetworkSet(s.rotation, s.steer, s.throttle, s.brake);
         reference.localPosition = Denormalized(gate);
         hbReference.localPosition = new Vector3(0, s.hbPull, 0);
         hbVisual.localRotation = Quaternion.Euler(Mathf.Lerp(handbrakeMaxAngle, handbrakeMinAngle, s.hbPull), 0, 0);
-        alternate.IgnitionKeyHole.transform.localRotation = Quaternion.Euler(s.keyAngle, 0, 0);
+        fso.IgnitionKeyHole.transform.localRotation = Quaternion.Euler(s.keyAngle, 0, 0);
         if (headlightSwitch != null) headlightSwitch.localRotation = Quaternion.Euler(s.lightAngle, 0, 0);
-        if (alternate.EngineIdle != null) {
-            if (s.engine && !alternate.EngineIdle.isPlaying) alternate.EngineIdle.Play();
-            if (!s.engine && alternate.EngineIdle.isPlaying) alternate.EngineIdle.Stop();
+        if (fso.EngineIdle != null) {
+            if (s.engine && !fso.EngineIdle.isPlaying) fso.EngineIdle.Play();
+            if (!s.engine && fso.EngineIdle.isPlaying) fso.EngineIdle.Stop();
         }
-        if (!s.starting && alternate.EngineOn != null && alternate.EngineOn.isPlaying) alternate.EngineOn.Stop();
+        if (!s.starting && fso.EngineOn != null && fso.EngineOn.isPlaying) fso.EngineOn.Stop();
     }
     void NetworkRender() {
         if (networkState == null) return;
