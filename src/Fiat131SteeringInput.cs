@@ -188,14 +188,13 @@ namespace PrineRen
                 // the hands are on opposite sides, and the line between them is used instead.
                 Vector3 center=second!=null ? (first.transform.position+second.transform.position)*0.5f
                     : first.transform.position;
-                float length=1f;
                 float innerRadius=Mathf.Max(0.035f,centreDeadzone);
                 Vector3 local=Quaternion.Inverse(wheelWorldRotation)*
-                    (center-transform.position)/length;
+                    (center-transform.position);
                 bool currentLine=second!=null && new Vector2(local.x,local.z).sqrMagnitude<=innerRadius*innerRadius;
                 if (currentLine)
                     local=Quaternion.Inverse(wheelWorldRotation)*
-                        (second.transform.position-first.transform.position)/length;
+                        (second.transform.position-first.transform.position);
                 // Midpoint angles and hand-line angles are not comparable, so switching mode
                 // discards the last angle.
                 if (currentLine!=lastUsedHandLine) angleValid=false;
@@ -281,12 +280,12 @@ namespace PrineRen
                     if (wheel!=null && wheel.isGrounded) { grounded=true; break; }
             if (!grounded) return;
             Vector3 local=vehicleFrame.InverseTransformDirection(vehicleBody.velocity);
-            float length=new Vector2(local.x,local.z).magnitude;
-            if (length <= returnSpeedThreshold) return;
+            float planarSpeed=new Vector2(local.x,local.z).magnitude;
+            if (planarSpeed <= returnSpeedThreshold) return;
             // The rate ramps from zero at the threshold to full at returnFullSpeed, and the square
             // root front-loads it. With the defaults, 3.86 m/s gives t = 0.25 and a rate of 60
             // degrees per second.
-            float t=Mathf.Clamp01((length-returnSpeedThreshold)/
+            float t=Mathf.Clamp01((planarSpeed-returnSpeedThreshold)/
                 Mathf.Max(0.01f,returnFullSpeed-returnSpeedThreshold));
             float effectiveRate = releaseReturnSpeed * Mathf.Sqrt(t);
 
