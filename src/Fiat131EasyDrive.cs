@@ -467,14 +467,14 @@ public class Fiat131EasyDrive : MonoBehaviour {
         if (vehicle != null) vehicle.curTorque = engineTorque;
         // Road speed is converted to wheel rpm with the 0.32 m radius set in Start. 20 m/s gives
         // about 597 wheel rpm before the ratio.
-        float wheelRevPerMinute = Mathf.Abs(velocity.z) / .32f * 60f / (2f * Mathf.PI)
+        float roadRPM = Mathf.Abs(velocity.z) / .32f * 60f / (2f * Mathf.PI)
             * Mathf.Abs(ratio);
         float revLimiter = VehicleInteractionMath.DriveRevLimit(
-            gear, rearRPM, maxRPM, wheelRevPerMinute);
+            gear, rearRPM, maxRPM, roadRPM);
         float coupledTorque = on && !neutral && !brakeLatched ? engineTorque * ratio * .88f * appliedThrottle * clutch * revLimiter : 0;
-        float smoothedSpeed = Vector3.ProjectOnPlane(
+        float horizontalKmh = Vector3.ProjectOnPlane(
             body.velocity, Vector3.up).magnitude * 3.6f;
-        coupledTorque *= VehicleInteractionMath.FirstGearSpeedScale(gear, smoothedSpeed);
+        coupledTorque *= VehicleInteractionMath.FirstGearSpeedScale(gear, horizontalKmh);
         // Drive is cut above 205 km/h, or 45 km/h in reverse.
         if (speed * 3.6f > (gear != 0 ? 205 : 45)) coupledTorque = 0;
         float diffLock = Mathf.Clamp((wheels[3].rpm - wheels[2].rpm) * 1.2f,
