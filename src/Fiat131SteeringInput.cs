@@ -199,7 +199,7 @@ namespace PrineRen
                 // discards the last angle.
                 if (currentLine!=lastUsedHandLine) angleValid=false;
                 lastUsedHandLine=currentLine;
-                Vector2 measured=new Vector2(local.x,local.z); float radius=measured.magnitude;
+                float radius=new Vector2(local.x,local.z).magnitude;
                 if (Fiat131InputMath.ValidRadius(radius,innerRadius,angleValid))
                 {
                     float angle=Mathf.Atan2(local.x,local.z)*Mathf.Rad2Deg;
