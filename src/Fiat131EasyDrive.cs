@@ -225,7 +225,7 @@ public class Fiat131EasyDrive : MonoBehaviour {
             if (gear > 1 && selected > 0 && selected < gear) downshiftCheckUntil = Time.time + .8f; else downshiftCheckUntil = 0;
             stallTimer = 0;
             // The 0.12 s window opens the clutch and, in the legacy path, lets rpm rev freely.
-            gear = selected; shiftUntil = Time.time + .12f; var sound = fso ? fso.ShiftGear : vehicle.carSounds.switchGear; PlayOneShot(sound);
+            gear = selected; shiftUntil = Time.time + .12f; PlayOneShot(fso ? fso.ShiftGear : vehicle.carSounds.switchGear);
         }
         if (fso == null) {
             // Node mapping is neutral → 1, reverse → 0 and forward n → n+1. curGear uses the same
