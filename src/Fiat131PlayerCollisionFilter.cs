@@ -20,19 +20,19 @@ namespace PrineRen
         private struct Pair : IEquatable<Pair>
         {
             public Collider car, player;
-            private int a, b;
+            private int carID, playerID;
 
-            public Pair(Collider x, Collider y)
+            public Pair(Collider carCollider, Collider playerCollider)
             {
-                car = x;
-                player = y;
-                a = x.GetInstanceID();
-                b = y.GetInstanceID();
+                car = carCollider;
+                player = playerCollider;
+                carID = carCollider.GetInstanceID();
+                playerID = playerCollider.GetInstanceID();
             }
 
-            public bool Equals(Pair p) => a == p.a && b == p.b;
+            public bool Equals(Pair p) => carID == p.carID && playerID == p.playerID;
             public override bool Equals(object o) => o is Pair && Equals((Pair)o);
-            public override int GetHashCode() => unchecked(a * 397 ^ b);
+            public override int GetHashCode() => unchecked(carID * 397 ^ playerID);
         }
 
         /// <summary>
@@ -55,7 +55,7 @@ namespace PrineRen
         private float nextScan, nextTrackedScan;
         private Type trackedItemType;
         private FieldInfo itemDataField, activeField, physicalField, trackedIDField;
-        private PropertyInfo controllerField;
+        private PropertyInfo controllerProperty;
         private bool warned;
 
         private readonly HashSet<Pair> changed = new HashSet<Pair>();
@@ -77,18 +77,18 @@ namespace PrineRen
         /// </summary>
         private Collider[] Colliders(Component root, bool bodyOnly)
         {
-            Cache c;
-            if (!colliderCache.TryGetValue(root, out c)) { c = new Cache(); colliderCache.Add(root, c); }
-            if (c.values == null || Time.unscaledTime >= c.expires)
+            Cache cacheEntry;
+            if (!colliderCache.TryGetValue(root, out cacheEntry)) { cacheEntry = new Cache(); colliderCache.Add(root, cacheEntry); }
+            if (cacheEntry.values == null || Time.unscaledTime >= cacheEntry.expires)
             {
                 var list = new List<Collider>();
                 foreach (var x in root.GetComponentsInChildren<Collider>(true))
                     if (x != null && !x.isTrigger && (!bodyOnly || x.GetComponentInParent<FVRPhysicalObject>() == null)) list.Add(x);
-                c.values = list.ToArray();
-                c.expires = Time.unscaledTime + 1f;
+                cacheEntry.values = list.ToArray();
+                cacheEntry.expires = Time.unscaledTime + 1f;
             }
-            c.seen = Time.unscaledTime;
-            return c.values;
+            cacheEntry.seen = Time.unscaledTime;
+            return cacheEntry.values;
         }
 
         private static bool Active(Collider c)
@@ -116,8 +116,8 @@ namespace PrineRen
                 var s = kv.Value;
                 if (s != null && s.is_inseat && s.hand != null)
                 {
-                    var e = s.GetComponentInParent<Fiat131EasyDrive>();
-                    if (e != null && e.gameObject == gameObject) return true;
+                    var owningDrive = s.GetComponentInParent<Fiat131EasyDrive>();
+                    if (owningDrive != null && owningDrive.gameObject == gameObject) return true;
                 }
             }
             return false;
@@ -130,10 +130,10 @@ namespace PrineRen
             {
                 // Held items count only while seated in this car; quickbelt items always count.
                 bool seated = LocalSeated();
-                var hl = body.LeftHand == null ? null : body.LeftHand.GetComponent<FVRViveHand>();
-                var hr = body.RightHand == null ? null : body.RightHand.GetComponent<FVRViveHand>();
-                if (seated && hl != null) AddItem(hl.CurrentInteractable as FVRPhysicalObject);
-                if (seated && hr != null) AddItem(hr.CurrentInteractable as FVRPhysicalObject);
+                var leftHand = body.LeftHand == null ? null : body.LeftHand.GetComponent<FVRViveHand>();
+                var rightHand = body.RightHand == null ? null : body.RightHand.GetComponent<FVRViveHand>();
+                if (seated && leftHand != null) AddItem(leftHand.CurrentInteractable as FVRPhysicalObject);
+                if (seated && rightHand != null) AddItem(rightHand.CurrentInteractable as FVRPhysicalObject);
                 foreach (var s in body.QBSlots_Internal) if (s != null) AddItem(s.CurObject);
                 foreach (var s in body.QBSlots_Added) if (s != null) AddItem(s.CurObject);
             }
@@ -158,13 +158,13 @@ namespace PrineRen
                         var dataType = a.GetType("H3MP.Tracking.TrackedItemData");
                         trackedIDField = dataType.GetField("trackedID");
                         activeField = dataType.GetField("underActiveControl");
-                        controllerField = dataType.GetProperty("controller");
+                        controllerProperty = dataType.GetProperty("controller");
                         break;
                     }
                 }
                 if (trackedItemType == null && Time.unscaledTime >= nextDiscovery) nextDiscovery = Time.unscaledTime + 1f;
                 if (trackedItemType == null || itemDataField == null || physicalField == null ||
-                    activeField == null || controllerField == null || trackedIDField == null) return;
+                    activeField == null || controllerProperty == null || trackedIDField == null) return;
 
                 if (Time.unscaledTime >= nextTrackedScan)
                 {
@@ -173,18 +173,18 @@ namespace PrineRen
                     // destroyed objects, which the null check below skips.
                     trackedItems = FindObjectsOfType(trackedItemType);
                 }
-                foreach (var ti in trackedItems)
+                foreach (var trackedItem in trackedItems)
                 {
-                    if (ti == null) continue;
-                    var data = itemDataField.GetValue(ti);
+                    if (trackedItem == null) continue;
+                    var data = itemDataField.GetValue(trackedItem);
                     // Only items under active control count.
                     if (data == null || !(bool)activeField.GetValue(data)) continue;
-                    int controller = (int)controllerField.GetValue(data, null);
+                    int controller = (int)controllerProperty.GetValue(data, null);
                     // An item counts when it sits in its controller's inventory or when its
                     // controller is seated in this car.
                     if (Fiat131H3MPSeats.IsInventoryItem(controller, (int)trackedIDField.GetValue(data)) ||
                         Fiat131H3MPSeats.IsPlayerSeatedIn(controller, bridge.NetworkTrackedID))
-                        AddItem(physicalField.GetValue(ti) as FVRPhysicalObject);
+                        AddItem(physicalField.GetValue(trackedItem) as FVRPhysicalObject);
                 }
             }
             catch (Exception e)
