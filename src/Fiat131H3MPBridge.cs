@@ -112,13 +112,13 @@ namespace PrineRen
                 // Once the adapter has failed, the car is held as remote so local physics does not
                 // fight whatever H3MP does with it.
                 if (failed) { SetRemote(true, false); return; }
-                Component c = GetComponent(trackedType);
-                if (c == null) { Unbind(); SetRemote(true, false); return; }
-                object candidate = itemField.GetValue(c);
+                Component foundTracked = GetComponent(trackedType);
+                if (foundTracked == null) { Unbind(); SetRemote(true, false); return; }
+                object candidate = itemField.GetValue(foundTracked);
                 if (candidate == null) { SetRemote(true, false); return; }
-                if (tracked != c || !ReferenceEquals(item, candidate))
+                if (tracked != foundTracked || !ReferenceEquals(item, candidate))
                 {
-                    Unbind(); tracked = c; item = candidate;
+                    Unbind(); tracked = foundTracked; item = candidate;
                     previousWriter = writeField.GetValue(tracked) as Delegate;
                     previousReader = readField.GetValue(tracked) as Delegate;
                     previousObject = objectField.GetValue(tracked);
