@@ -10,7 +10,7 @@ Type inventoryTrackedType;FieldInfo inventoryDataField,inventoryIDField;float ne
 static Fiat131H3MPSeats singleton;static bool unavailable;FieldInfo manager,id,host,players,scene,instance;ConstructorInfo packetConstructor;MethodInfo writeString,writeInt,writeBytes,readInt,readBytes,unread,clientTCP,serverTCP;EventInfo receiveEvent;Delegate receiver;
 int sequence;float nextSend;bool wasConnected,warned;int lastVehicle=-1;readonly Dictionary<int,RemoteSeat>remote=new Dictionary<int,RemoteSeat>();
 
-public static bool IsInventoryItem(int player,int trackedID){Inventory x;return singleton!=null&&singleton.Connected&&singleton.inventories.TryGetValue(player,out x)&&Time.unscaledTime-x.received<2f&&x.ids.Contains(trackedID);}
+public static bool IsInventoryItem(int player,int trackedID){Inventory playerInventory;return singleton!=null&&singleton.Connected&&singleton.inventories.TryGetValue(player,out playerInventory)&&Time.unscaledTime-playerInventory.received<2f&&playerInventory.ids.Contains(trackedID);}
 
 /// <summary>
 /// Seating counts only for poses under 1.5 s old. A negative vehicle never matches.
@@ -21,19 +21,19 @@ public static void Ensure(){
  if(singleton!=null||unavailable)return;
  // Without a loaded H3MP assembly this just returns, so a later call can try again. Only a failed
  // Bind disables sync for good.
- try{Assembly a=null;foreach(Assembly x in AppDomain.CurrentDomain.GetAssemblies())if(x.GetName().Name=="H3MP"){a=x;break;}if(a==null)return;var g=new GameObject("FIAT131 optional passenger sync");singleton=g.AddComponent<Fiat131H3MPSeats>();singleton.Bind(a);g.AddComponent<Fiat131SeatPoseSender>().owner=singleton;UnityEngine.Object.DontDestroyOnLoad(g);}
+ try{Assembly h3mpAssembly=null;foreach(Assembly x in AppDomain.CurrentDomain.GetAssemblies())if(x.GetName().Name=="H3MP"){h3mpAssembly=x;break;}if(h3mpAssembly==null)return;var syncObject=new GameObject("FIAT131 optional passenger sync");singleton=syncObject.AddComponent<Fiat131H3MPSeats>();singleton.Bind(h3mpAssembly);syncObject.AddComponent<Fiat131SeatPoseSender>().owner=singleton;UnityEngine.Object.DontDestroyOnLoad(syncObject);}
  catch(Exception ex){unavailable=true;if(singleton!=null)UnityEngine.Object.Destroy(singleton.gameObject);Debug.LogWarning("[FIAT131 H3MP] Passenger sync unavailable: "+ex.GetType().Name);}
 }
 
-void Bind(Assembly a){
- var mod=a.GetType("H3MP.Mod",true);var gm=a.GetType("H3MP.GameManager",true);var thread=a.GetType("H3MP.Networking.ThreadManager")??a.GetType("H3MP.ThreadManager");if(thread==null)foreach(Type x in a.GetTypes())if(x.Name=="ThreadManager"){thread=x;break;}
- var packet=a.GetType("H3MP.Networking.Packet",true);var clientSend=a.GetType("H3MP.Networking.ClientSend",true);var serverSend=a.GetType("H3MP.Networking.ServerSend",true);
+void Bind(Assembly h3mpAssembly){
+ var mod=h3mpAssembly.GetType("H3MP.Mod",true);var gm=h3mpAssembly.GetType("H3MP.GameManager",true);var thread=h3mpAssembly.GetType("H3MP.Networking.ThreadManager")??h3mpAssembly.GetType("H3MP.ThreadManager");if(thread==null)foreach(Type x in h3mpAssembly.GetTypes())if(x.Name=="ThreadManager"){thread=x;break;}
+ var packet=h3mpAssembly.GetType("H3MP.Networking.Packet",true);var clientSend=h3mpAssembly.GetType("H3MP.Networking.ClientSend",true);var serverSend=h3mpAssembly.GetType("H3MP.Networking.ServerSend",true);
  manager=mod.GetField("managerObject");id=gm.GetField("ID");players=gm.GetField("players");scene=gm.GetField("scene");instance=gm.GetField("instance");host=thread.GetField("host");
  packetConstructor=packet.GetConstructor(new Type[]{typeof(int)});writeString=packet.GetMethod("Write",new Type[]{typeof(string)});writeInt=packet.GetMethod("Write",new Type[]{typeof(int)});writeBytes=packet.GetMethod("Write",new Type[]{typeof(byte[])});readInt=packet.GetMethod("ReadInt",new Type[]{typeof(bool)});readBytes=packet.GetMethod("ReadBytes",new Type[]{typeof(int),typeof(bool)});unread=packet.GetMethod("UnreadLength");clientTCP=clientSend.GetMethod("SendTCPData",new Type[]{packet,typeof(bool)});serverTCP=serverSend.GetMethod("SendTCPDataToClients",new Type[]{packet,typeof(List<int>),typeof(int),typeof(bool)});
  // GetField and GetMethod return null for missing members. Throwing here makes Ensure mark sync
  // unavailable, and it is never retried.
  if(manager==null||id==null||players==null||scene==null||instance==null||host==null||packetConstructor==null||writeString==null||writeInt==null||writeBytes==null||readInt==null||readBytes==null||unread==null||clientTCP==null||serverTCP==null)throw new MissingMemberException();
- inventoryTrackedType=a.GetType("H3MP.Tracking.TrackedItem");if(inventoryTrackedType!=null){inventoryDataField=inventoryTrackedType.GetField("itemData");inventoryIDField=a.GetType("H3MP.Tracking.TrackedItemData").GetField("trackedID");}
+ inventoryTrackedType=h3mpAssembly.GetType("H3MP.Tracking.TrackedItem");if(inventoryTrackedType!=null){inventoryDataField=inventoryTrackedType.GetField("itemData");inventoryIDField=h3mpAssembly.GetType("H3MP.Tracking.TrackedItemData").GetField("trackedID");}
  // Receive is found by name, so renaming it breaks binding. The handler sits on a static event and
  // is removed in OnDestroy.
  receiveEvent=mod.GetEvent("GenericCustomPacketReceived");receiver=Delegate.CreateDelegate(receiveEvent.EventHandlerType,this,GetType().GetMethod("Receive",BindingFlags.Instance|BindingFlags.NonPublic));receiveEvent.AddEventHandler(null,receiver);
@@ -102,7 +102,7 @@ void Receive(int sender,string identifier,object packet){
 }
 
 void AddInventorySlot(FistVR.FVRQuickBeltSlot slot,List<int>ids){
- if(slot==null||slot.CurObject==null||ids.Count>=512)return;Component comp=slot.CurObject.GetComponent(inventoryTrackedType);if(comp==null)return;var data=inventoryDataField.GetValue(comp);if(data==null)return;int item=(int)inventoryIDField.GetValue(data);if(item>=0&&!ids.Contains(item))ids.Add(item);
+ if(slot==null||slot.CurObject==null||ids.Count>=512)return;Component trackedComponent=slot.CurObject.GetComponent(inventoryTrackedType);if(trackedComponent==null)return;var data=inventoryDataField.GetValue(trackedComponent);if(data==null)return;int itemID=(int)inventoryIDField.GetValue(data);if(itemID>=0&&!ids.Contains(itemID))ids.Add(itemID);
 }
 void SendInventory(){
  // Inventory goes out every 0.5 s as player, sequence and count ints, then one int per id; three
@@ -112,7 +112,7 @@ void SendInventory(){
 void ReceiveInventory(int sender,object packet){
  // The bounds match the sender: 12 to 2060 bytes, a length of exactly 12 plus 4 per id, and a
  // single negative id rejects the whole message.
- try{int length=(int)readInt.Invoke(packet,new object[]{true});if(length<12||length>12+512*4||(int)unread.Invoke(packet,null)!=length)return;byte[]bytes=(byte[])readBytes.Invoke(packet,new object[]{length,true});int player=BitConverter.ToInt32(bytes,0),seq=BitConverter.ToInt32(bytes,4),count=BitConverter.ToInt32(bytes,8);var current=(System.Collections.IDictionary)players.GetValue(null);if(player<0||count<0||count>512||length!=12+count*4||player==LocalID||!current.Contains(player))return;if(IsHost&&player!=sender)return;Inventory old;if(inventories.TryGetValue(player,out old)&&!Fiat131SeatPose.Newer(seq,old.sequence)&&Time.unscaledTime-old.received<3f)return;Inventory next=new Inventory{sequence=seq,received=Time.unscaledTime};for(int i=0;i<count;i++){int item=BitConverter.ToInt32(bytes,12+i*4);if(item<0)return;next.ids.Add(item);}inventories[player]=next;if(IsHost)SendBytes(bytes,InventoryMessageID,sender);
+ try{int length=(int)readInt.Invoke(packet,new object[]{true});if(length<12||length>12+512*4||(int)unread.Invoke(packet,null)!=length)return;byte[]bytes=(byte[])readBytes.Invoke(packet,new object[]{length,true});int player=BitConverter.ToInt32(bytes,0),seq=BitConverter.ToInt32(bytes,4),count=BitConverter.ToInt32(bytes,8);var current=(System.Collections.IDictionary)players.GetValue(null);if(player<0||count<0||count>512||length!=12+count*4||player==LocalID||!current.Contains(player))return;if(IsHost&&player!=sender)return;Inventory old;if(inventories.TryGetValue(player,out old)&&!Fiat131SeatPose.Newer(seq,old.sequence)&&Time.unscaledTime-old.received<3f)return;Inventory next=new Inventory{sequence=seq,received=Time.unscaledTime};for(int i=0;i<count;i++){int itemID=BitConverter.ToInt32(bytes,12+i*4);if(itemID<0)return;next.ids.Add(itemID);}inventories[player]=next;if(IsHost)SendBytes(bytes,InventoryMessageID,sender);
  }catch(Exception e){Warn(e);}
 }
 
